@@ -1,0 +1,24 @@
+using dorvaVia.Commands;
+using fmInterfaceBase.Commands;
+using Sylenix.Dental;
+using fmHyperDent.Commands;
+using fmWPFBase;
+using fmInterfaceBase.AppLogic;
+using fmWPFApp;
+using InfoBox;
+using dorvaVia.Helpers;
+using fmHyperDentWPF;
+using fmHyperDent.Presenters;
+using fmHyperDentWPF.Controls;
+using dorvaVia.Companion;
+
+namespace dorvaVia.Commands
+{
+    public class SetPrepareMode_OccDir : SetPrepareMode
+    {
+        // constructor
+        public SetPrepareMode_OccDir() : base("occDir")
+        {
+        }
+    }
+}

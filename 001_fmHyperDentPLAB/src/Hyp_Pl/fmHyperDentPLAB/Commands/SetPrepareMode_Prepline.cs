@@ -1,0 +1,22 @@
+using dorvaVia.Commands;
+using fmInterfaceBase.Commands;
+using Sylenix.Dental;
+using fmHyperDent.Commands;
+using fmWPFBase;
+using fmWPFApp;
+using InfoBox;
+using dorvaVia.Helpers;
+using fmHyperDentWPF;
+using fmHyperDent.Presenters;
+using fmHyperDentWPF.Controls;
+using dorvaVia.Companion;
+
+namespace dorvaVia.Commands
+{
+    public class SetPrepareMode_Prepline : SetPrepareMode
+    {
+        public SetPrepareMode_Prepline() : base("prepLine")
+        {
+        }
+    }
+}
