@@ -143,6 +143,8 @@ namespace ThreeSConnect.Controls
               mSingleCheckExamineActive = false;
             }
           }
+          else
+            this.OnChecksChanged();
         }
       }
     }

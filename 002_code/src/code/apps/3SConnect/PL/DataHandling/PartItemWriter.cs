@@ -11,8 +11,6 @@ using Sylenix.AppBase;
 using Sylenix.Utils;
 using Sylenix.Dental;
 
-using fmWPFBase.DataBinding;
-
 using InfoBox;
 
 namespace ThreeSConnect.DataHandling
@@ -438,7 +436,7 @@ namespace ThreeSConnect.DataHandling
             }
           }
 
-          return new TimeSpan(0, 0, hours, mins);
+          return new TimeSpan(0, hours, mins, 0);
         }
       }
 
@@ -544,7 +542,7 @@ namespace ThreeSConnect.DataHandling
       {
         string retValue = parentNode.InnerText;
 
-        if (retValue != null && !retValue.Equals(string.Empty))
+        if (retValue != null && !retValue.Equals(string.Empty) && IsValueNode(parentNode) && Path.GetExtension(retValue).Equals(extension))
           return retValue;
 
         if (parentNode.Attributes != null && parentNode.Attributes.Count > 0)

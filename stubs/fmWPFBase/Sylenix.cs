@@ -1,0 +1,159 @@
+// Stand-in for the hyperDENT host framework (Sylenix libraries), not this project's code.
+using System.Collections.Generic;
+
+namespace Sylenix.Utils
+{
+    public class LocString
+    {
+        private readonly string mStringId;
+        private readonly string mText;
+        private readonly Dictionary<string, string> mParameters = new Dictionary<string, string>();
+
+        public LocString(string stringId, string text)
+        {
+            mStringId = stringId;
+            mText = text;
+        }
+
+        public void InsertParameter(string name, string value)
+        {
+            mParameters[name] = value;
+        }
+
+        public string GetStringId()
+        {
+            return mStringId;
+        }
+
+        public string GetString()
+        {
+            string text = fmWPFBase.Utilities.MultiLanguageUtil.TranslateStringID(mStringId, mText) ?? string.Empty;
+            foreach (KeyValuePair<string, string> parameter in mParameters)
+                text = text.Replace("[" + parameter.Key + "]", parameter.Value);
+            return text;
+        }
+
+        public override string ToString()
+        {
+            return GetString();
+        }
+    }
+
+    public static class ExitCode
+    {
+        public static int LastErrorCode { get; set; }
+
+        public static int EXC_OK() { return 0; }
+        public static int EXC_SOFTWARE() { return 1; }
+        public static int EXC_LICENSE() { return 2; }
+        public static int EXC_PCONTEXT() { return 3; }
+        public static int EXC_VERSION() { return 4; }
+        public static int EXC_GSETTINGS() { return 5; }
+        public static int EXC_CONFIGDIR() { return 6; }
+    }
+}
+
+namespace Sylenix.AppBase
+{
+    public enum MissingDirectoryBehavior { NONE, SET_DEFAULTPATH, SET_OWNPATH, CREATE_NEW }
+
+    public class MissingDirectoryData
+    {
+        public string PropName { get; set; } = string.Empty;
+        public string CurrentPath { get; set; }
+        public string DefaultPath { get; set; }
+        public string SelectedPath { get; set; }
+        public MissingDirectoryBehavior Behavior { get; set; }
+    }
+
+    public class PropertyInfo
+    {
+        public PropertyInfo(string name)
+        {
+            Label = new Sylenix.Utils.LocString(name, name);
+        }
+
+        public Sylenix.Utils.LocString Label { get; }
+    }
+
+    /// <summary>The host application: it owns the settings (kept in memory here).</summary>
+    public class Application
+    {
+        private readonly string mAppName;
+
+        public Application(string appName)
+        {
+            mAppName = appName;
+            Instance = this;
+        }
+
+        public static Application Instance { get; private set; }
+
+        public Sylenix.Dental.AppGlobals AppSettings { get; private set; }
+
+        public MissingDirectoryData LastMissDirectory { get; set; }
+
+        public void LoadAppSettings()
+        {
+            AppSettings = new Sylenix.Dental.AppGlobals(mAppName);
+        }
+
+        /// <summary>The stand-in registers no configuration directories, so none is missing.</summary>
+        public void CheckConfigDirectories()
+        {
+        }
+    }
+}
+
+namespace Sylenix.Dental
+{
+    public delegate void FieldChangedHandler(object sender, string propname);
+
+    /// <summary>The host's settings: values by name, kept in memory.</summary>
+    public class AppGlobals
+    {
+        private readonly string mAppName;
+        private readonly Dictionary<string, object> mValues = new Dictionary<string, object>();
+
+        public AppGlobals(string appName)
+        {
+            mAppName = appName;
+        }
+
+        public static AppGlobals Instance()
+        {
+            return Sylenix.AppBase.Application.Instance?.AppSettings;
+        }
+
+        public event FieldChangedHandler FieldChanged;
+
+        public string AppName()
+        {
+            return mAppName;
+        }
+
+        public object GetValue(string name)
+        {
+            object value;
+            return mValues.TryGetValue(name, out value) ? value : null;
+        }
+
+        public void SetValue(string name, object value)
+        {
+            mValues[name] = value;
+            FieldChanged?.Invoke(this, name);
+        }
+
+        public Sylenix.AppBase.PropertyInfo GetInfo(string name)
+        {
+            return new Sylenix.AppBase.PropertyInfo(name);
+        }
+    }
+
+    public class hyperDENTApp : Sylenix.AppBase.Application
+    {
+        public hyperDENTApp(string appName) : base(appName)
+        {
+        }
+    }
+}
