@@ -41,6 +41,12 @@ namespace InfoBox
             return InformationBoxResult.OK;
         }
 
+        public static InformationBoxResult ShowMessageBox(out System.Windows.Forms.CheckState checkBoxState, string text, params object[] parameters)
+        {
+            checkBoxState = System.Windows.Forms.CheckState.Unchecked;
+            return ShowMessageBox(text, parameters);
+        }
+
         public static InformationBoxResult ShowMessageBox(string text, string caption, InformationBoxButtons buttons, InformationBoxIcon icon)
         {
             return ShowMessageBox(text, new object[] { caption, buttons, icon });

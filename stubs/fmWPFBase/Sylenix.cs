@@ -109,28 +109,12 @@ namespace Sylenix.Dental
 {
     public delegate void FieldChangedHandler(object sender, string propname);
 
-    /// <summary>The host's settings: values by name, kept in memory.</summary>
-    public class AppGlobals
+    /// <summary>A set of values by name, kept in memory.</summary>
+    public class Properties
     {
-        private readonly string mAppName;
         private readonly Dictionary<string, object> mValues = new Dictionary<string, object>();
 
-        public AppGlobals(string appName)
-        {
-            mAppName = appName;
-        }
-
-        public static AppGlobals Instance()
-        {
-            return Sylenix.AppBase.Application.Instance?.AppSettings;
-        }
-
         public event FieldChangedHandler FieldChanged;
-
-        public string AppName()
-        {
-            return mAppName;
-        }
 
         public object GetValue(string name)
         {
@@ -142,6 +126,27 @@ namespace Sylenix.Dental
         {
             mValues[name] = value;
             FieldChanged?.Invoke(this, name);
+        }
+    }
+
+    /// <summary>The host's settings.</summary>
+    public class AppGlobals : Properties
+    {
+        private readonly string mAppName;
+
+        public AppGlobals(string appName)
+        {
+            mAppName = appName;
+        }
+
+        public static AppGlobals Instance()
+        {
+            return Sylenix.AppBase.Application.Instance?.AppSettings;
+        }
+
+        public string AppName()
+        {
+            return mAppName;
         }
 
         public Sylenix.AppBase.PropertyInfo GetInfo(string name)

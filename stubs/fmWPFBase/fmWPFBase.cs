@@ -176,6 +176,13 @@ namespace fmWPFBase.Controls.CustomControls
     }
 }
 
+namespace fmWPFBase.Controls.CustomControls
+{
+    public class CustomListView : ListView
+    {
+    }
+}
+
 namespace fmWPFBase.Settings
 {
     /// <summary>Remembers window placements and list states for the time the program runs.</summary>

@@ -1,6 +1,6 @@
 using System;
-using Followme.Dental;
-using Followme.Utils;
+using Sylenix.Dental;
+using Sylenix.Utils;
 using System.Collections.ObjectModel;
 using System.Windows;
 using System.Windows.Controls;

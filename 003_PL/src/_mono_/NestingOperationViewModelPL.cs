@@ -3,7 +3,7 @@ using System.Collections.ObjectModel;
 using System.ComponentModel;
 using System.Drawing;
 using System.Windows.Media;
-using Followme.Dental;
+using Sylenix.Dental;
 using fmHyperDent.AppLogic;
 using fmUtils;
 using fmUtilities;
@@ -25,7 +25,7 @@ using fmWPFBase.UserInterface;
 using fmHyperDentWPF.Controls;
 using System.Windows;
 using fmUtils.mldb.Event;
-using Followme.Utils;
+using Sylenix.Utils;
 using fmWPFApp.Messages;
 using fmWPFApp.LinkItem;
 

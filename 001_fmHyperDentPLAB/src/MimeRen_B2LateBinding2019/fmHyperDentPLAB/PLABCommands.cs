@@ -112,7 +112,7 @@ namespace dorvaVia.Commands
 
 		public override void PostExecute(CommandContext cc)
 		{
-			var mainAppWindow = Sylenix.WPFBase.Globals.GetInstance().GetMainAppWindow() as dorvaViaWindow;
+			var mainAppWindow = fmWPFBase.Globals.GetInstance().GetMainAppWindow() as dorvaViaWindow;
 			if (mainAppWindow != null && mProjectManagerControl != null)
 			{
 				mProjectManagerControl.OnClosing();
@@ -143,7 +143,7 @@ namespace dorvaVia.Commands
 							new object[] { Sylenix.Dental.AppGlobals.Instance().AppName(), InfoBox.InformationBoxButtons.YesNoCancel, InfoBox.InformationBoxIcon.Question });
 						if (result == InfoBox.InformationBoxResult.Yes)
 						{
-							if ((Sylenix.WPFBase.Globals.GetInstance().GetMainAppWindow() as dorvaViaWindow).DoSaveModel() == false)
+							if ((fmWPFBase.Globals.GetInstance().GetMainAppWindow() as dorvaViaWindow).DoSaveModel() == false)
 							{
 								this.FireCommandEnded();
 
@@ -228,7 +228,7 @@ namespace dorvaVia.Commands
 
 			mProjectManagerControl.CloseStepEvent += OnProjectManagerCloseStep;
 
-			var mainAppWindow = Sylenix.WPFBase.Globals.GetInstance().GetMainAppWindow() as dorvaViaWindow;
+			var mainAppWindow = fmWPFBase.Globals.GetInstance().GetMainAppWindow() as dorvaViaWindow;
 			if (mainAppWindow != null)
 			{
 				mainAppWindow.ShowDeactivationMask(false);
@@ -258,7 +258,7 @@ namespace dorvaVia.Commands
 					}
 
 
-					var mainAppWindow = Sylenix.WPFBase.Globals.GetInstance().GetMainAppWindow() as dorvaViaWindow;
+					var mainAppWindow = fmWPFBase.Globals.GetInstance().GetMainAppWindow() as dorvaViaWindow;
 					if (!string.IsNullOrEmpty(filepath) &&
 						mainAppWindow != null)
 					{
@@ -291,7 +291,7 @@ namespace dorvaVia.Commands
 				{
 					string path = openFileDialog.OpenDialog.FileName;
 
-					var mainAppWindow = Sylenix.WPFBase.Globals.GetInstance().GetMainAppWindow() as dorvaViaWindow;
+					var mainAppWindow = fmWPFBase.Globals.GetInstance().GetMainAppWindow() as dorvaViaWindow;
 					if (mainAppWindow == null ||
 						string.IsNullOrEmpty(path))
 					{
@@ -363,7 +363,7 @@ namespace dorvaVia.Commands
 			{
 				mPartLoadControl.OnClosing();
 				mPartLoadControl.OnRelease();
-				var mainAppWindow = Sylenix.WPFBase.Globals.GetInstance().GetMainAppWindow() as dorvaViaWindow;
+				var mainAppWindow = fmWPFBase.Globals.GetInstance().GetMainAppWindow() as dorvaViaWindow;
 				if (mainAppWindow != null)
 				{
 					mainAppWindow.ShowTopControl(mPartLoadControl, false);
@@ -408,7 +408,7 @@ namespace dorvaVia.Commands
 
 				mPartLoadControl = new fmHyperDentWPF.Controls.PartManagerStepControl();
 				mPartLoadControl.CloseStepEvent += OnPartLoadCloseStep;
-				var mainAppWindow = Sylenix.WPFBase.Globals.GetInstance().GetMainAppWindow() as dorvaViaWindow;
+				var mainAppWindow = fmWPFBase.Globals.GetInstance().GetMainAppWindow() as dorvaViaWindow;
 				if (mainAppWindow != null)
 				{
 					mainAppWindow.ShowDeactivationMask(false);
@@ -444,7 +444,7 @@ namespace dorvaVia.Commands
 
 				fmHyperDentWPF.AppLogic.TraySceneView traySceneView = (fmHyperDentWPF.AppLogic.ModelViewHandler.Instance.TraySceneView != null) ? fmHyperDentWPF.AppLogic.ModelViewHandler.Instance.TraySceneView : null;
 				bool mbTraySceneViewValid = traySceneView != null;
-				fmInterfaceBase.Interaction.Graphics.IModelView modelView = (traySceneView != null && traySceneView.ModelView != null) ? traySceneView.ModelView : Sylenix.WPFApp.Globals.GetInstance().GetCommandContext().ModelView;
+				fmInterfaceBase.Interaction.Graphics.IModelView modelView = (traySceneView != null && traySceneView.ModelView != null) ? traySceneView.ModelView : fmWPFApp.Globals.GetInstance().GetCommandContext().ModelView;
 
 				if (!string.IsNullOrEmpty(filepath) &&
 					modelView != null)
@@ -464,7 +464,7 @@ namespace dorvaVia.Commands
 
 							if (!mbTraySceneViewValid)
 							{
-								var mainAppWindow = Sylenix.WPFBase.Globals.GetInstance().GetMainAppWindow() as dorvaViaWindow;
+								var mainAppWindow = fmWPFBase.Globals.GetInstance().GetMainAppWindow() as dorvaViaWindow;
 								mainAppWindow?.ObjectDropped(newNestedPart, false);
 							}
 							mPartLoadStep = PartLoadStep.PartLoadComplete;

@@ -1,8 +1,8 @@
 using System.ComponentModel;
 using System.Windows;
-using Followme.AppBase;
-using Followme.Dental;
-using Followme.Graphics;
+using Sylenix.AppBase;
+using Sylenix.Dental;
+using Sylenix.Graphics;
 using fmHyperDentWPF.AppLogic;
 using fmHyperDentWPF.Controls;
 using fmInterfaceBase.Convert;
@@ -11,7 +11,7 @@ using fmInterfaceBase.Interaction.Graphics;
 using fmInterfaceBase.Windows.Dialogs;
 using fmWPFApp;
 using InfoBox;
-using Followme.Utils;
+using Sylenix.Utils;
 
 namespace dorvaVia
 {

@@ -1,4 +1,4 @@
-using Followme.Dental;
+using Sylenix.Dental;
 using fmInterfaceBase.AppLogic;
 using InfoBox;
 using fmWPFApp;

@@ -1,4 +1,4 @@
-using Followme.Dental;
+using Sylenix.Dental;
 using fmHyperDentWPF.AppLogic;
 using System;
 using System.ComponentModel;
@@ -106,11 +106,11 @@ namespace dorvaVia.Controls
 
 		/// <summary> the current model...
 		/// </summary>
-		public Followme.Dental.DomainModel Model { get; private set; }
+		public Sylenix.Dental.DomainModel Model { get; private set; }
 
 		/// <summary> the current selection...
 		/// </summary>
-		public Followme.Dental.ObjectSelection Selection { get; private set; } = null;
+		public Sylenix.Dental.ObjectSelection Selection { get; private set; } = null;
 
 		#endregion public - API
 
@@ -134,7 +134,7 @@ namespace dorvaVia.Controls
 			}
 
 			// refresh bindings
-			if (obj is Followme.Dental.Blank)
+			if (obj is Sylenix.Dental.Blank)
 			{
 				NotifyPropertyChanged(nameof(MachineToolName));
 				NotifyPropertyChanged(nameof(FixtureName));
@@ -149,7 +149,7 @@ namespace dorvaVia.Controls
 			}
 
 			// refresh bindings
-			if (obj is Followme.Dental.Fixture)
+			if (obj is Sylenix.Dental.Fixture)
 			{
 				NotifyPropertyChanged(nameof(MachineToolName));
 				NotifyPropertyChanged(nameof(FixtureName));
@@ -186,7 +186,7 @@ namespace dorvaVia.Controls
 			}
 
 			// refresh bindings
-			if (obj is Followme.Dental.Blank)
+			if (obj is Sylenix.Dental.Blank)
 			{
 				NotifyPropertyChanged(nameof(MachineToolName));
 				NotifyPropertyChanged(nameof(FixtureName));
@@ -201,7 +201,7 @@ namespace dorvaVia.Controls
 			}
 
 			// refresh bindings
-			if (obj is Followme.Dental.Fixture)
+			if (obj is Sylenix.Dental.Fixture)
 			{
 				NotifyPropertyChanged(nameof(MachineToolName));
 				NotifyPropertyChanged(nameof(FixtureName));
@@ -443,13 +443,13 @@ namespace dorvaVia.Controls
 						sb.Append(" (");
 
 						// scaling factors -> scale code...
-						var scaleCodeX = Followme.Dental.ScaleCodeManager.ScaleFactorToScaleCode(blank.ScalingX);
-						var scaleCodeY = Followme.Dental.ScaleCodeManager.ScaleFactorToScaleCode(blank.ScalingY);
-						var scaleCodeZ = Followme.Dental.ScaleCodeManager.ScaleFactorToScaleCode(blank.ScalingZ);
+						var scaleCodeX = Sylenix.Dental.ScaleCodeManager.ScaleFactorToScaleCode(blank.ScalingX);
+						var scaleCodeY = Sylenix.Dental.ScaleCodeManager.ScaleFactorToScaleCode(blank.ScalingY);
+						var scaleCodeZ = Sylenix.Dental.ScaleCodeManager.ScaleFactorToScaleCode(blank.ScalingZ);
 						
-						var x = fmInterfaceBase.AppLogic.MultiLanguageUtil.FormatDecimalNumber(scaleCodeX, Followme.Dental.ScaleCodeManager.ScaleCodeDecimalPlaces());
-						var y = fmInterfaceBase.AppLogic.MultiLanguageUtil.FormatDecimalNumber(scaleCodeY, Followme.Dental.ScaleCodeManager.ScaleCodeDecimalPlaces());
-						var z = fmInterfaceBase.AppLogic.MultiLanguageUtil.FormatDecimalNumber(scaleCodeZ, Followme.Dental.ScaleCodeManager.ScaleCodeDecimalPlaces());
+						var x = fmInterfaceBase.AppLogic.MultiLanguageUtil.FormatDecimalNumber(scaleCodeX, Sylenix.Dental.ScaleCodeManager.ScaleCodeDecimalPlaces());
+						var y = fmInterfaceBase.AppLogic.MultiLanguageUtil.FormatDecimalNumber(scaleCodeY, Sylenix.Dental.ScaleCodeManager.ScaleCodeDecimalPlaces());
+						var z = fmInterfaceBase.AppLogic.MultiLanguageUtil.FormatDecimalNumber(scaleCodeZ, Sylenix.Dental.ScaleCodeManager.ScaleCodeDecimalPlaces());
 
 						if (blank.ScalingX != blank.ScalingZ)
 						{
@@ -583,7 +583,7 @@ namespace dorvaVia.Controls
 				// cached
 				if (null == this.mUseSelectMachining)
 				{
-					var appGlobals = Followme.AppBase.Application.Instance?.AppSettings;
+					var appGlobals = Sylenix.AppBase.Application.Instance?.AppSettings;
 					var setting = appGlobals?.GetValue("environmentMachiningInfoMode");
 
 					int val = (null != setting) ? (int)setting : 0;
@@ -654,7 +654,7 @@ namespace dorvaVia.Controls
 				// refresh public...
 				if (null == this.mShowExternalIDInput)
 				{
-					var appGlobals = Followme.AppBase.Application.Instance?.AppSettings ;
+					var appGlobals = Sylenix.AppBase.Application.Instance?.AppSettings ;
 					var showID = appGlobals?.GetValue("savedBlanks_BlankIDParams_ExtID");
 					mShowExternalIDInput = (null != showID) ? (bool)showID : true;
 				}
@@ -722,7 +722,7 @@ namespace dorvaVia.Controls
 				// refresh public...
 				if (null == this.mShowChargeInput)
 				{
-					var appGlobals = Followme.AppBase.Application.Instance?.AppSettings;
+					var appGlobals = Sylenix.AppBase.Application.Instance?.AppSettings;
 					var showID = appGlobals?.GetValue("savedBlanks_BlankIDParams_Charge");
 					mShowChargeInput = (null != showID) ? (bool)showID : true;
 				}
@@ -741,7 +741,7 @@ namespace dorvaVia.Controls
 		/// </summary>
 		public void ListenToAppGlobals()
 		{
-			var appSettings = Followme.AppBase.Application.Instance?.AppSettings;
+			var appSettings = Sylenix.AppBase.Application.Instance?.AppSettings;
 			if (null == appSettings)
 				return;
 
@@ -755,7 +755,7 @@ namespace dorvaVia.Controls
 		public void DetachFromAppGlobals()
 		{
 			// app setting listener...
-			var appSettings = Followme.AppBase.Application.Instance?.AppSettings;
+			var appSettings = Sylenix.AppBase.Application.Instance?.AppSettings;
 			if (null == appSettings)
 				return;
 
@@ -770,7 +770,7 @@ namespace dorvaVia.Controls
 			// do it in a try block... don't know what happens in red...
 			try
 			{
-				if (!(sender is Followme.Dental.AppGlobals))
+				if (!(sender is Sylenix.Dental.AppGlobals))
 					return;
 
 				// get lowercase fieldname
@@ -804,7 +804,7 @@ namespace dorvaVia.Controls
 			catch (Exception ex)
 			{
 				// error caching..
-				Followme.Utils.LocString locString = new Followme.Utils.LocString("Msg_Title_Error", "Error");
+				Sylenix.Utils.LocString locString = new Sylenix.Utils.LocString("Msg_Title_Error", "Error");
 				InfoBox.CustomMessageBox.ShowMessageBox(ex.Message, locString.GetString(), InfoBox.InformationBoxButtons.Ok, InfoBox.InformationBoxIcon.Error);
 			}
 		}

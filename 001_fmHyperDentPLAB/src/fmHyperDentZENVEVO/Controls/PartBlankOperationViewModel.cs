@@ -2,7 +2,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Windows;
 using System.Windows.Data;
-using Followme.Dental;
+using Sylenix.Dental;
 using fmHyperDentWPF.AppLogic;
 using System.ComponentModel;
 using System.Collections.ObjectModel;
@@ -38,9 +38,9 @@ namespace dorvaVia.Controls
             DomainModel lInitialModel = Model;
             if (lInitialModel != null)
             {
-                lInitialModel.ObjectAdded += new Followme.Dental.ObjectAddedHandler(this.DomainModel_OnObjectAdded);
-                lInitialModel.ObjectRemoved += new Followme.Dental.ObjectRemovedHandler(this.DomainModel_OnObjectRemoved);
-                lInitialModel.FieldChanged += new Followme.Dental.FieldChangedHandler(this.DomainModel_FieldChanged);
+                lInitialModel.ObjectAdded += new Sylenix.Dental.ObjectAddedHandler(this.DomainModel_OnObjectAdded);
+                lInitialModel.ObjectRemoved += new Sylenix.Dental.ObjectRemovedHandler(this.DomainModel_OnObjectRemoved);
+                lInitialModel.FieldChanged += new Sylenix.Dental.FieldChangedHandler(this.DomainModel_FieldChanged);
                 mInitialModel = lInitialModel;
             }
 
@@ -53,9 +53,9 @@ namespace dorvaVia.Controls
             BlankModel lInitialTrayModel = ModelTray;
             if (lInitialTrayModel != null)
             {
-                lInitialTrayModel.ObjectAdded += new Followme.Dental.ObjectAddedHandler(this.BlankModel_OnObjectAdded);
-                lInitialTrayModel.ObjectRemoved += new Followme.Dental.ObjectRemovedHandler(this.BlankModel_OnObjectRemoved);
-                lInitialTrayModel.FieldChanged += new Followme.Dental.FieldChangedHandler(this.BlankModel_FieldChanged);
+                lInitialTrayModel.ObjectAdded += new Sylenix.Dental.ObjectAddedHandler(this.BlankModel_OnObjectAdded);
+                lInitialTrayModel.ObjectRemoved += new Sylenix.Dental.ObjectRemovedHandler(this.BlankModel_OnObjectRemoved);
+                lInitialTrayModel.FieldChanged += new Sylenix.Dental.FieldChangedHandler(this.BlankModel_FieldChanged);
                 mInitialTrayModel = lInitialTrayModel;
             }
         }
@@ -78,15 +78,15 @@ namespace dorvaVia.Controls
             }
             if (mInitialModel != null)
             {
-                mInitialModel.ObjectAdded -= new Followme.Dental.ObjectAddedHandler(this.DomainModel_OnObjectAdded);
-                mInitialModel.ObjectRemoved -= new Followme.Dental.ObjectRemovedHandler(this.DomainModel_OnObjectRemoved);
-                mInitialModel.FieldChanged -= new Followme.Dental.FieldChangedHandler(this.DomainModel_FieldChanged);
+                mInitialModel.ObjectAdded -= new Sylenix.Dental.ObjectAddedHandler(this.DomainModel_OnObjectAdded);
+                mInitialModel.ObjectRemoved -= new Sylenix.Dental.ObjectRemovedHandler(this.DomainModel_OnObjectRemoved);
+                mInitialModel.FieldChanged -= new Sylenix.Dental.FieldChangedHandler(this.DomainModel_FieldChanged);
             }
             if (mInitialTrayModel != null)
             {
-                mInitialTrayModel.ObjectAdded -= new Followme.Dental.ObjectAddedHandler(this.BlankModel_OnObjectAdded);
-                mInitialTrayModel.ObjectRemoved -= new Followme.Dental.ObjectRemovedHandler(this.BlankModel_OnObjectRemoved);
-                mInitialTrayModel.FieldChanged -= new Followme.Dental.FieldChangedHandler(this.BlankModel_FieldChanged);
+                mInitialTrayModel.ObjectAdded -= new Sylenix.Dental.ObjectAddedHandler(this.BlankModel_OnObjectAdded);
+                mInitialTrayModel.ObjectRemoved -= new Sylenix.Dental.ObjectRemovedHandler(this.BlankModel_OnObjectRemoved);
+                mInitialTrayModel.FieldChanged -= new Sylenix.Dental.FieldChangedHandler(this.BlankModel_FieldChanged);
             }
         }
 

@@ -70,7 +70,7 @@ namespace dorvaVia.Controls
             }
         }
 
-        private void OnCalculationStatusChanged(Followme.Dental.CalculationStatus calcStatus)
+        private void OnCalculationStatusChanged(Sylenix.Dental.CalculationStatus calcStatus)
         {
             CheckActivation();
         }
@@ -85,7 +85,7 @@ namespace dorvaVia.Controls
         {
             // check for activation/deactivation
             bool aProcessActive     = false;
-            Followme.Dental.CalculationSuccess aCalcSuccess = Followme.Dental.CalculationSuccess.UNKNOWN;
+            Sylenix.Dental.CalculationSuccess aCalcSuccess = Sylenix.Dental.CalculationSuccess.UNKNOWN;
             fmHyperDentWPF.AppLogic.CalculationHandler aCalcHandler = fmHyperDentWPF.AppLogic.CalculationHandler.Instance;
 
             if (aCalcHandler != null)
@@ -112,7 +112,7 @@ namespace dorvaVia.Controls
             SetActivation(aProcessActive, aCalcSuccess);
         }
 
-        private void SetActivation(bool isProcessActive, Followme.Dental.CalculationSuccess calcSuccess)
+        private void SetActivation(bool isProcessActive, Sylenix.Dental.CalculationSuccess calcSuccess)
         {
             if (ViewModel != null)
                 ViewModel.SetActivation(isProcessActive, calcSuccess);
@@ -171,10 +171,10 @@ namespace dorvaVia.Controls
         {
         }
 
-        public void SetActivation(bool isProcessActive, Followme.Dental.CalculationSuccess calcSuccess)
+        public void SetActivation(bool isProcessActive, Sylenix.Dental.CalculationSuccess calcSuccess)
         {
             IsCalculationEnded = !isProcessActive;
-            IsCalculationEndedWithoutError = (false == isProcessActive && calcSuccess == Followme.Dental.CalculationSuccess.OK);
+            IsCalculationEndedWithoutError = (false == isProcessActive && calcSuccess == Sylenix.Dental.CalculationSuccess.OK);
         }
 
         public void SetCalculationStarted()

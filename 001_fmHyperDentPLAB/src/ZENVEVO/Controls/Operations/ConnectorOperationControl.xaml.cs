@@ -12,7 +12,7 @@ using fmHyperDentWPF.Utilities;
 using fmHyperDentWPF.Convert;
 using fmHyperDentWPF.DataBinding;
 using fmInterfaceBase.Commands;
-using Followme.Dental;
+using Sylenix.Dental;
 using fmWPFApp;
 using fmWPFApp.LinkItem;
 using fmWPFApp.Controls;
@@ -133,7 +133,7 @@ namespace dorvaVia.Controls
         // part properties to ignore
         static readonly System.Collections.Generic.List<string> PartHiddenProps =
             new System.Collections.Generic.List<string>(new string[] { "partheight" });
-        Followme.Dental.ObjectSelection mInitialSelection = null;
+        Sylenix.Dental.ObjectSelection mInitialSelection = null;
         private List<NestedPart> mSelectedParts = null;
 
         public ConnectorOperationViewModel()
@@ -174,7 +174,7 @@ namespace dorvaVia.Controls
             if (pSender == null)
                 return;
 
-            if (pSender is Followme.Dental.ObjectSelection)
+            if (pSender is Sylenix.Dental.ObjectSelection)
             {
                 NotifyPropertyChanged("PartIcon");
                 NotifyPropertyChanged("PartName");

@@ -25,7 +25,7 @@ namespace dorvaVia.Controls
 
 		/// <summary> last calculated angle vector (as cache)
 		/// </summary>
-		private Followme.Geo.Vector3d mAngleVec = null;
+		private Sylenix.Geo.Vector3d mAngleVec = null;
 		
 		/// <summary> ctor.. necessary for xaml!
 		/// </summary>
@@ -147,9 +147,9 @@ namespace dorvaVia.Controls
 			if (smoothViewActive)
 				return;
 
-			var scene = (Followme.Graphics.Scene)sender.Scene;
-			Followme.Geo.Point3d viewPoint;
-			Followme.Geo.Vector3d viewVec;
+			var scene = (Sylenix.Graphics.Scene)sender.Scene;
+			Sylenix.Geo.Point3d viewPoint;
+			Sylenix.Geo.Vector3d viewVec;
 			scene.GetViewRayAt(0, 0, out viewPoint, out viewVec);
 
 			var angleVec = GeometricUtilities.CalculateInsertDirAnglesAroundAxis(viewVec);

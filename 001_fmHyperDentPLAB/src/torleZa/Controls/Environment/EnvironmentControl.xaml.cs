@@ -3,7 +3,7 @@ using System.Windows;
 using System.Windows.Controls;
 using fmWPFApp.Windows.Controls;
 using fmGraphics;
-using Sylenix.Appbase;
+using Sylenix.AppBase;
 using Sylenix.Dental;
 using fmWPFBase.Interfaces;
 using fmInterfaceBase.Messaging;

@@ -1,6 +1,6 @@
 using System.Collections.Generic;
 
-using Followme.Dental;
+using Sylenix.Dental;
 using fmHyperDentWPF.AppLogic;
 
 namespace dorvaVia.Companion
@@ -77,7 +77,7 @@ namespace dorvaVia.Companion
                         if (part != null && 
                             !part.GetToolPathsExist() && 
                             !part.GetSystemLocked() && 
-                            part.ProcessStatus != Followme.Dental.ProcessStatus.Completed)
+                            part.ProcessStatus != Sylenix.Dental.ProcessStatus.Completed)
                         {
                             selection.Add(part);
                             countSelected++;

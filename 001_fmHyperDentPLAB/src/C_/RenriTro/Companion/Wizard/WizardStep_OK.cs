@@ -1,4 +1,4 @@
-using Followme.Dental;
+using Sylenix.Dental;
 using fmHyperDentWPF.AppLogic;
 using fmInterfaceBase.Commands;
 
@@ -51,7 +51,7 @@ namespace dorvaVia.Companion
                 // in inqueue: don't allow OK editing if part has errors
                 if (wizardStepCurrent != null && wizardStepCurrent is WizardStep_PrepareInqueue)
                 {
-                    Followme.Dental.NestedPart part = PrepareObjectGlobals.Instance.PartToPrepare;
+                    Sylenix.Dental.NestedPart part = PrepareObjectGlobals.Instance.PartToPrepare;
                     if (part == null)
                     {
                         // after CANCEL

@@ -50,13 +50,13 @@ namespace dorvaVia {
             AppDomain.CurrentDomain.UnhandledException += CurrentDomain_UnhandledException;
 
             // Initialize Logger
-            Followme.Utils.Logger logger = new Followme.Utils.Logger($"{nameof(dorvaVia)}.{nameof(App)}");
+            Sylenix.Utils.Logger logger = new Sylenix.Utils.Logger($"{nameof(dorvaVia)}.{nameof(App)}");
 
             // Register CreateGlobalsInstance() event handler
             fmWPFBase.Globals.CreateGlobalsInstance += Globals_CreateGlobalsInstance;
 
             // Create app
-            Followme.Dental.hyperDENTApp app = new Followme.Dental.hyperDENTApp("hyperDENTPL");
+            Sylenix.Dental.hyperDENTApp app = new Sylenix.Dental.hyperDENTApp("hyperDENTPL");
 
             // add command line arguments
             if (fmHyperDentWPF.AppLogic.CommandLineHandler.CommandLineArgs != null)
@@ -96,8 +96,8 @@ namespace dorvaVia {
             {
                 logger.Log_Debug($"App(...) - GetLicenseOptions(...) ended with error {ex.Message}", absFileName: "App.xaml.cs");
 
-                fmInterfaceBase.AppLogic.InitMessage initMessageLicenseError = new fmInterfaceBase.AppLogic.InitMessage(new Followme.Utils.LocString("Msg_Title_Error", "Error"),
-                    new Followme.Utils.LocString("...", ex.Message), string.Empty,
+                fmInterfaceBase.AppLogic.InitMessage initMessageLicenseError = new fmInterfaceBase.AppLogic.InitMessage(new Sylenix.Utils.LocString("Msg_Title_Error", "Error"),
+                    new Sylenix.Utils.LocString("...", ex.Message), string.Empty,
                     System.Windows.Forms.MessageBoxButtons.OK, System.Windows.Forms.MessageBoxIcon.Hand);
 
                 // add init message for display in the code below
@@ -109,8 +109,8 @@ namespace dorvaVia {
                 // license check does not exit the application in that case, so we must! And not check for that in the code below!!!
                 logger.Log_Debug($"App(...) - GetLicenseOptions(...) ended with error: No license found", absFileName: "App.xaml.cs");
 
-                fmInterfaceBase.AppLogic.InitMessage initMessageNoLicenceError = new fmInterfaceBase.AppLogic.InitMessage(new Followme.Utils.LocString("Msg_Title_Error", "Error"),
-                    new Followme.Utils.LocString("Msg_NoLicE", "No license found"), string.Empty,
+                fmInterfaceBase.AppLogic.InitMessage initMessageNoLicenceError = new fmInterfaceBase.AppLogic.InitMessage(new Sylenix.Utils.LocString("Msg_Title_Error", "Error"),
+                    new Sylenix.Utils.LocString("Msg_NoLicE", "No license found"), string.Empty,
                     System.Windows.Forms.MessageBoxButtons.OK, System.Windows.Forms.MessageBoxIcon.Hand);
                
                 initMessages.Add(initMessageNoLicenceError);
@@ -120,8 +120,8 @@ namespace dorvaVia {
                 // license check does not exit the application in that case, so we must! And not check for that in the code below!!!
                 logger.Log_Debug($"App(...) - GetLicenseOptions(...) ended with error: Please select a product to launch in FM License Center.", absFileName: "Program.cs");
 
-                fmInterfaceBase.AppLogic.InitMessage initMessageProductSelectError = new fmInterfaceBase.AppLogic.InitMessage(new Followme.Utils.LocString("Msg_Title_Error", "Error"),
-                    new Followme.Utils.LocString("Msg_LicProdE", "Please select a product to launch in FM License Center."), string.Empty,
+                fmInterfaceBase.AppLogic.InitMessage initMessageProductSelectError = new fmInterfaceBase.AppLogic.InitMessage(new Sylenix.Utils.LocString("Msg_Title_Error", "Error"),
+                    new Sylenix.Utils.LocString("Msg_LicProdE", "Please select a product to launch in FM License Center."), string.Empty,
                     System.Windows.Forms.MessageBoxButtons.OK, System.Windows.Forms.MessageBoxIcon.Hand);
              
                 initMessages.Add(initMessageProductSelectError);
@@ -158,18 +158,18 @@ namespace dorvaVia {
             {
                 logger.Log_Debug($"App(...) - checking overlay(...) ended with error {ex.Message}", absFileName: "App.xaml.cs");
 
-                if (Followme.Utils.ExitCode.LastErrorCode == Followme.Utils.ExitCode.EXC_GSETTINGS())
+                if (Sylenix.Utils.ExitCode.LastErrorCode == Sylenix.Utils.ExitCode.EXC_GSETTINGS())
                 {
                     InfoBox.CustomMessageBox.ShowMessageBox("Global settings are corrupt, missing or inaccessible. hyperDENT will close.",
                         new object[] { "hyperDENT", System.Windows.Forms.MessageBoxButtons.OK, System.Windows.Forms.MessageBoxIcon.Hand });
 
-                    Shutdown(Followme.Utils.ExitCode.EXC_GSETTINGS());
+                    Shutdown(Sylenix.Utils.ExitCode.EXC_GSETTINGS());
 
                     return;
                 }
 
-                fmInterfaceBase.AppLogic.InitMessage initMessageOverlayNotFoundMessage = new fmInterfaceBase.AppLogic.InitMessage(new Followme.Utils.LocString("Msg_Title_Error", "Error"),
-                    new Followme.Utils.LocString("...", ex.Message),
+                fmInterfaceBase.AppLogic.InitMessage initMessageOverlayNotFoundMessage = new fmInterfaceBase.AppLogic.InitMessage(new Sylenix.Utils.LocString("Msg_Title_Error", "Error"),
+                    new Sylenix.Utils.LocString("...", ex.Message),
                     System.Windows.Forms.MessageBoxButtons.OK, System.Windows.Forms.MessageBoxIcon.Hand);
 
                 // add init message for display in the code below
@@ -194,7 +194,7 @@ namespace dorvaVia {
 
                 try
                 {
-                    nWarningPeriodInDays = (int)Followme.Dental.AppGlobals.Instance().GetValue("licenseExpirationWarningDays");
+                    nWarningPeriodInDays = (int)Sylenix.Dental.AppGlobals.Instance().GetValue("licenseExpirationWarningDays");
                 }
                 catch
                 {
@@ -206,7 +206,7 @@ namespace dorvaVia {
 
                 try
                 {
-                    nWarningPeriodInDays = (int)Followme.Dental.AppGlobals.Instance().GetValue("maintenanceExpirationWarningDays");
+                    nWarningPeriodInDays = (int)Sylenix.Dental.AppGlobals.Instance().GetValue("maintenanceExpirationWarningDays");
                 }
                 catch
                 {
@@ -225,7 +225,7 @@ namespace dorvaVia {
                     InfoBox.CustomMessageBox.ShowMessageBox("Global settings are corrupt, missing or inaccessible. hyperDENT will close.",
                         new object[] { "hyperDENT", System.Windows.Forms.MessageBoxButtons.OK, System.Windows.Forms.MessageBoxIcon.Hand });
 
-                    Shutdown(Followme.Utils.ExitCode.EXC_GSETTINGS());
+                    Shutdown(Sylenix.Utils.ExitCode.EXC_GSETTINGS());
 
                     return;
                 }
@@ -243,8 +243,8 @@ namespace dorvaVia {
                     if (showWarning)
                     {
                         initMessages.Add(new fmInterfaceBase.AppLogic.InitMessage(
-                            new Followme.Utils.LocString("Msg_Title_Warning", "Warning"),
-                            new Followme.Utils.LocString("Msg_BackupSettingsUsed", "Backup settings file is used. Be aware, that these settings may be outdated."),
+                            new Sylenix.Utils.LocString("Msg_Title_Warning", "Warning"),
+                            new Sylenix.Utils.LocString("Msg_BackupSettingsUsed", "Backup settings file is used. Be aware, that these settings may be outdated."),
                             System.Windows.Forms.MessageBoxButtons.OK, System.Windows.Forms.MessageBoxIcon.Warning));
                     }
                 }
@@ -282,7 +282,7 @@ namespace dorvaVia {
 
                 if ((app.AppSettings != null) && (app.AppSettings.OverlayId() != null))
                 {
-                    Followme.Utils.LocString.SetOverlayId(app.AppSettings.OverlayId());
+                    Sylenix.Utils.LocString.SetOverlayId(app.AppSettings.OverlayId());
                 }
 
                 // use the english string if this is missing in the OverlayDefault file!!!
@@ -312,10 +312,10 @@ namespace dorvaVia {
                     {
                         if (initMessage != null)
                         {
-                            Followme.Utils.LocString messageCaption = new Followme.Utils.LocString(initMessage.Caption.GetStringId(), initMessage.Caption.GetString());
+                            Sylenix.Utils.LocString messageCaption = new Sylenix.Utils.LocString(initMessage.Caption.GetStringId(), initMessage.Caption.GetString());
 
                             // first handle the message parameters...
-                            Followme.Utils.LocString messageString = new Followme.Utils.LocString(initMessage.Message.GetStringId(), initMessage.Message.GetString());
+                            Sylenix.Utils.LocString messageString = new Sylenix.Utils.LocString(initMessage.Message.GetStringId(), initMessage.Message.GetString());
 
                             if ((initMessage.MessageParameters != null) && (initMessage.MessageParameters.Count > 0))
                             {
@@ -336,7 +336,7 @@ namespace dorvaVia {
                             // except OK button everything else is to interpret as close...
                             if ((initMessage.Icon == System.Windows.Forms.MessageBoxIcon.Hand) || (initMessage.Icon == System.Windows.Forms.MessageBoxIcon.Hand))
                             {
-                                Shutdown(Followme.Utils.ExitCode.EXC_SOFTWARE());
+                                Shutdown(Sylenix.Utils.ExitCode.EXC_SOFTWARE());
 
                                 return;
                             }
@@ -350,25 +350,25 @@ namespace dorvaVia {
             {
                 logger.Log_Debug($"Main(...) - displaying any kind of messages(...) ended with error {ex.Message}", absFileName: "App.xaml.cs");
 
-                Followme.Utils.LocString messageCaption = new Followme.Utils.LocString("Msg_Title_Error", "Error");
+                Sylenix.Utils.LocString messageCaption = new Sylenix.Utils.LocString("Msg_Title_Error", "Error");
                 InfoBox.CustomMessageBox.ShowMessageBox(ex.Message, new object[] { messageCaption.GetString(), System.Windows.Forms.MessageBoxButtons.OK, System.Windows.Forms.MessageBoxIcon.Hand });
             }
 
             if (nSelectedProduct == 0)
             {
                 // no error is set, since we handle, that everywhere deeper, but we have to close here!!!
-                logger.Log_Debug($"App(...) - leaving hyperDENT with error {Followme.Utils.ExitCode.EXC_LICENSE()}", absFileName: "App.xaml.cs");
+                logger.Log_Debug($"App(...) - leaving hyperDENT with error {Sylenix.Utils.ExitCode.EXC_LICENSE()}", absFileName: "App.xaml.cs");
 
-                Shutdown(Followme.Utils.ExitCode.EXC_LICENSE());
+                Shutdown(Sylenix.Utils.ExitCode.EXC_LICENSE());
 
                 return;
             }
             if (nSelectedProduct > 1)
             {
                 // no error is set, since we handle, that everywhere deeper, but we have to close here!!!
-                logger.Log_Debug($"App(...) - leaving hyperDENT with error {Followme.Utils.ExitCode.EXC_PCONTEXT()}", absFileName: "App.xaml.cs");
+                logger.Log_Debug($"App(...) - leaving hyperDENT with error {Sylenix.Utils.ExitCode.EXC_PCONTEXT()}", absFileName: "App.xaml.cs");
 
-                Shutdown(Followme.Utils.ExitCode.EXC_PCONTEXT());
+                Shutdown(Sylenix.Utils.ExitCode.EXC_PCONTEXT());
 
                 return;
             }
@@ -385,9 +385,9 @@ namespace dorvaVia {
                     System.Windows.Forms.MessageBoxButtons.OK,
                     System.Windows.Forms.MessageBoxIcon.Hand });
 
-                logger.Log_Debug($"App(...) - leaving hyperDENT with error {Followme.Utils.ExitCode.EXC_VERSION()}", absFileName: "App.xaml.cs");
+                logger.Log_Debug($"App(...) - leaving hyperDENT with error {Sylenix.Utils.ExitCode.EXC_VERSION()}", absFileName: "App.xaml.cs");
 
-                Shutdown(Followme.Utils.ExitCode.EXC_VERSION());
+                Shutdown(Sylenix.Utils.ExitCode.EXC_VERSION());
 
                 return;
             }
@@ -461,12 +461,12 @@ namespace dorvaVia {
 
                 InfoBox.CustomMessageBox.ShowMessageBox(e.Message, Globals.GetInstance().TranslatedAppName, InfoBox.InformationBoxButtons.OK, InfoBox.InformationBoxIcon.Hand);
 
-                if (Followme.Utils.ExitCode.LastErrorCode != 0)
+                if (Sylenix.Utils.ExitCode.LastErrorCode != 0)
                 {
-                    logger.Log_Debug($"App(...) - leaving hyperDENT with error {Followme.Utils.ExitCode.LastErrorCode}", absFileName: "App.cs");
+                    logger.Log_Debug($"App(...) - leaving hyperDENT with error {Sylenix.Utils.ExitCode.LastErrorCode}", absFileName: "App.cs");
 
                     // specify last exit code (and do not set a new error level)...
-                    Shutdown(Followme.Utils.ExitCode.LastErrorCode);
+                    Shutdown(Sylenix.Utils.ExitCode.LastErrorCode);
 
                     return;
                 }
@@ -486,7 +486,7 @@ namespace dorvaVia {
             AppDomain.CurrentDomain.UnhandledException -= CurrentDomain_UnhandledException;
 
             // everything okay, close down with special code for hyperMILL Hook!
-            Shutdown(Followme.Utils.ExitCode.EXC_OK());
+            Shutdown(Sylenix.Utils.ExitCode.EXC_OK());
         }
 
         private void CurrentDomain_UnhandledException(object sender, UnhandledExceptionEventArgs e)

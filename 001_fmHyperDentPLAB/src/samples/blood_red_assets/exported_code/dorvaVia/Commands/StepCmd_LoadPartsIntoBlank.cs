@@ -4,7 +4,7 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Threading;
 
-using Followme.Utils;
+using Sylenix.Utils;
 using InfoBox;
 using fmHyperDent;
 using fmHyperDent.AppLogic;
@@ -19,7 +19,7 @@ using fmInterfaceBase;
 using fmInterfaceBase.Commands;
 using fmInterfaceBase.Interaction;
 
-using Followme.Dental;
+using Sylenix.Dental;
 
 namespace dorvaVia.Commands
 {

@@ -1,0 +1,399 @@
+// Stand-in for the hyperDENT host framework (Sylenix.Dental data model), not this project's code.
+// Data classes: they hold no WPF types, so that the project's logic over them runs in tests.
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using Sylenix.Geo;
+
+namespace Sylenix.Dental
+{
+    public delegate void ObjectAddedHandler(object parent, object sender);
+    public delegate void ObjectRemovedHandler(object parent, object sender);
+    public delegate void ChangedHandler(object sender);
+
+    public enum ProcessStatus { none, started, finished, Completed = finished }
+    public enum CalculationStatus { NotCalculated, Calculating, Calculated }
+    public enum CalculationSuccess { UNKNOWN, OK, FAILED }
+    public enum MessageSeverity { MESSAGE_SEVERITY_SUCCESS, MESSAGE_SEVERITY_INFO, MESSAGE_SEVERITY_WARNING, MESSAGE_SEVERITY_ERROR, MessageError = MESSAGE_SEVERITY_ERROR }
+    public enum NestingLocation { LOCATION_AUTO, Center }
+    public enum BlankModelChooseMode { modeOpenClose, WithoutPartsAndHyperBondBlank }
+    public enum ScrewChannelType { FM_TiInterface, AnyHole }
+
+    /// <summary>Base of everything in the model; a field change raises FieldChanged with the field's name.</summary>
+    public class DomainObject
+    {
+        private bool mDeleted;
+
+        public event FieldChangedHandler FieldChanged;
+
+        public string ID { get; set; } = Guid.NewGuid().ToString();
+
+        public virtual bool IsFree => true;
+
+        public bool IsDeleted() { return mDeleted; }
+
+        public void SetDeleted() { mDeleted = true; }
+
+        protected void OnFieldChanged(string name)
+        {
+            FieldChanged?.Invoke(this, name);
+        }
+    }
+
+    public class ObjectMessageItem
+    {
+        public ObjectMessageItem(string id, MessageSeverity severity, Sylenix.Utils.LocString message)
+        {
+            ID = id;
+            Severity = severity;
+            Message = message;
+        }
+
+        public string ID { get; }
+        public MessageSeverity Severity { get; }
+        public Sylenix.Utils.LocString Message { get; }
+    }
+
+    public class ObjectMessages : List<ObjectMessageItem>
+    {
+        public event ChangedHandler Changed;
+
+        public void AddMessage(ObjectMessageItem item)
+        {
+            Add(item);
+            Changed?.Invoke(this);
+        }
+    }
+
+    public interface IPartType
+    {
+        string Name { get; }
+    }
+
+    public class Material
+    {
+        public string Name { get; set; }
+    }
+
+    public class ColorDefinition
+    {
+        public string Name { get; set; }
+    }
+
+    public class Part : DomainObject
+    {
+        private readonly List<PrepLine> mPrepLines = new List<PrepLine>();
+        private readonly List<ScrewChannel> mScrewChannels = new List<ScrewChannel>();
+
+        public string Name { get; set; }
+        public IPartType Type { get; set; }
+        public Material IntendedMaterial { get; set; }
+        public string IntendedColor { get; set; }
+        public ObjectMessages Messages { get; } = new ObjectMessages();
+        public Matrix3d BaseTransformation { get; set; } = new Matrix3d();
+        public Vector3d OcclusalInsertionDirection { get; set; } = new Vector3d();
+
+        public bool HasErrorMessage()
+        {
+            return Messages.Any(m => m.Severity == MessageSeverity.MESSAGE_SEVERITY_ERROR);
+        }
+
+        public void AddPrepLine(PrepLine prepLine) { mPrepLines.Add(prepLine); }
+        public void AddScrewChannel(ScrewChannel screwChannel) { mScrewChannels.Add(screwChannel); }
+        public PrepLine[] GetPrepLines() { return mPrepLines.ToArray(); }
+        public ScrewChannel[] GetAllScrewChannels() { return mScrewChannels.ToArray(); }
+        public int CountPrepLines() { return mPrepLines.Count; }
+        public int CountScrewChannels() { return mScrewChannels.Count; }
+    }
+
+    /// <summary>A part placed into a blank model.</summary>
+    public class NestedPart : DomainObject, IDisposable
+    {
+        private bool mSystemLocked;
+        private bool mUserLocked;
+        private bool mToolPathsExist;
+        private bool mPersistent;
+
+        public NestedPart(Part part)
+        {
+            Part = part;
+        }
+
+        public Part Part { get; }
+        public BlankModel Model { get; internal set; }
+        public DomainObject Sinterframe { get; set; }
+        public ProcessStatus ProcessStatus { get; set; }
+        public double RequiredHeight { get; set; }
+        public Matrix3d PartToWorldTransformation { get; set; } = new Matrix3d();
+        public ObjectMessages Messages => Part?.Messages;
+
+        public override bool IsFree => !mSystemLocked && !mUserLocked;
+
+        public bool GetToolPathsExist() { return mToolPathsExist; }
+        public void SetToolPathsExist(bool exist) { mToolPathsExist = exist; }
+        public bool GetSystemLocked() { return mSystemLocked; }
+        public void SetSystemLocked(bool locked) { mSystemLocked = locked; }
+        public bool GetUserLocked() { return mUserLocked; }
+        public void SetUserLocked(bool locked) { mUserLocked = locked; }
+        public bool IsPersistent() { return mPersistent; }
+        public void SetPersistent(bool persistent) { mPersistent = persistent; }
+
+        public void SetPositionFromModel(DomainModel model)
+        {
+        }
+
+        public void Dispose()
+        {
+            Model = null;
+        }
+    }
+
+    public class PartInfoEntity : DomainObject
+    {
+        public NestedPart NestedPart { get; set; }
+    }
+
+    public class BlankGeometry
+    {
+        public double Height { get; set; }
+        public bool IsSingleElementBlank { get; set; }
+        public bool IsPrefabAbutmentBlank { get; set; }
+    }
+
+    public class BlankType
+    {
+        public string ID { get; set; }
+        public string Name { get; set; }
+        public BlankGeometry Geom { get; set; }
+    }
+
+    public class Blank : DomainObject
+    {
+        public Blank(BlankType type)
+        {
+            Type = type;
+        }
+
+        public BlankType Type { get; }
+    }
+
+    /// <summary>One slot of the fixture: the blank in it and the parts nested into the blank.</summary>
+    public class BlankModel : DomainObject
+    {
+        private readonly List<NestedPart> mParts = new List<NestedPart>();
+        private Blank mBlank;
+
+        public event ObjectAddedHandler ObjectAdded;
+        public event ObjectRemovedHandler ObjectRemoved;
+
+        public int FixtureSlotIdx { get; set; }
+
+        public Blank GetBlank() { return mBlank; }
+
+        public void SetBlank(Blank blank)
+        {
+            mBlank = blank;
+            OnFieldChanged("blank");
+        }
+
+        public NestedPart[] GetParts() { return mParts.ToArray(); }
+
+        public NestedPart[] GetNotPersistentParts() { return mParts.Where(p => !p.IsPersistent()).ToArray(); }
+
+        public NestedPart AddPart(Part part)
+        {
+            if (part == null)
+                return null;
+            NestedPart nestedPart = new NestedPart(part) { Model = this };
+            mParts.Add(nestedPart);
+            ObjectAdded?.Invoke(this, nestedPart);
+            return nestedPart;
+        }
+
+        public void UnlinkNestedPart(NestedPart part)
+        {
+            if (mParts.Remove(part))
+            {
+                part.Model = null;
+                ObjectRemoved?.Invoke(this, part);
+            }
+        }
+
+        public void DeleteNestedPart(NestedPart part)
+        {
+            UnlinkNestedPart(part);
+            part.SetDeleted();
+        }
+    }
+
+    public class FixtureType
+    {
+        public string Name { get; set; }
+        public uint NrOfSlots { get; set; }
+        public string[] AvailableInstances { get; set; } = new string[0];
+
+        public string[] GetAvailableInstances() { return AvailableInstances; }
+    }
+
+    public class Fixture : DomainObject
+    {
+        public Fixture(FixtureType type)
+        {
+            Type = type;
+        }
+
+        public FixtureType Type { get; }
+    }
+
+    public class Machinetool
+    {
+        public string Name { get; set; }
+    }
+
+    /// <summary>The undo stack of a model.</summary>
+    public class UndoManager
+    {
+        public int TransactionCount { get; private set; }
+
+        public void ClearTransactions() { TransactionCount = 0; }
+    }
+
+    /// <summary>The project: a fixture with its blank models, on a machine.</summary>
+    public class DomainModel : DomainObject
+    {
+        private readonly List<BlankModel> mBlankModels = new List<BlankModel>();
+        private readonly UndoManager mUndoManager = new UndoManager();
+        private Machinetool mMachinetool;
+        private Fixture mFixture;
+
+        public event ObjectAddedHandler ObjectAdded;
+        public event ObjectRemovedHandler ObjectRemoved;
+
+        public bool IsModified { get; set; }
+
+        public uint CountBlankmodels() { return (uint)mBlankModels.Count; }
+
+        public BlankModel GetBlankmodelAt(uint index) { return index < mBlankModels.Count ? mBlankModels[(int)index] : null; }
+
+        public BlankModel AddBlankmodel()
+        {
+            BlankModel blankModel = new BlankModel { FixtureSlotIdx = mBlankModels.Count };
+            mBlankModels.Add(blankModel);
+            ObjectAdded?.Invoke(this, blankModel);
+            return blankModel;
+        }
+
+        public Machinetool GetMachinetool() { return mMachinetool; }
+
+        public void SetMachinetool(Machinetool machinetool)
+        {
+            mMachinetool = machinetool;
+            OnFieldChanged("machinetool");
+        }
+
+        public Fixture GetFixture() { return mFixture; }
+
+        public void SetFixture(Fixture fixture)
+        {
+            mFixture = fixture;
+            OnFieldChanged("fixture");
+        }
+
+        public UndoManager GetUndoManager() { return mUndoManager; }
+
+        public void IdleProcessing() { }
+
+        /// <summary>The nested part that is or holds the given object.</summary>
+        public NestedPart FindPartOf(DomainObject domainObject)
+        {
+            foreach (BlankModel blankModel in mBlankModels)
+            {
+                foreach (NestedPart part in blankModel.GetParts())
+                {
+                    if (part == domainObject || part.Part == domainObject || part.Sinterframe == domainObject
+                        || (part.Part != null && (part.Part.GetPrepLines().Contains(domainObject) || part.Part.GetAllScrewChannels().Contains(domainObject))))
+                        return part;
+                }
+            }
+            return (domainObject as PartInfoEntity)?.NestedPart;
+        }
+    }
+
+    /// <summary>The objects the user has selected, in the order they were added.</summary>
+    public class ObjectSelection
+    {
+        private readonly List<object> mObjects = new List<object>();
+
+        public event ChangedHandler Changed;
+
+        public bool EnableSelectionChangedEvent { get; set; } = true;
+
+        public bool DisableChanges { get; set; }
+
+        public List<object> GetObjects() { return new List<object>(mObjects); }
+
+        public void Add(object obj)
+        {
+            if (DisableChanges || obj == null || mObjects.Contains(obj))
+                return;
+            mObjects.Add(obj);
+            OnChanged();
+        }
+
+        public void Remove(object obj)
+        {
+            if (!DisableChanges && mObjects.Remove(obj))
+                OnChanged();
+        }
+
+        public void Clear()
+        {
+            if (DisableChanges || mObjects.Count == 0)
+                return;
+            mObjects.Clear();
+            OnChanged();
+        }
+
+        private void OnChanged()
+        {
+            if (EnableSelectionChangedEvent)
+                Changed?.Invoke(this);
+        }
+    }
+
+    public class PrepLine : DomainObject
+    {
+        public Vector3d InsertionDirection { get; set; } = new Vector3d();
+    }
+
+    public class PonticPos : DomainObject { }
+
+    public class FeatureCurve : DomainObject { }
+
+    public class ScrewChannel : DomainObject
+    {
+        public ScrewChannelType Type { get; set; }
+        public Vector3d MainAxis { get; set; } = new Vector3d();
+    }
+
+    /// <summary>Saves a part's changed properties with the part.</summary>
+    public class PartSaver : IDisposable
+    {
+        public PartSaver(Part part)
+        {
+            Part = part;
+        }
+
+        public PartSaver(NestedPart part) : this(part?.Part)
+        {
+        }
+
+        public Part Part { get; }
+
+        public bool Saved { get; private set; }
+
+        public void DoAutosave() { Saved = true; }
+
+        public void Dispose() { }
+    }
+}
