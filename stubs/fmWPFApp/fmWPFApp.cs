@@ -1,10 +1,114 @@
 // Stand-in for the hyperDENT host framework (fmWPFApp), not this project's code.
+using System;
+using System.Collections.Generic;
 using System.Windows.Controls;
 
 namespace fmWPFApp
 {
+    /// <summary>The main window: the program's window names its containers; loading and closing call its hooks.</summary>
     public class fmAppWindow : fmWPFBase.Window.ExtendedWindow
     {
+        public fmAppWindow()
+        {
+            Loaded += (sender, e) => OnLoad();
+            Closing += (sender, e) => CloseAllContents();
+            Closed += (sender, e) => Dispose(true);
+        }
+
+        public enum StartupMode { Normal, LastSession, Minimized, Hidden }
+
+        protected System.Windows.WindowState mLastWindowState;
+
+        public StartupMode StartupBehavior { get; set; } = StartupMode.LastSession;
+
+        public ContextMenu AppContextMenu { get; set; }
+
+        public bool IsInFullscreenMode { get; private set; }
+
+        public void SwitchFullScreen(bool fullscreen)
+        {
+            IsInFullscreenMode = fullscreen;
+            WindowStyle = fullscreen ? System.Windows.WindowStyle.None : System.Windows.WindowStyle.SingleBorderWindow;
+            WindowState = fullscreen ? System.Windows.WindowState.Maximized : mLastWindowState;
+        }
+
+        protected void InitializeUIComponent() { }
+
+        public void ShowDeactivationMask(bool show) { IsEnabled = !show; }
+
+        public bool IsNavigating { get; private set; }
+
+        protected void OnNavigationChanged(bool started) { IsNavigating = started; }
+
+        /// <summary>The licence stand-in has no licence server: the check always refuses and ends the program.</summary>
+        protected void CheckLicenseExpiration()
+        {
+            InfoBox.CustomMessageBox.ShowMessageBox("No license found", Title, InfoBox.InformationBoxButtons.OK, InfoBox.InformationBoxIcon.Error);
+            System.Windows.Application.Current?.Shutdown(Sylenix.Utils.ExitCode.EXC_LICENSE());
+        }
+
+        protected void CheckSystemPaths() { }
+
+        protected void CheckSystemSettings() { }
+
+        public void Destroy() { Close(); }
+
+        public virtual void OnLoad() { }
+
+        protected virtual void Dispose(bool disposing) { }
+
+        protected virtual void CloseAllContents() { }
+
+        public virtual UIElementCollection GetMainContainer() { return null; }
+
+        public virtual UIElementCollection GetTopBarContainer() { return null; }
+
+        public virtual System.Windows.UIElement GetViewContainer() { return null; }
+
+        public virtual System.Windows.UIElement GetOperationContainer() { return null; }
+
+        public virtual System.Windows.UIElement GetTopControlContainer() { return null; }
+
+        public virtual System.Windows.UIElement GetBaseControlContainer() { return null; }
+
+        protected virtual void CommandStarted(fmInterfaceBase.Commands.Command cmd) { }
+
+        protected virtual void CommandEnded(fmInterfaceBase.Commands.Command cmd) { }
+
+        protected virtual void MacroHandler_OpenModel(string file) { }
+
+        protected virtual void MacroHandler_OpenObject(string file, string name) { }
+
+        public virtual void OnOperationAlignmentChanged(int operAlign) { }
+
+        protected virtual System.Collections.Generic.List<System.Windows.UIElement> OnTopElements() { return new System.Collections.Generic.List<System.Windows.UIElement>(); }
+
+        public virtual void ShowTopControl(UserControl control, bool show) { }
+
+        public virtual void HandleTouchManipulation(bool enableTouchManipulation) { }
+
+        public virtual void HandleTouchControls(bool enableTouchManipulation) { }
+    }
+}
+
+namespace fmWPFApp
+{
+    /// <summary>The program's globals of this layer: the command context the commands run in.</summary>
+    public class Globals : fmWPFBase.Globals
+    {
+        public static new Globals GetInstance() { return fmWPFBase.Globals.GetInstance() as Globals; }
+
+        public virtual fmInterfaceBase.Commands.CommandContext GetCommandContext()
+        {
+            return fmInterfaceBase.Commands.CommandHandler.GetInstance().Context;
+        }
+    }
+
+    /// <summary>Where the operation panels lie.</summary>
+    public static class ControlAlignment
+    {
+        public const System.Windows.HorizontalAlignment HORIZONTAL_LEFT = System.Windows.HorizontalAlignment.Left;
+        public const System.Windows.HorizontalAlignment HORIZONTAL_RIGHT = System.Windows.HorizontalAlignment.Right;
     }
 }
 
@@ -12,5 +116,302 @@ namespace fmWPFApp.Controls
 {
     public class DentalPropertyGrid : UserControl
     {
+    }
+
+    public enum NavigationTouchMode { NONE, MOVE_AND_ROTATE, ROTATE_ARROWS }
+
+    /// <summary>A bar of mode choice buttons; ActiveModeKey is the checked one.</summary>
+    public class ModeChoiceBar : ItemsControl
+    {
+        public string ActiveModeKey { get; set; }
+    }
+
+    public class NavTouchControl : UserControl
+    {
+    }
+
+    public class NavSingleTouchControl : UserControl
+    {
+    }
+
+    /// <summary>The wizard step buttons of the workflow ask the wizard, through these events, to go to a step and whether it may.</summary>
+    public static class WizardStepButton
+    {
+        public delegate void WizardStepRequestHandler(fmWPFBase.Process.ProgressItem progressItem);
+        public delegate bool WizardStepCanExeHandler(fmWPFBase.Process.ProgressItem progressItem);
+
+        public static event WizardStepRequestHandler WizardStepRequestEvent;
+        public static event WizardStepCanExeHandler WizardStepCanExeEvent;
+
+        /// <summary>A click on the step's button: the wizard goes there when it may.</summary>
+        public static void Request(fmWPFBase.Process.ProgressItem progressItem)
+        {
+            if (WizardStepCanExeEvent?.Invoke(progressItem) != false)
+                WizardStepRequestEvent?.Invoke(progressItem);
+        }
+    }
+
+    /// <summary>The wizard step buttons that run a command ask the wizard through these events.</summary>
+    public static class WizardStepCommandButton
+    {
+        public static event WizardStepButton.WizardStepRequestHandler WizardStepRequestEvent;
+        public static event WizardStepButton.WizardStepCanExeHandler WizardStepCanExeEvent;
+
+        public static void Request(fmWPFBase.Process.ProgressItem progressItem)
+        {
+            if (WizardStepCanExeEvent?.Invoke(progressItem) != false)
+                WizardStepRequestEvent?.Invoke(progressItem);
+        }
+    }
+}
+
+namespace fmWPFApp.AppLogic
+{
+    public class UIOverlayHandler
+    {
+        public static UIOverlayHandler Instance { get; } = new UIOverlayHandler();
+
+        public string OverlayID { get; private set; }
+
+        public void InitUIOverlay(string overlayId) { OverlayID = overlayId; }
+    }
+
+    /// <summary>The splash screen shown while the program starts.</summary>
+    public class Splasher
+    {
+        private static Splasher sInstance;
+        private System.Windows.SplashScreen mSplash;
+
+        public static Splasher GetInstance() { return sInstance ?? (sInstance = new Splasher()); }
+
+        public void CleanUpSplash(System.Windows.Window mainWindow) { CloseSplash(); }
+
+        public void Dispose() { CloseSplash(); }
+
+        public void StartSplash(string imageFile, int seconds)
+        {
+            if (!System.IO.File.Exists(imageFile))
+                return;
+            mSplash = new System.Windows.SplashScreen(System.Reflection.Assembly.GetEntryAssembly(), imageFile);
+            mSplash.Show(false);
+        }
+
+        public void CloseSplash()
+        {
+            mSplash?.Close(TimeSpan.Zero);
+            mSplash = null;
+        }
+    }
+
+    /// <summary>Tells the views that the user focused another blank model.</summary>
+    public class AppEvents
+    {
+        public delegate void BlankModelChangedHandler(Sylenix.Dental.BlankModel newModel);
+
+        private static AppEvents sInstance;
+        private event BlankModelChangedHandler BlankModelChanged;
+
+        public static AppEvents GetInstance() { return sInstance ?? (sInstance = new AppEvents()); }
+
+        public void RegisterBlankModelChanged(BlankModelChangedHandler handler) { BlankModelChanged += handler; }
+
+        public void DeregisterBlankModelChanged(BlankModelChangedHandler handler) { BlankModelChanged -= handler; }
+
+        public void RaiseBlankModelChanged(Sylenix.Dental.BlankModel newModel) { BlankModelChanged?.Invoke(newModel); }
+    }
+}
+
+namespace fmWPFApp.Interaction.WPF
+{
+    /// <summary>Hands the main window's key presses to whoever registered.</summary>
+    public class AppNavigations
+    {
+        public delegate void KeyDownHandler(System.Windows.Input.KeyEventArgs e);
+
+        public static AppNavigations Instance { get; } = new AppNavigations();
+
+        private event KeyDownHandler KeyDown;
+
+        public void RegisterKeyDown(KeyDownHandler handler) { KeyDown += handler; }
+
+        public void DeregisterKeyDown(KeyDownHandler handler) { KeyDown -= handler; }
+
+        public void RaiseKeyDown(System.Windows.Input.KeyEventArgs e) { KeyDown?.Invoke(e); }
+    }
+
+    /// <summary>The controller of a model view shown in WPF: it tells of objects dropped on it.</summary>
+    public class WPFOpenGLController : fmWPFApp.ModelView.ModelViewController
+    {
+        public delegate bool DropOnControllerHandler(object sender, fmInterfaceBase.Interaction.Events.DragEventArgs args);
+
+        public event DropOnControllerHandler DropOnController;
+
+        public WPFOpenGLController(fmInterfaceBase.Commands.CommandContext context) : base(context) { }
+
+        public bool Drop(fmInterfaceBase.Interaction.Events.DragEventArgs args) { return DropOnController?.Invoke(this, args) ?? false; }
+    }
+
+    /// <summary>How the slots of a fixture type are laid out: rows of slot indices.</summary>
+    public class FixtureTypeViewInfo
+    {
+        public List<List<int>> Rows { get; set; }
+
+        public static FixtureTypeViewInfo GetFromFixtureType(Sylenix.Dental.FixtureType fixtureType)
+        {
+            if (fixtureType == null)
+                return null;
+            List<int> row = new List<int>();
+            for (int i = 0; i < fixtureType.NrOfSlots; i++)
+                row.Add(i);
+            return new FixtureTypeViewInfo { Rows = new List<List<int>> { row } };
+        }
+    }
+}
+
+namespace fmWPFApp.LinkItem
+{
+    public enum MessageTypes
+    {
+        Environment_BlankNotSet, Environment_CalculationAlreadyRunning, Environment_FixtureNotSet, Environment_MachineNotSet,
+        Environment_NoPartSelected, Environment_NoUncalculatedPartSelected, Environment_PartLocked, Environment_SinglePartCalculationForced
+    }
+
+    /// <summary>A link in a message that leads to where the problem is fixed.</summary>
+    public class LinkItem
+    {
+        public string ID { get; set; }
+    }
+
+    public class LinkItemManager
+    {
+        public static LinkItemManager Instance { get; } = new LinkItemManager();
+
+        public List<LinkItem> GetLinkItems(MessageTypes type) { return new List<LinkItem> { new LinkItem { ID = type.ToString() } }; }
+
+        public List<LinkItem> GetLinkItems(string id, Sylenix.Utils.LocString message) { return new List<LinkItem> { new LinkItem { ID = id } }; }
+    }
+}
+
+
+namespace fmWPFApp.UserInterface
+{
+    public class CommandButton : System.Windows.Controls.Button
+    {
+        public bool UsedInToolbar { get; set; }
+
+        public string InputGestureText { get; set; }
+    }
+
+    public class CommandButtonToolbar : ToolBar
+    {
+    }
+
+    /// <summary>Loads the program's loose XAML files from its UI component folder.</summary>
+    public class UserInterfaceBuilder
+    {
+        private static UserInterfaceBuilder sInstance;
+
+        public static UserInterfaceBuilder GetInstance() { return sInstance ?? (sInstance = new UserInterfaceBuilder()); }
+
+        public string ComponentPath { get; set; } = string.Empty;
+
+        public System.Windows.FrameworkElement LoadControl(string fileName)
+        {
+            string path = System.IO.Path.Combine(AppDomain.CurrentDomain.BaseDirectory, ComponentPath.Replace('\\', System.IO.Path.DirectorySeparatorChar), fileName);
+            if (!System.IO.File.Exists(path))
+                return null;
+            using (System.IO.FileStream stream = System.IO.File.OpenRead(path))
+                return System.Windows.Markup.XamlReader.Load(stream) as System.Windows.FrameworkElement;
+        }
+
+        public void LoadUserInterface() { }
+
+        public string GetShortcutText(fmWPFApp.Commands.AppCommand appCmd) { return string.Empty; }
+    }
+}
+
+namespace fmWPFApp.Commands
+{
+    public class AppCommand : System.Windows.Input.ICommand
+    {
+        public AppCommand(fmInterfaceBase.Commands.CommandEntry cmdEntry) { CmdEntry = cmdEntry; }
+
+        public fmInterfaceBase.Commands.CommandEntry CmdEntry { get; }
+
+        public event EventHandler CanExecuteChanged;
+
+        public bool CanExecute(object parameter) { return ExeCommandUtil.GetInstance()?.CommandCanBeExecuted(CmdEntry?.CmdType) ?? true; }
+
+        public void Execute(object parameter) { }
+    }
+
+    public static class WPFCommandUtil
+    {
+        public static System.Windows.Input.KeyBinding AddInputBinding(fmInterfaceBase.Commands.CommandEntry cmdEntry) { return null; }
+    }
+
+    /// <summary>Decides which commands may run now; the program hands in its own through GetExeCommandUtilInstance.</summary>
+    public class ExeCommandUtil
+    {
+        public delegate ExeCommandUtil GetExeCommandUtilInstanceHandler();
+
+        public static event GetExeCommandUtilInstanceHandler GetExeCommandUtilInstance;
+
+        public static ExeCommandUtil GetInstance() { return GetExeCommandUtilInstance?.Invoke(); }
+
+        public virtual bool CommandCanBeExecuted(Type cmdType) { return true; }
+
+        public virtual void Destroy() { }
+    }
+}
+
+namespace fmWPFApp.Interaction.WPF
+{
+    /// <summary>Tells when the user starts and ends navigating (pressing and releasing the mouse) in a model view.</summary>
+    public class WPFNavigationBinding
+    {
+        public delegate void NavigationChangedHandler(bool started);
+
+        public event NavigationChangedHandler NavigationChanged;
+
+        private readonly System.Windows.UIElement mView;
+
+        public WPFNavigationBinding(fmInterfaceBase.Interaction.Graphics.IModelView modelView)
+        {
+            mView = modelView as System.Windows.UIElement;
+            if (mView != null)
+            {
+                mView.MouseDown += OnMouseDown;
+                mView.MouseUp += OnMouseUp;
+            }
+        }
+
+        private void OnMouseDown(object sender, System.Windows.Input.MouseButtonEventArgs e) { NavigationChanged?.Invoke(true); }
+
+        private void OnMouseUp(object sender, System.Windows.Input.MouseButtonEventArgs e) { NavigationChanged?.Invoke(false); }
+
+        public void Destroy()
+        {
+            if (mView != null)
+            {
+                mView.MouseDown -= OnMouseDown;
+                mView.MouseUp -= OnMouseUp;
+            }
+        }
+    }
+}
+
+namespace fmWPFApp
+{
+    /// <summary>Runs macros given on the command line; LoadFile is the file a macro asked to load.</summary>
+    public class MacroHandler
+    {
+        private static MacroHandler sInstance;
+
+        public static MacroHandler GetInstance() { return sInstance ?? (sInstance = new MacroHandler()); }
+
+        public string LoadFile { get; set; }
+
+        public bool IsMacroPending { get; set; }
     }
 }

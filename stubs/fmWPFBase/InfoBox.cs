@@ -20,6 +20,12 @@ namespace InfoBox
 
     public static class CustomMessageBox
     {
+        public delegate InformationBoxResult ExternalInformationBoxHandler(string message, params object[] parameters);
+        public delegate InformationBoxResult ExternalInformationBoxCheckStateHandler(out System.Windows.Forms.CheckState checkBoxState, string message, params object[] parameters);
+
+        public static event ExternalInformationBoxHandler ExternalInformationBox;
+        public static event ExternalInformationBoxCheckStateHandler ExternalInformationBoxCheckState;
+
         public static InformationBoxResult ShowMessageBox(string text, params object[] parameters)
         {
             Trace.WriteLine(text, "InfoBox");

@@ -11,13 +11,19 @@ namespace Sylenix.Dental
     public delegate void ObjectRemovedHandler(object parent, object sender);
     public delegate void ChangedHandler(object sender);
 
-    public enum ProcessStatus { none, started, finished, Completed = finished }
-    public enum CalculationStatus { NotCalculated, Calculating, Calculated }
-    public enum CalculationSuccess { UNKNOWN, OK, FAILED }
-    public enum MessageSeverity { MESSAGE_SEVERITY_SUCCESS, MESSAGE_SEVERITY_INFO, MESSAGE_SEVERITY_WARNING, MESSAGE_SEVERITY_ERROR, MessageError = MESSAGE_SEVERITY_ERROR }
-    public enum NestingLocation { LOCATION_AUTO, Center }
+    public delegate void MessagesChangedHandler(object sender);
+
+    public enum ProcessStatus { none, started, InProgress, finished, Completed = finished }
+    public enum CalculationStatus { None, Starting, Running, Cancelling, RetryConvertToMesh, Finished, CALCULATES = Running }
+    public enum CalculationSuccess { UNKNOWN, OK, FAILED, Success_Undefined = UNKNOWN }
+    public enum MessageSeverity
+    {
+        MESSAGE_SEVERITY_SUCCESS, MESSAGE_SEVERITY_INFO, MESSAGE_SEVERITY_WARNING, MESSAGE_SEVERITY_ERROR,
+        MessageError = MESSAGE_SEVERITY_ERROR, Error = MESSAGE_SEVERITY_ERROR, Warning = MESSAGE_SEVERITY_WARNING, Info = MESSAGE_SEVERITY_INFO
+    }
+    public enum NestingLocation { LOCATION_AUTO, Center, Disc, NestingTypeCollection, LocationMax }
     public enum BlankModelChooseMode { modeOpenClose, WithoutPartsAndHyperBondBlank }
-    public enum ScrewChannelType { FM_TiInterface, AnyHole }
+    public enum ScrewChannelType { FM_TiInterface, AnyHole, ScrewChannelBase }
 
     /// <summary>Base of everything in the model; a field change raises FieldChanged with the field's name.</summary>
     public class DomainObject
@@ -56,12 +62,12 @@ namespace Sylenix.Dental
 
     public class ObjectMessages : List<ObjectMessageItem>
     {
-        public event ChangedHandler Changed;
+        public event MessagesChangedHandler MessagesChanged;
 
         public void AddMessage(ObjectMessageItem item)
         {
             Add(item);
-            Changed?.Invoke(this);
+            MessagesChanged?.Invoke(this);
         }
     }
 
@@ -122,6 +128,7 @@ namespace Sylenix.Dental
         public Part Part { get; }
         public BlankModel Model { get; internal set; }
         public DomainObject Sinterframe { get; set; }
+        public bool ShowInBrowser { get; set; } = true;
         public ProcessStatus ProcessStatus { get; set; }
         public double RequiredHeight { get; set; }
         public Matrix3d PartToWorldTransformation { get; set; } = new Matrix3d();
@@ -138,6 +145,12 @@ namespace Sylenix.Dental
         public bool IsPersistent() { return mPersistent; }
         public void SetPersistent(bool persistent) { mPersistent = persistent; }
 
+        public bool Holds(DomainObject domainObject)
+        {
+            return this == domainObject || Part == domainObject || Sinterframe == domainObject
+                || (Part != null && (Part.GetPrepLines().Contains(domainObject) || Part.GetAllScrewChannels().Contains(domainObject)));
+        }
+
         public void SetPositionFromModel(DomainModel model)
         {
         }
@@ -151,6 +164,7 @@ namespace Sylenix.Dental
     public class PartInfoEntity : DomainObject
     {
         public NestedPart NestedPart { get; set; }
+        public bool WizardCompleted { get; set; }
     }
 
     public class BlankGeometry
@@ -163,6 +177,8 @@ namespace Sylenix.Dental
     public class BlankType
     {
         public string ID { get; set; }
+        public string DisplayName => Name;
+        public double UsableHeight { get; set; }
         public string Name { get; set; }
         public BlankGeometry Geom { get; set; }
     }
@@ -175,6 +191,31 @@ namespace Sylenix.Dental
         }
 
         public BlankType Type { get; }
+        public double ScalingX { get; set; } = 1;
+        public double ScalingY { get; set; } = 1;
+        public double ScalingZ { get; set; } = 1;
+        public string DisplayName => Type?.DisplayName;
+        public BlankMaterial Mat { get; set; }
+        public string MaterialName => Mat?.Name;
+        public string ExternalID { get; set; }
+        public string Charge { get; set; }
+    }
+
+    public class BlankMaterial
+    {
+        public string Name { get; set; }
+        public bool ScalingRequired { get; set; }
+    }
+
+    /// <summary>The file a blank model was loaded from.</summary>
+    public class ModelDatabaseEntry
+    {
+        public string Filename { get; set; }
+    }
+
+    public class FixtureSlotInfo
+    {
+        public string Name { get; set; }
     }
 
     /// <summary>One slot of the fixture: the blank in it and the parts nested into the blank.</summary>
@@ -198,6 +239,12 @@ namespace Sylenix.Dental
 
         public NestedPart[] GetParts() { return mParts.ToArray(); }
 
+        /// <summary>The nested part of this blank model that is or holds the given object.</summary>
+        public NestedPart FindPartOf(DomainObject domainObject)
+        {
+            return mParts.FirstOrDefault(part => part.Holds(domainObject));
+        }
+
         public NestedPart[] GetNotPersistentParts() { return mParts.Where(p => !p.IsPersistent()).ToArray(); }
 
         public NestedPart AddPart(Part part)
@@ -208,6 +255,13 @@ namespace Sylenix.Dental
             mParts.Add(nestedPart);
             ObjectAdded?.Invoke(this, nestedPart);
             return nestedPart;
+        }
+
+        public void LinkNestedPart(NestedPart part)
+        {
+            part.Model = this;
+            mParts.Add(part);
+            ObjectAdded?.Invoke(this, part);
         }
 
         public void UnlinkNestedPart(NestedPart part)
@@ -233,6 +287,11 @@ namespace Sylenix.Dental
         public string[] AvailableInstances { get; set; } = new string[0];
 
         public string[] GetAvailableInstances() { return AvailableInstances; }
+
+        public FixtureSlotInfo GetFixtureSlotInfo(uint slotIdx)
+        {
+            return slotIdx < NrOfSlots ? new FixtureSlotInfo { Name = (slotIdx + 1).ToString() } : null;
+        }
     }
 
     public class Fixture : DomainObject
@@ -243,6 +302,8 @@ namespace Sylenix.Dental
         }
 
         public FixtureType Type { get; }
+        public string Name => Type?.Name;
+        public string InstanceId { get; set; }
     }
 
     public class Machinetool
@@ -301,6 +362,19 @@ namespace Sylenix.Dental
 
         public UndoManager GetUndoManager() { return mUndoManager; }
 
+        private readonly Dictionary<BlankModel, ModelDatabaseEntry> mDatabases = new Dictionary<BlankModel, ModelDatabaseEntry>();
+
+        public ModelDatabaseEntry GetModelDatabase(BlankModel blankModel)
+        {
+            ModelDatabaseEntry entry;
+            return blankModel != null && mDatabases.TryGetValue(blankModel, out entry) ? entry : null;
+        }
+
+        public void SetModelDatabase(BlankModel blankModel, string filename)
+        {
+            mDatabases[blankModel] = new ModelDatabaseEntry { Filename = filename };
+        }
+
         public void IdleProcessing() { }
 
         /// <summary>The nested part that is or holds the given object.</summary>
@@ -308,14 +382,16 @@ namespace Sylenix.Dental
         {
             foreach (BlankModel blankModel in mBlankModels)
             {
-                foreach (NestedPart part in blankModel.GetParts())
-                {
-                    if (part == domainObject || part.Part == domainObject || part.Sinterframe == domainObject
-                        || (part.Part != null && (part.Part.GetPrepLines().Contains(domainObject) || part.Part.GetAllScrewChannels().Contains(domainObject))))
-                        return part;
-                }
+                NestedPart part = blankModel.FindPartOf(domainObject);
+                if (part != null)
+                    return part;
             }
             return (domainObject as PartInfoEntity)?.NestedPart;
+        }
+
+        public NestedPart[] GetParts()
+        {
+            return mBlankModels.SelectMany(b => b.GetParts()).ToArray();
         }
     }
 
@@ -330,7 +406,7 @@ namespace Sylenix.Dental
 
         public bool DisableChanges { get; set; }
 
-        public List<object> GetObjects() { return new List<object>(mObjects); }
+        public object[] GetObjects() { return mObjects.ToArray(); }
 
         public void Add(object obj)
         {
@@ -395,5 +471,76 @@ namespace Sylenix.Dental
         public void DoAutosave() { Saved = true; }
 
         public void Dispose() { }
+    }
+
+    /// <summary>A mill boundary of a part, selectable in the prepare views.</summary>
+    public class MillBoundary : DomainObject { }
+
+    /// <summary>A corner of an implant interface, selectable in the prepare views.</summary>
+    public class ImplantInterfaceCorner : DomainObject { }
+
+    /// <summary>The catalogue of the host: the types the installation knows. The stand-in's catalogue is what the program adds.</summary>
+    public class BlankTypeSet
+    {
+        public static List<BlankType> Types { get; } = new List<BlankType>();
+
+        public BlankType[] GetAll() { return Types.ToArray(); }
+    }
+
+    public static class FixtureTypeSet
+    {
+        public static List<FixtureType> Types { get; } = new List<FixtureType>();
+
+        public static FixtureType[] GetAll() { return Types.ToArray(); }
+    }
+
+    public static class MachinetoolSet
+    {
+        public static List<Machinetool> Machinetools { get; } = new List<Machinetool>();
+
+        public static Machinetool[] GetMachinetools() { return Machinetools.ToArray(); }
+    }
+
+    /// <summary>Suggests a fixture type for a machine and a blank type: the available types whose slots can hold a blank.</summary>
+    public class SuggestFixtureType
+    {
+        private FixtureType[] mAvailable = new FixtureType[0];
+
+        public void SetSelectedMachinetool(Machinetool machinetool) { }
+
+        public void SetSelectedBlankType(BlankType blankType) { }
+
+        public void SetAvailableFixtureTypes(FixtureType[] fixtureTypes) { mAvailable = fixtureTypes ?? new FixtureType[0]; }
+
+        public FixtureType[] GetPossibleFixtureTypes() { return mAvailable.Where(t => t.NrOfSlots > 0).ToArray(); }
+
+        public FixtureType GetSuggestedFixtureType() { return GetPossibleFixtureTypes().FirstOrDefault(); }
+    }
+
+    /// <summary>Suggests how to tilt a part in its blank so that it fits; with no geometry the height stays as it is.</summary>
+    public class SuggestPartTilt : IDisposable
+    {
+        public BlankType BlankType { get; private set; }
+        public Fixture Fixture { get; private set; }
+        public Machinetool Machinetool { get; private set; }
+        public Part Part { get; private set; }
+
+        public void SetSelectedBlankType(BlankType blankType) { BlankType = blankType; }
+        public void SetSelectedScaleInfo(double scalingX, double scalingY, double scalingZ) { }
+        public void SetSelectedFixture(Fixture fixture, int slotIdx) { Fixture = fixture; }
+        public void SetSelectedMachinetool(Machinetool machinetool) { Machinetool = machinetool; }
+        public void SetSelectedPart(Part part) { Part = part; }
+
+        public Matrix3d GetSuggestedTiltTrafo(ref double partHeight) { return new Matrix3d(); }
+
+        public void Dispose() { }
+    }
+
+    /// <summary>Scale factors of a blank as the codes printed on the blank's label.</summary>
+    public static class ScaleCodeManager
+    {
+        public static int ScaleCodeDecimalPlaces() { return 4; }
+
+        public static double ScaleFactorToScaleCode(double scaleFactor) { return System.Math.Round(scaleFactor, ScaleCodeDecimalPlaces()); }
     }
 }

@@ -6,28 +6,6 @@ using Sylenix.Geo;
 
 namespace Sylenix.Graphics
 {
-    public class Presentation
-    {
-        public Presentation(object obj)
-        {
-            Object = obj;
-        }
-
-        public object Object { get; }
-
-        public Matrix3d ObjectToWorldTransformation { get; set; } = new Matrix3d();
-    }
-
-    public class NestedPartPresentation : Presentation
-    {
-        public NestedPartPresentation(NestedPart part) : base(part)
-        {
-            InfoEntity = new PartInfoEntity { NestedPart = part };
-        }
-
-        public PartInfoEntity InfoEntity { get; }
-    }
-
     public class Scene
     {
         private readonly Dictionary<object, Presentation> mPresentations = new Dictionary<object, Presentation>();
@@ -52,13 +30,55 @@ namespace Sylenix.Graphics
             viewVec = new Vector3d(0, 0, -1);
         }
 
+        public event System.Action SceneInvalid;
+
+        public void raise_SceneInvalid() { SceneInvalid?.Invoke(); }
+
         public void ZoomAll() { }
         public void ZoomAllImmediate() { }
         public void ZoomOut() { }
     }
+}
 
-    public class ModelScene3d : Scene
+namespace Sylenix.Dental
+{
+    public class Presentation
+    {
+        public Presentation(object obj)
+        {
+            Object = obj;
+        }
+
+        public object Object { get; }
+
+        public Matrix3d ObjectToWorldTransformation { get; set; } = new Matrix3d();
+    }
+
+    public class NestedPartPresentation : Presentation
+    {
+        public NestedPartPresentation(NestedPart part) : base(part)
+        {
+            InfoEntity = new PartInfoEntity { NestedPart = part };
+        }
+
+        public PartInfoEntity InfoEntity { get; }
+    }
+
+    public class ModelScene3d : Sylenix.Graphics.Scene
     {
         public void ResizeOffset(int widthBeginOffset, int heightBeginOffset, int widthEndOffset, int heightEndOffset) { }
+
+        private readonly HashSet<object> mHidden = new HashSet<object>();
+
+        public bool IsShown(object obj) { return !mHidden.Contains(obj) && !mHidden.Contains(this); }
+
+        public void ShowAll() { mHidden.Clear(); }
+
+        public void HideAll() { mHidden.Add(this); }
+
+        public void Show(object obj, bool show)
+        {
+            if (show) { mHidden.Remove(this); mHidden.Remove(obj); } else mHidden.Add(obj);
+        }
     }
 }

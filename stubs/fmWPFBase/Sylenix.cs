@@ -15,6 +15,13 @@ namespace Sylenix.Utils
             mText = text;
         }
 
+        public static string OverlayId { get; private set; }
+
+        public static void SetOverlayId(string overlayId)
+        {
+            OverlayId = overlayId;
+        }
+
         public void InsertParameter(string name, string value)
         {
             mParameters[name] = value;
@@ -36,6 +43,23 @@ namespace Sylenix.Utils
         public override string ToString()
         {
             return GetString();
+        }
+    }
+
+
+    /// <summary>Writes debug lines to System.Diagnostics.Trace under the logger's name.</summary>
+    public class Logger
+    {
+        private readonly string mName;
+
+        public Logger(string name)
+        {
+            mName = name;
+        }
+
+        public void Log_Debug(string message, string absFileName = null)
+        {
+            System.Diagnostics.Trace.WriteLine(message, mName);
         }
     }
 
@@ -149,6 +173,16 @@ namespace Sylenix.Dental
             return mAppName;
         }
 
+        public string OverlayId()
+        {
+            return GetValue("overlayId") as string;
+        }
+
+        public string InternalOverlayId()
+        {
+            return GetValue("internalOverlayId") as string;
+        }
+
         public Sylenix.AppBase.PropertyInfo GetInfo(string name)
         {
             return new Sylenix.AppBase.PropertyInfo(name);
@@ -157,8 +191,38 @@ namespace Sylenix.Dental
 
     public class hyperDENTApp : Sylenix.AppBase.Application
     {
+        private readonly List<string> mCommandlineParameters = new List<string>();
+
         public hyperDENTApp(string appName) : base(appName)
         {
         }
+
+        public bool AppSettingsLoadedFromBackup => false;
+
+        public uint LicenseExpirationWarningPeriod { get; private set; }
+
+        public uint MaintenanceExpirationWarningPeriod { get; private set; }
+
+        public void AddCommandlineParameter(string parameter) { mCommandlineParameters.Add(parameter); }
+
+        /// <summary>The licence stand-in has no licence server: it always refuses.</summary>
+        public void InitLicensing(int checkLicenseOptionsFlags, bool softwareLicensing, string defaultLicenseLocation)
+        {
+            Sylenix.Utils.ExitCode.LastErrorCode = Sylenix.Utils.ExitCode.EXC_LICENSE();
+            throw new System.UnauthorizedAccessException("No license found");
+        }
+
+        public void InitOverlay(string overlayId) { Sylenix.Utils.LocString.SetOverlayId(overlayId); }
+
+        public void InitClassModel() { }
+
+        /// <summary>The stand-in installs nothing beside the program, so the installed version is this one.</summary>
+        public bool CheckInstalledVersion() { return true; }
+
+        public void SetLicenseExpirationWarningPeriod(uint days) { LicenseExpirationWarningPeriod = days; }
+
+        public void SetMaintenanceExpirationWarningPeriod(uint days) { MaintenanceExpirationWarningPeriod = days; }
+
+        public void Exit() { }
     }
 }

@@ -132,7 +132,7 @@ namespace fmInterfaceBase.Commands
 
         public ObjectSelection Selection { get; set; } = new ObjectSelection();
 
-        public fmInterfaceBase.Interaction.Graphics.IModelView ModelView { get; set; }
+        public fmWPFApp.ModelView.ModelView ModelView { get; set; }
 
         public Scene Scene => ModelView?.Controller?.Scene;
 
@@ -171,7 +171,7 @@ namespace fmInterfaceBase.Commands
         /// <summary>The blank model of the selected blank or part, else the context's own; with useFirst, else the first of the model.</summary>
         public BlankModel GetBlankModelFromContext(bool useFirst)
         {
-            foreach (object obj in Selection?.GetObjects() ?? new List<object>())
+            foreach (object obj in Selection?.GetObjects() ?? new object[0])
             {
                 if (obj is BlankModel blankModel)
                     return blankModel;
@@ -183,7 +183,7 @@ namespace fmInterfaceBase.Commands
             return useFirst ? Model?.GetBlankmodelAt(0) : null;
         }
 
-        public Blank GetBlankFromContext(bool useFirst)
+        public Blank GetBlankFromContext(bool useFirst = false)
         {
             return GetBlankModelFromContext(useFirst)?.GetBlank();
         }
@@ -396,33 +396,78 @@ namespace fmInterfaceBase.AppLogic
         }
     }
 
-    public static class MultiLanguageUtil
+}
+
+namespace fmInterfaceBase
+{
+    /// <summary>Marks the assembly of the host's interface base.</summary>
+    public class fmInterfaceBaseForm
     {
-        public static void SetLanguage(string languageFileDir, string languageFile, string language)
+    }
+
+    public static class Globals
+    {
+        /// <summary>The overlay's image of that name where one lies in the image folders, else the plain one.</summary>
+        public static string GetOverlayImageName(List<string> imagesPath, string imageName, string[] alternatives = null)
         {
-            fmWPFBase.Utilities.MultiLanguageUtil.SetLanguage(languageFileDir, languageFile, language);
+            string overlay = Sylenix.Utils.LocString.OverlayId;
+            foreach (string dir in imagesPath ?? new List<string>())
+            {
+                string path = System.IO.Path.Combine(AppDomain.CurrentDomain.BaseDirectory, dir.Replace('\\', System.IO.Path.DirectorySeparatorChar));
+                if (!string.IsNullOrEmpty(overlay) && System.IO.File.Exists(System.IO.Path.Combine(path, overlay + "_" + imageName)))
+                    return System.IO.Path.Combine(path, overlay + "_" + imageName);
+                if (System.IO.File.Exists(System.IO.Path.Combine(path, imageName)))
+                    return System.IO.Path.Combine(path, imageName);
+            }
+            return imageName;
         }
 
-        public static string TranslateStringID(string stringId, string defaultText)
+        public static System.Drawing.Bitmap GetOverlayBitmap(string imageName, bool small)
         {
-            return fmWPFBase.Utilities.MultiLanguageUtil.TranslateStringID(stringId, defaultText);
+            string path = System.IO.Path.Combine(AppDomain.CurrentDomain.BaseDirectory, imageName + ".png");
+            return System.IO.File.Exists(path) ? new System.Drawing.Bitmap(path) : null;
         }
 
-        public static string FormatDecimalNumber(double value, int decimals)
+        public static fmInterfaceBase.Commands.CommandContext GetCommandContext()
         {
-            return value.ToString("F" + decimals, System.Globalization.CultureInfo.CurrentCulture);
+            return fmInterfaceBase.Commands.CommandHandler.GetInstance().Context;
         }
+    }
+}
+
+namespace fmInterfaceBase.Components
+{
+    /// <summary>A message line: severity, ID, text, group, and the links that lead to its cause.</summary>
+    public class MessageItem
+    {
+        public MessageItem(MessageSeverity severity, string text, string group, System.Drawing.Color color, System.Collections.IList linkItems)
+        {
+            ItemSeverity = severity;
+            ItemText = text;
+            MessageGroup = group;
+            ItemColor = color;
+            LinkItems = linkItems;
+        }
+
+        public string ItemID { get; set; }
+        public MessageSeverity ItemSeverity { get; }
+        public string ItemText { get; }
+        public string MessageGroup { get; }
+        public System.Drawing.Color ItemColor { get; }
+        public System.Collections.IList LinkItems { get; }
     }
 }
 
 namespace fmInterfaceBase.Windows.Dialogs
 {
-    public static class CustomMessageBox
+    public static class DialogUtil
     {
-        public delegate InfoBox.InformationBoxResult ExternalInformationBoxHandler(string message, params object[] parameters);
-        public delegate InfoBox.InformationBoxResult ExternalInformationBoxCheckStateHandler(out System.Windows.Forms.CheckState checkBoxState, string message, params object[] parameters);
-
-        public static event ExternalInformationBoxHandler ExternalInformationBox;
-        public static event ExternalInformationBoxCheckStateHandler ExternalInformationBoxCheckState;
+        /// <summary>Dialogs show nothing here: the dialog answers with no file.</summary>
+        public static System.Windows.Forms.DialogResult ShowModalDialog(object dialog, object owner)
+        {
+            System.Diagnostics.Trace.WriteLine(dialog?.GetType().Name, "Dialog");
+            return System.Windows.Forms.DialogResult.Cancel;
+        }
     }
+
 }

@@ -6,6 +6,11 @@ namespace fmUtilities
 {
     public static class PathUtil
     {
+        public static string GetCombinedPath(string directory, string relativePath)
+        {
+            return Path.GetFullPath(Path.Combine(directory, relativePath.Replace('\\', Path.DirectorySeparatorChar)));
+        }
+
         public static string RelativePathTo(string fromDirectory, string toPath)
         {
             string from = Normalize(fromDirectory);
@@ -48,6 +53,44 @@ namespace fmUtilities
         public static string[] SeperateString(this string text, char separator)
         {
             return text?.Split(separator);
+        }
+    }
+}
+
+namespace fmUtilities
+{
+    public static class CommonUtil
+    {
+        /// <summary>True when the object, or the type it is, derives from the base type.</summary>
+        public static bool IsFromBaseType(Type baseType, object obj)
+        {
+            Type type = obj as Type;
+            return type != null ? baseType.IsAssignableFrom(type) : baseType.IsInstanceOfType(obj);
+        }
+    }
+
+    public static class StringUtil
+    {
+        public static string GetFormattedText(decimal value, int decimals)
+        {
+            return Math.Round(value, decimals).ToString("F" + decimals, System.Globalization.CultureInfo.CurrentCulture);
+        }
+    }
+
+    public static class FileSystemUtil
+    {
+        /// <summary>The stand-in resolves no Windows shortcuts: a file is no shortcut.</summary>
+        public static bool ResolveShortcutFile(string file, ref string resultFilename)
+        {
+            return false;
+        }
+    }
+
+    public static class GraphicsUtil
+    {
+        public static System.Drawing.Icon ImageToIcon(System.Drawing.Bitmap bitmap)
+        {
+            return bitmap != null ? System.Drawing.Icon.FromHandle(bitmap.GetHicon()) : null;
         }
     }
 }

@@ -32,6 +32,27 @@ namespace fmWPFBase
 
         public virtual ImageSource AppIcon => null;
 
+        public List<System.Reflection.Assembly> ProjectAssemblies { get; set; }
+
+        // kept as a number: the globals load in tests, where the WPF assemblies are missing
+        private int mOperationAlignment;
+
+        public HorizontalAlignment OperationAlignment
+        {
+            get { return (HorizontalAlignment)mOperationAlignment; }
+            set { mOperationAlignment = (int)value; }
+        }
+
+        public System.Windows.Window GetMainAppWindow()
+        {
+            return System.Windows.Application.Current?.MainWindow;
+        }
+
+        public object GetResource(object key)
+        {
+            return System.Windows.Application.Current?.TryFindResource(key);
+        }
+
         public virtual string Copyright => string.Empty;
 
         public virtual void Destroy()
@@ -56,6 +77,11 @@ namespace fmWPFBase.Utilities
         public static string TranslateStringID(string stringId, string defaultText)
         {
             return defaultText;
+        }
+
+        public static string FormatDecimalNumber(double value, int decimals)
+        {
+            return value.ToString("F" + decimals, System.Globalization.CultureInfo.CurrentCulture);
         }
     }
 }
@@ -92,9 +118,41 @@ namespace fmWPFBase.Window
 
 namespace fmWPFBase.Controls.UserControls
 {
-    public class ModeChoiceButton : Button
+    /// <summary>A toggle button of a mode choice: a mode key, an image and a label.</summary>
+    public class ModeChoiceButton : System.Windows.Controls.Primitives.ToggleButton
     {
         public string Identifier { get; set; }
+        public string ModeKey { get; set; }
+        public bool IsToggable { get; set; } = true;
+        public double ItemWidth { get; set; }
+        public double ItemHeight { get; set; }
+        public bool ImageVisible { get; set; } = true;
+        public bool LabelVisible { get; set; } = true;
+        public ImageSource ImageSrc { get; set; }
+        public string ToolTipLabel { get => ToolTip as string; set => ToolTip = value; }
+        public bool IsFrameColoredStyle { get; set; }
+
+        protected override void OnToggle()
+        {
+            if (IsToggable || IsChecked != true)
+                base.OnToggle();
+        }
+    }
+
+    /// <summary>A menu button of a menu bar: it opens its context menu.</summary>
+    public class MenuButton : Button
+    {
+        public ContextMenu CustomContextMenu { get; set; }
+
+        protected override void OnClick()
+        {
+            if (CustomContextMenu != null)
+            {
+                CustomContextMenu.PlacementTarget = this;
+                CustomContextMenu.IsOpen = true;
+            }
+            base.OnClick();
+        }
     }
 
     /// <summary>A toolbar of buttons beside a page area.</summary>
@@ -208,6 +266,32 @@ namespace fmWPFBase.Settings
             sPlacements[name] = new Rect(window.Left, window.Top, window.ActualWidth, window.ActualHeight);
         }
 
+        private static readonly Dictionary<string, string> sValues = new Dictionary<string, string>();
+
+        public static bool GetAsBool(string name, bool defaultValue)
+        {
+            string value;
+            bool result;
+            return sValues.TryGetValue(name, out value) && bool.TryParse(value, out result) ? result : defaultValue;
+        }
+
+        public static void SetFromBool(string name, bool value)
+        {
+            sValues[name] = value.ToString();
+        }
+
+        public static double GetAsFloating(string name, double defaultValue)
+        {
+            string value;
+            double result;
+            return sValues.TryGetValue(name, out value) && double.TryParse(value, System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out result) ? result : defaultValue;
+        }
+
+        public static void SetFromFloating(string name, double value, int decimals)
+        {
+            sValues[name] = Math.Round(value, decimals).ToString(System.Globalization.CultureInfo.InvariantCulture);
+        }
+
         public static void InitListViewState(string name, Controls.CustomControls.CheckableListView listView)
         {
             KeyValuePair<string, ListSortDirection> state;
@@ -220,4 +304,222 @@ namespace fmWPFBase.Settings
             sListStates[name] = new KeyValuePair<string, ListSortDirection>(listView.SortColumn, listView.SortDirection);
         }
     }
+}
+
+namespace fmWPFBase.Interfaces
+{
+    public interface IDestroyable
+    {
+        void Destroy();
+    }
+
+    /// <summary>A panel that brings its own toolbar.</summary>
+    public interface IToolbarProvider
+    {
+        FrameworkElement Toolbar { get; }
+    }
+
+    public static class Destroyable
+    {
+        public static void DestroyElement(object element)
+        {
+            (element as IDestroyable)?.Destroy();
+        }
+    }
+}
+
+namespace fmWPFBase.Commands
+{
+    public class RelayCommand : ICommand
+    {
+        private readonly Action mExecute;
+
+        private readonly Func<bool> mCanExecute;
+
+        public RelayCommand(Action execute, Func<bool> canExecute = null)
+        {
+            mExecute = execute;
+            mCanExecute = canExecute;
+        }
+
+        public event EventHandler CanExecuteChanged { add { CommandManager.RequerySuggested += value; } remove { CommandManager.RequerySuggested -= value; } }
+
+        public bool CanExecute(object parameter) { return mExecute != null && (mCanExecute == null || mCanExecute()); }
+
+        public void Execute(object parameter) { mExecute?.Invoke(); }
+    }
+}
+
+namespace fmWPFBase.Process
+{
+    public class ProgressItem
+    {
+        public string ModeKey { get; set; }
+    }
+
+    /// <summary>Shows a busy state over an element while a process runs.</summary>
+    public sealed class ProcessPanel : IDisposable
+    {
+        private readonly FrameworkElement mElement;
+
+        public ProcessPanel(FrameworkElement element)
+        {
+            mElement = element;
+            if (mElement != null)
+                mElement.Cursor = Cursors.Wait;
+        }
+
+        public void Dispose()
+        {
+            if (mElement != null)
+                mElement.Cursor = null;
+        }
+    }
+
+    /// <summary>Shows the wait cursor while a process runs.</summary>
+    public sealed class WaitCursor : IDisposable
+    {
+        public WaitCursor()
+        {
+            Mouse.OverrideCursor = Cursors.Wait;
+        }
+
+        public void Dispose()
+        {
+            Mouse.OverrideCursor = null;
+        }
+    }
+}
+
+namespace fmWPFBase.UserControlHandler
+{
+    /// <summary>A step button of the workflow bar.</summary>
+    public class WorkflowButton : System.Windows.Controls.Primitives.ToggleButton
+    {
+        public string ID { get; set; }
+        public Sylenix.Utils.LocString Label { get; set; }
+        public string Description { get; set; }
+        public string ImageName { get; set; }
+        public bool IsLastButton { get; set; }
+        public bool IsHidden { get; set; }
+        public bool IsConnection { get; set; }
+        public bool IsParent { get; set; }
+        public bool IsProgress { get; set; }
+        public int PercentCompleted { get; private set; }
+
+        public void UpdateProcess(Sylenix.Dental.CalculationStatus calcStatus, Sylenix.Dental.CalculationSuccess calcSuccess, int percentCompleted, bool isUserCancelled)
+        {
+            PercentCompleted = percentCompleted;
+            Content = Label?.GetString() + (calcStatus == Sylenix.Dental.CalculationStatus.Running ? " " + percentCompleted + "%" : string.Empty);
+        }
+    }
+}
+
+namespace fmWPFBase.BaseClasses
+{
+    /// <summary>A calculation of the model: where it writes and how it ended.</summary>
+    public class ModelCalculator
+    {
+        public string CalculationPath { get; set; }
+
+        public Sylenix.Dental.CalculationSuccess Success { get; set; } = Sylenix.Dental.CalculationSuccess.Success_Undefined;
+    }
+}
+
+namespace fmWPFBase.Utilities
+{
+    public static class VisualUtil
+    {
+        public static T FindChild<T>(DependencyObject parent, string name) where T : FrameworkElement
+        {
+            if (parent == null)
+                return null;
+            for (int i = 0; i < VisualTreeHelper.GetChildrenCount(parent); i++)
+            {
+                DependencyObject child = VisualTreeHelper.GetChild(parent, i);
+                T found = child as T;
+                if (found != null && (string.IsNullOrEmpty(name) || found.Name == name))
+                    return found;
+                found = FindChild<T>(child, name);
+                if (found != null)
+                    return found;
+            }
+            return null;
+        }
+
+        public static T FindLogicalChild<T>(DependencyObject parent, string name) where T : FrameworkElement
+        {
+            if (parent == null)
+                return null;
+            foreach (object child in LogicalTreeHelper.GetChildren(parent))
+            {
+                T found = child as T;
+                if (found != null && (string.IsNullOrEmpty(name) || found.Name == name))
+                    return found;
+                found = child is DependencyObject dependencyObject ? FindLogicalChild<T>(dependencyObject, name) : null;
+                if (found != null)
+                    return found;
+            }
+            return null;
+        }
+
+        public static void GetChildVisuals(DependencyObject parent, List<object> visuals, bool recursive)
+        {
+            for (int i = 0; i < VisualTreeHelper.GetChildrenCount(parent); i++)
+            {
+                DependencyObject child = VisualTreeHelper.GetChild(parent, i);
+                visuals.Add(child);
+                if (recursive)
+                    GetChildVisuals(child, visuals, true);
+            }
+        }
+    }
+
+    public static class ObjectImages
+    {
+        public static ImageSource GetTypeImage(Sylenix.Dental.IPartType type)
+        {
+            return type != null ? fmWPFBase.Image.ImageHandler.GetImage(type.Name) : null;
+        }
+    }
+
+    public static class WindowUtil
+    {
+        /// <summary>Lets the dispatcher render what is pending.</summary>
+        public static void WaitForRendering()
+        {
+            System.Windows.Application.Current?.Dispatcher.Invoke(System.Windows.Threading.DispatcherPriority.Render, new Action(() => { }));
+        }
+    }
+
+    public static class TextBlockUtils
+    {
+        public static Size MeasureString(TextBlock textBlock)
+        {
+            FormattedText text = new FormattedText(textBlock.Text ?? string.Empty, System.Globalization.CultureInfo.CurrentCulture, textBlock.FlowDirection,
+                new Typeface(textBlock.FontFamily, textBlock.FontStyle, textBlock.FontWeight, textBlock.FontStretch), textBlock.FontSize, Brushes.Black, 1.0);
+            return new Size(text.Width, text.Height);
+        }
+    }
+}
+
+namespace fmWPFBase.Image
+{
+    /// <summary>Images of the program by name, from its image folder; the overlay's image first.</summary>
+    public static class ImageHandler
+    {
+        private static string sOverlayId;
+
+        public static void SetOverlayIDs(string overlayId, string internalOverlayId)
+        {
+            sOverlayId = overlayId ?? internalOverlayId;
+        }
+
+        public static ImageSource GetImage(string name, bool small = false)
+        {
+            return (string.IsNullOrEmpty(sOverlayId) ? null : Converter.ImageConverter.ConvertImage(sOverlayId + "_" + name + ".png"))
+                ?? Converter.ImageConverter.ConvertImage(name + ".png");
+        }
+    }
+
 }

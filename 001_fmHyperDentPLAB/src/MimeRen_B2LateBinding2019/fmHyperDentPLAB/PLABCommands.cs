@@ -8,7 +8,7 @@ using dorvaVia.Companion;
 
 
 using fmInterfaceBase.Commands;
-using fmInterfaceBase.AppLogic;
+using fmWPFBase.Utilities;
 using fmWPFBase.Window;
 using fmHyperDentWPF.Commands;
 using dorvaVia.Commands;

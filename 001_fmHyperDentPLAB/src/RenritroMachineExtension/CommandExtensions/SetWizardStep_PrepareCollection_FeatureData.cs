@@ -4,13 +4,11 @@ using fmInterfaceBase.Commands;
 
 using fmHyperDent;
 using fmHyperDent.Commands;
-using fmHyperDentCombo.Commands;
 using fmHyperDentWPF.Controls;
 
 using fmWPFApp.AppLogic;
 
 using Sylenix.Dental;
-using Sylenix.Log;
 
 using dorvaVia.Companion;
 

@@ -5,8 +5,6 @@ using Sylenix.Dental;
 using Sylenix.Graphics;
 using fmHyperDentWPF.AppLogic;
 using fmHyperDentWPF.Controls;
-using fmInterfaceBase.Convert;
-using fmInterfaceBase.Generics;
 using fmInterfaceBase.Interaction.Graphics;
 using fmInterfaceBase.Windows.Dialogs;
 using fmWPFApp;

@@ -447,9 +447,9 @@ namespace dorvaVia.Controls
 						var scaleCodeY = Sylenix.Dental.ScaleCodeManager.ScaleFactorToScaleCode(blank.ScalingY);
 						var scaleCodeZ = Sylenix.Dental.ScaleCodeManager.ScaleFactorToScaleCode(blank.ScalingZ);
 						
-						var x = fmInterfaceBase.AppLogic.MultiLanguageUtil.FormatDecimalNumber(scaleCodeX, Sylenix.Dental.ScaleCodeManager.ScaleCodeDecimalPlaces());
-						var y = fmInterfaceBase.AppLogic.MultiLanguageUtil.FormatDecimalNumber(scaleCodeY, Sylenix.Dental.ScaleCodeManager.ScaleCodeDecimalPlaces());
-						var z = fmInterfaceBase.AppLogic.MultiLanguageUtil.FormatDecimalNumber(scaleCodeZ, Sylenix.Dental.ScaleCodeManager.ScaleCodeDecimalPlaces());
+						var x = fmWPFBase.Utilities.MultiLanguageUtil.FormatDecimalNumber(scaleCodeX, Sylenix.Dental.ScaleCodeManager.ScaleCodeDecimalPlaces());
+						var y = fmWPFBase.Utilities.MultiLanguageUtil.FormatDecimalNumber(scaleCodeY, Sylenix.Dental.ScaleCodeManager.ScaleCodeDecimalPlaces());
+						var z = fmWPFBase.Utilities.MultiLanguageUtil.FormatDecimalNumber(scaleCodeZ, Sylenix.Dental.ScaleCodeManager.ScaleCodeDecimalPlaces());
 
 						if (blank.ScalingX != blank.ScalingZ)
 						{
@@ -491,8 +491,8 @@ namespace dorvaVia.Controls
 					var blankGeom = blankType.Geom;
 					if (null != blankGeom)
 					{
-						return fmInterfaceBase.AppLogic.MultiLanguageUtil.FormatDecimalNumber(blankGeom.Height, fmHyperDent.Globals.NrDecimalDigits()) 
-							+ " " + fmInterfaceBase.AppLogic.MultiLanguageUtil.TranslateStringID("Math_Millimeter_Short", "mm");
+						return fmWPFBase.Utilities.MultiLanguageUtil.FormatDecimalNumber(blankGeom.Height, fmHyperDent.Globals.NrDecimalDigits()) 
+							+ " " + fmWPFBase.Utilities.MultiLanguageUtil.TranslateStringID("Math_Millimeter_Short", "mm");
 					}
 				}
 

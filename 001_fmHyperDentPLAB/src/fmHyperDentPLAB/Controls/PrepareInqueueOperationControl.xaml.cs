@@ -9,46 +9,25 @@ using System.Windows.Controls;
 
 using fmInterfaceBase;
 using fmInterfaceBase.Commands;
-using fmInterfaceBase.Data;
-using fmInterfaceBase.Input;
-using fmInterfaceBase.Input.Gesture;
-using fmInterfaceBase.Manager;
 
-using fmAppBase.Manager;
 
 using fmWPFBase.Interfaces;
-using fmWPFBase.Data;
 using fmWPFBase.Utilities;
 
 using fmUtilities;
 
 using Sylenix.Dental;
-using Sylenix.Dental.Diag;
 
-using fmGeo.Data;
 
-using fmDental.Data;
 
-using fmHyperDentBase.Models;
-using fmHyperDentBase.Operation;
 
 using fmHyperDentWPF.Controls;
-using fmHyperDentWPF.Immersion;
-using fmHyperDentWPF.Core;
 using fmHyperDentWPF.DataBinding;
-using fmHyperDentWPF.Data;
 using fmHyperDentWPF.Operation;
-using fmHyperDentWPF.Interaction;
 
 using fmWPFApp.Commands;
-using fmWPFApp.Data.Extensions;
-using fmWPFApp.Core;
-using fmWPFApp.Core.Managers;
 using fmWPFApp.Interaction.WPF;
 
-using fmGraphics.Models;
-using fmGraphics.Pickables;
-using fmGraphics.Immersion.Visuals;
 
 using fmWPFBase.Controls.UserControls;
 

@@ -7,7 +7,7 @@ using System.Windows;
 using InfoBox;
 
 using fmInterfaceBase.Commands;
-using fmInterfaceBase.AppLogic;
+using fmWPFBase.Utilities;
 
 using fmWPFBase;
 using fmWPFBase.Process;
@@ -17,14 +17,12 @@ using fmWPFApp.AppLogic;
 using Sylenix.Dental;
 using Sylenix.Utils;
 
-using fmAEOrthoInterfaces;
 
 using fmHyperDent;
 using fmHyperDentWPF;
 using fmHyperDentWPF.Controls;
 using fmHyperDentWPF.DataBinding;
 using fmHyperDentWPF.AppLogic;
-using Sylenix.Log;
 
 using dorvaVia.Companion;
 

@@ -1,11 +1,9 @@
 using Sylenix.Dental;
 using fmHyperDent;
 using fmHyperDent.Commands;
-using fmHyperDent.Presenters;
 using dorvaVia;
 using dorvaVia.Commands;
 using dorvaVia.Companion;
-using dorvaVia.Views;
 using fmHyperDentWPF;
 using fmHyperDentWPF.Commands;
 using fmHyperDentWPF.Controls;

@@ -6,9 +6,7 @@ using fmWPFBase;
 using fmInterfaceBase.AppLogic;
 using fmWPFApp;
 using InfoBox;
-using dorvaVia.Helpers;
 using fmHyperDentWPF;
-using fmHyperDent.Presenters;
 using fmHyperDentWPF.Controls;
 using dorvaVia.Companion;
 

@@ -5,9 +5,7 @@ using fmHyperDent.Commands;
 using fmWPFBase;
 using fmWPFApp;
 using InfoBox;
-using dorvaVia.Helpers;
 using fmHyperDentWPF;
-using fmHyperDent.Presenters;
 using fmHyperDentWPF.Controls;
 using dorvaVia.Companion;
 

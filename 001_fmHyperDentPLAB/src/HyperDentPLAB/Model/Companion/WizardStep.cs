@@ -1,5 +1,4 @@
 using fmHyperDentWPF.AppLogic;
-using fmHyperDentWPF.Metadata;
 using fmWPFApp;
 using System;
 

@@ -1,5 +1,6 @@
 using System;
 using System.Windows;
+using Point = System.Windows.Point;
 using System.Collections.Generic;
 using System.Windows.Controls;
 using System.Windows.Forms;
@@ -13,15 +14,12 @@ using Sylenix.AppBase;
 using Sylenix.Dental;
 using Sylenix.Graphics;
 using Sylenix.Geo;
-using Sylenix.Math;
 using Sylenix.Utils;
 
 using fmWPFBase;
 using fmWPFBase.Utilities;
 using fmWPFBase.Controls;
 using fmWPFBase.Controls.UserControls;
-using fmWPFBase.Controls.Visuals3D;
-using fmWPFBase.ViewModels;
 using fmWPFBase.Settings;
 using fmWPFBase.Process;
 
@@ -32,8 +30,6 @@ using fmWPFApp.Interaction;
 using fmWPFApp.Interaction.WPF;
 using fmWPFApp.Controls;
 using fmWPFApp.UserInterface;
-using fmWPFApp.Macro;
-using fmWPFApp.ViewModels;
 
 using fmInterfaceBase;
 using fmInterfaceBase.Commands;
@@ -44,21 +40,14 @@ using fmHyperDent.AppLogic;
 using fmHyperDentWPF;
 using fmHyperDentWPF.AppLogic;
 using fmHyperDentWPF.Controls;
-using fmHyperDentWPF.ViewModels;
 using fmHyperDentWPF.Operation;
-using fmHyperDentWPF.Settings;
-using fmHyperDentWPF.UserInterface;
-using fmHyperDentWPF.Visuals;
 
 using dorvaVia.AppLogic;
 using dorvaVia.Controls;
-using dorvaVia.Controls.EditParts;
 using dorvaVia.Controls.Workflow;
 using dorvaVia.Commands;
-using dorvaVia.ViewModels;
 using dorvaVia.Companion;
 
-using CustomOpenFileDialog;
 using InfoBox;
 
 namespace dorvaVia {

@@ -1,10 +1,8 @@
 using Sylenix.Dental;
 using fmHyperDent.Commands;
 using dorvaVia.Companion;
-using fmInfoBox;
 using fmInterfaceBase.AppLogic;
 using fmInterfaceBase.Commands;
-using fmUtils;
 using InfoBox;
 using System;
 using System.Collections.Generic;

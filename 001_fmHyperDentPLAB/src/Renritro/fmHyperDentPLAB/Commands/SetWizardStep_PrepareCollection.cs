@@ -1,11 +1,9 @@
 using Sylenix.Dental;
 using fmHyperDent.Commands;
 using dorvaVia.Companion;
-using fmInfoBox;
 using fmInterfaceBase;
-using fmInterfaceBase.AppLogic;
+using fmWPFBase.Utilities;
 using fmInterfaceBase.Commands;
-using fmUtils;
 using InfoBox;
 using System;
 using System.Collections.Generic;

@@ -8,8 +8,6 @@ using System.Windows.Data;
 
 using fmWPFBase.Utilities;
 using fmHyperDentWPF.AppLogic;
-using fmHyperDentWPF.Utilities;
-using fmHyperDentWPF.Convert;
 using fmHyperDentWPF.DataBinding;
 using fmInterfaceBase.Commands;
 using Sylenix.Dental;

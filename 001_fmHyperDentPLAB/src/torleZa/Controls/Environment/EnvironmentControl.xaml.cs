@@ -1,14 +1,9 @@
-using fmHyperDentWPF.Target;
 using System.Windows;
 using System.Windows.Controls;
-using fmWPFApp.Windows.Controls;
-using fmGraphics;
 using Sylenix.AppBase;
 using Sylenix.Dental;
 using fmWPFBase.Interfaces;
-using fmInterfaceBase.Messaging;
 using fmInterfaceBase.Commands;
-using Sylenix.Graphics.Scene;
 
 namespace dorvaVia.Controls
 {

@@ -14,7 +14,6 @@ using System.Windows.Controls;
 using System.Windows.Data;
 using System.Windows.Documents;
 using System.Windows.Media;
-using fmWPFBase.P3D;
 using fmWPFBase.Utilities;
 using fmHyperDentWPF.DataBinding;
 using fmInterfaceBase.Components;

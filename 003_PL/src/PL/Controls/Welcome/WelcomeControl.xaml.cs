@@ -99,7 +99,7 @@ namespace meltaNor.Controls
 
                     builder.AppendLine(globals.AppName());
 
-                    builder.Append(fmInterfaceBase.AppLogic.MultiLanguageUtil.TranslateStringID("Form_Dialog_About_Version", "Version"));
+                    builder.Append(fmWPFBase.Utilities.MultiLanguageUtil.TranslateStringID("Form_Dialog_About_Version", "Version"));
                     builder.Append(": ");
                     builder.Append(globals.AppVersion());
                 }

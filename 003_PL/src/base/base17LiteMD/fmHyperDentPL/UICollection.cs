@@ -308,7 +308,7 @@ namespace meltaNor
                 string tag = panel.Tag != null ? panel.Tag as string : null;
                 mOperWindow.TabText = tag;
 
-                fmInterfaceBase.AppLogic.MultiLanguageUtil.TranslateCtrl(mOperWindow);
+                fmWPFBase.Utilities.MultiLanguageUtil.TranslateCtrl(mOperWindow);
 
                 if (mOperWindow.TabText == null || mOperWindow.TabText == string.Empty)
                 {

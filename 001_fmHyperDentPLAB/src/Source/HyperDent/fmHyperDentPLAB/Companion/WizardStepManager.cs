@@ -12,7 +12,6 @@ using fmWPFApp;
 using fmWPFApp.Commands;
 using fmWPFApp.Controls;
 using fmWPFBase;
-using fmWPFBase.DataBinding;
 using fmWPFBase.Interfaces;
 using fmWPFBase.Process;
 using fmWPFBase.Utilities;

@@ -72,8 +72,8 @@ namespace dorvaVia {
             }
 
             // register to use the CustomMessageBox from library
-            fmInterfaceBase.Windows.Dialogs.CustomMessageBox.ExternalInformationBox += ExternalInformationBox;
-            fmInterfaceBase.Windows.Dialogs.CustomMessageBox.ExternalInformationBoxCheckState += ExternalInformationBoxCheckState;
+            InfoBox.CustomMessageBox.ExternalInformationBox += ExternalInformationBox;
+            InfoBox.CustomMessageBox.ExternalInformationBoxCheckState += ExternalInformationBoxCheckState;
 
             // license related variables
             List<fmInterfaceBase.AppLogic.InitMessage> initMessages = new List<fmInterfaceBase.AppLogic.InitMessage>();
@@ -220,7 +220,7 @@ namespace dorvaVia {
             catch (Exception)
             {
                 // if the error was crucial, reset setting the appropriate error code
-                if (!fmHyperDent.AppLogic.AppChecks.CheckConfigDirs())
+                if (!ThreeSConnect.AppLogic.AppChecks.CheckConfigDirs())
                 {
                     InfoBox.CustomMessageBox.ShowMessageBox("Global settings are corrupt, missing or inaccessible. hyperDENT will close.",
                         new object[] { "hyperDENT", System.Windows.Forms.MessageBoxButtons.OK, System.Windows.Forms.MessageBoxIcon.Hand });
@@ -290,7 +290,7 @@ namespace dorvaVia {
                 string strLanguage = app.AppSettings.GetValue("language").ToString();
 
                 fmWPFBase.Utilities.MultiLanguageUtil.SetLanguage(strLanguageFileDir, "language.loc", strLanguage);
-                fmInterfaceBase.AppLogic.MultiLanguageUtil.SetLanguage(strLanguageFileDir, "language.loc", strLanguage);
+                fmWPFBase.Utilities.MultiLanguageUtil.SetLanguage(strLanguageFileDir, "language.loc", strLanguage);
 
                 logger.Log_Debug("Main(...) - initializing localization(...) ended", absFileName: "App.xaml.cs");
             }
@@ -380,8 +380,8 @@ namespace dorvaVia {
             {
                 logger.Log_Debug("App(...) - CheckCorrectVersion(...) ended with error", absFileName: "App.xaml.cs");
 
-                InfoBox.CustomMessageBox.ShowMessageBox(fmInterfaceBase.AppLogic.MultiLanguageUtil.TranslateStringID("Msg_InvalidProdVersion", "There seems to be an installation error with your version. Please contact your support team."),
-                    new object[] { fmInterfaceBase.AppLogic.MultiLanguageUtil.TranslateStringID("Msg_Title_Error", "Error"),
+                InfoBox.CustomMessageBox.ShowMessageBox(fmWPFBase.Utilities.MultiLanguageUtil.TranslateStringID("Msg_InvalidProdVersion", "There seems to be an installation error with your version. Please contact your support team."),
+                    new object[] { fmWPFBase.Utilities.MultiLanguageUtil.TranslateStringID("Msg_Title_Error", "Error"),
                     System.Windows.Forms.MessageBoxButtons.OK,
                     System.Windows.Forms.MessageBoxIcon.Hand });
 
@@ -479,8 +479,8 @@ namespace dorvaVia {
             app.Exit();
 
             // unregister "custom message box" dialog handling
-            fmInterfaceBase.Windows.Dialogs.CustomMessageBox.ExternalInformationBox -= ExternalInformationBox;
-            fmInterfaceBase.Windows.Dialogs.CustomMessageBox.ExternalInformationBoxCheckState -= ExternalInformationBoxCheckState;
+            InfoBox.CustomMessageBox.ExternalInformationBox -= ExternalInformationBox;
+            InfoBox.CustomMessageBox.ExternalInformationBoxCheckState -= ExternalInformationBoxCheckState;
 
             // unregister bizarre exception handling
             AppDomain.CurrentDomain.UnhandledException -= CurrentDomain_UnhandledException;

@@ -2,7 +2,6 @@ using fmWPFBase.Interfaces;
 using System.Windows;
 using System.Windows.Controls;
 using Sylenix.Dental;
-using fmInterfaceBase.Main;
 using fmWPFBase.Utilities;
 
 namespace dorvaVia.Controls

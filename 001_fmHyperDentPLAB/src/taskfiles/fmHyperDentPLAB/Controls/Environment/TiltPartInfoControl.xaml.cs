@@ -1,12 +1,9 @@
 using Sylenix.Dental;
 using Sylenix.Geo;
-using fmGeo;
 using fmHyperDent.AppLogic;
 using fmHyperDent.Commands;
-using fmHyperDentWPF.Base;
 using fmHyperDentWPF.Commands;
 using fmInterfaceBase.Commands;
-using fmInterfaceBase.Main;
 using fmWPFBase.Interfaces;
 using fmWPFBase.Utilities;
 using System.Windows;

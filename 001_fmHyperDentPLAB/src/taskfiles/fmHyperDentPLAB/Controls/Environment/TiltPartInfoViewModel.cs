@@ -1,9 +1,7 @@
-using fmHyperDentWPF.Base;
 using fmHyperDent.AppLogic;
 using fmHyperDentWPF.Commands;
 using fmHyperDentWPF;
 using fmInterfaceBase.Commands;
-using fmInterfaceBase.Main;
 using fmWPFApp;
 using fmWPFBase.Utilities;
 using System;
@@ -12,7 +10,6 @@ using System.ComponentModel;
 using Sylenix.Dental;
 using System.Runtime.CompilerServices;
 using Sylenix.Geo;
-using fmGeo;
 
 namespace dorvaVia.Controls
 {

@@ -2,7 +2,6 @@ using Sylenix.Dental;
 using fmHyperDentWPF;
 using fmHyperDentWPF.Controls;
 using fmHyperDentWPF.Operation;
-using fmHyperDentWPF.Settings;
 using fmWPFBase.Interfaces;
 using System;
 using System.Collections.Generic;

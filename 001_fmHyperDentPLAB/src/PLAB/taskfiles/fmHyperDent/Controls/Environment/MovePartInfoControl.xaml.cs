@@ -1,11 +1,8 @@
 using Sylenix.Dental;
 using Sylenix.Geo;
-using fmGeo;
 using fmHyperDent.Commands;
-using fmHyperDentWPF.Base;
 using fmHyperDentWPF.Commands;
 using fmInterfaceBase.Commands;
-using fmInterfaceBase.Main;
 using fmWPFBase.Interfaces;
 using fmWPFBase.Utilities;
 using System.Windows;

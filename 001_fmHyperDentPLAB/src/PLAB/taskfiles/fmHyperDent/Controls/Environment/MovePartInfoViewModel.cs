@@ -1,10 +1,8 @@
 using fmHyperDent.Commands;
-using fmHyperDentWPF.Base;
 using fmHyperDent.AppLogic;
 using fmHyperDentWPF.Commands;
 using fmHyperDentWPF;
 using fmInterfaceBase.Commands;
-using fmInterfaceBase.Main;
 using fmWPFApp;
 using fmWPFBase.Utilities;
 using System;
@@ -13,7 +11,6 @@ using System.ComponentModel;
 using Sylenix.Dental;
 using System.Runtime.CompilerServices;
 using Sylenix.Geo;
-using fmGeo;
 
 namespace dorvaVia.Controls
 {

@@ -89,7 +89,7 @@ namespace meltaNor.Commands
                     // are there any blanks 
                     if (fmWPFApp.Globals.Instance().GetCommandContext().GetAllBlanks().Count > 0)
                     {
-                        InformationBoxResult res = InfoBox.CustomMessageBox.ShowMessageBox(fmInterfaceBase.AppLogic.MultiLanguageUtil.TranslateStringID("Form_HyperDent_Project_NotSaved", "Current project has been modified. Save changes?"),
+                        InformationBoxResult res = InfoBox.CustomMessageBox.ShowMessageBox(fmWPFBase.Utilities.MultiLanguageUtil.TranslateStringID("Form_HyperDent_Project_NotSaved", "Current project has been modified. Save changes?"),
                                                                                            Sylenix.Dental.AppGlobals.Instance().AppName(),
                                                                                            InformationBoxButtons.YesNoCancel,
                                                                                            InformationBoxIcon.Question);
@@ -111,7 +111,7 @@ namespace meltaNor.Commands
                     }
                     else
                     {
-                        InformationBoxResult res = InfoBox.CustomMessageBox.ShowMessageBox(fmInterfaceBase.AppLogic.MultiLanguageUtil.TranslateStringID("Form_HyperDent_Project_NotSavedCont", "Current project has been modified. Continue?"),
+                        InformationBoxResult res = InfoBox.CustomMessageBox.ShowMessageBox(fmWPFBase.Utilities.MultiLanguageUtil.TranslateStringID("Form_HyperDent_Project_NotSavedCont", "Current project has been modified. Continue?"),
                                                                                            Sylenix.Dental.AppGlobals.Instance().AppName(),
                                                                                            InformationBoxButtons.YesNo,
                                                                                            InformationBoxIcon.Question);
