@@ -29,6 +29,8 @@ namespace fmHyperDentWPF.AppLogic
 
         public string ID { get; }
 
+        public Sylenix.Utils.LocString Label => new Sylenix.Utils.LocString("SceneView_" + ID, ID);
+
         public fmWPFApp.ModelView.ModelView ModelView { get; }
 
         public CommandContext CommandContext { get; }
@@ -186,6 +188,8 @@ namespace fmHyperDentWPF.AppLogic
         public delegate void CalculationMessageOut(string msg, bool overwriteLast, bool serious);
         public delegate void SimpleHandler();
         public delegate void AdministrationClosable(bool closable);
+        public delegate void MachineConnectRequiredHandler(fmHyperDentWPF.Calculation.CalculationConnect calcConnect);
+        public delegate void MachineStatusChangedHandler(MachineConnect machStatus);
 
         private static CalculationHandler sInstance;
 
@@ -199,6 +203,8 @@ namespace fmHyperDentWPF.AppLogic
         public event SimpleHandler CloseAdministrationEvent;
         public event SimpleHandler ResetCalculationInformationEvent;
         public event AdministrationClosable SetAdministrationClosableEvent;
+        public event MachineConnectRequiredHandler MachineConnectRequired;
+        public event MachineStatusChangedHandler MachineStatusChanged;
 
         public ModelCalculator Calculator { get; } = new ModelCalculator();
 
@@ -211,12 +217,59 @@ namespace fmHyperDentWPF.AppLogic
         public bool HasCalculation => !string.IsNullOrEmpty(Calculator.CalculationPath);
 
         public bool IsCalculating() { return CalcStatus == CalculationStatus.Starting || CalcStatus == CalculationStatus.Running; }
+
+        public bool? MachineSetupConfirmed { get; private set; }
+
+        public void MachineConnectSetupFinished(bool setupConfirmed) { MachineSetupConfirmed = setupConfirmed; }
     }
 
-    /// <summary>The connection to the milling machine; the stand-in has no machine, so it never runs.</summary>
+    /// <summary>How the slots of a fixture type are laid out: rows of slot indices.</summary>
+    public class FixtureTypeViewInfo
+    {
+        public List<List<int>> Rows { get; set; }
+
+        public static FixtureTypeViewInfo GetFromFixtureType(Sylenix.Dental.FixtureType fixtureType)
+        {
+            if (fixtureType == null)
+                return null;
+            List<int> row = new List<int>();
+            for (int i = 0; i < fixtureType.NrOfSlots; i++)
+                row.Add(i);
+            return new FixtureTypeViewInfo { Rows = new List<List<int>> { row } };
+        }
+    }
+
+    /// <summary>The operation mode that runs; the program ends it on request.</summary>
+    public class OperationInfo
+    {
+        public delegate void EndCurrentModeHandler();
+
+        public static OperationInfo Instance { get; } = new OperationInfo();
+
+        public event EndCurrentModeHandler EndCurrentModeEvent;
+
+        public void EndCurrentMode() { EndCurrentModeEvent?.Invoke(); }
+    }
+
+    /// <summary>The connection to the milling machine and its states; the stand-in has no machine, so it never runs.</summary>
     public class MachineConnect
     {
+        public static readonly MachineConnect CONNECT_ERROR = new MachineConnect();
+        public static readonly MachineConnect CONNECT_WARNING = new MachineConnect();
+
         public bool IsRunning => false;
+    }
+
+    public enum PartFileStatus { NOT_NESTED_NOT_MACHINED, NESTED, MACHINED }
+
+    /// <summary>The part status management: where part files were nested and machined. The stand-in tracks no parts.</summary>
+    public class PartStatusManager
+    {
+        public bool PartTrackingEnabled => false;
+
+        public PartFileStatus GetPartFileStatus(string file) { return PartFileStatus.NOT_NESTED_NOT_MACHINED; }
+
+        public string[] GetPartNestingBlankNames(string file) { return new string[0]; }
     }
 
     /// <summary>The part or parts that the prepare steps work on.</summary>
@@ -295,22 +348,4 @@ namespace fmHyperDentWPF.AppLogic
         }
     }
 
-    /// <summary>The context menus of the views, by ID.</summary>
-    public class ContextMenuHandler
-    {
-        private static ContextMenuHandler sInstance;
-        private readonly Dictionary<string, ContextMenu> mMenus = new Dictionary<string, ContextMenu>();
-
-        public static ContextMenuHandler Instance => sInstance ?? (sInstance = new ContextMenuHandler());
-
-        public ContextMenu GetContextMenuFromID(string id)
-        {
-            ContextMenu menu;
-            return mMenus.TryGetValue(id, out menu) ? menu : null;
-        }
-
-        public ContextMenu GetMainMenu() { return GetContextMenuFromID("mainContextMenu"); }
-
-        public void ActivateMenuKeyBindings(ContextMenu menu) { }
-    }
 }

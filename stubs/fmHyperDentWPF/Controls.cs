@@ -8,7 +8,7 @@ using Sylenix.Dental;
 
 namespace fmHyperDentWPF.Controls
 {
-    public enum BlankTypeDefault { Permanent, Step_Load, InSelectedTypeCategory }
+    public enum BlankTypeDefault { Permanent, Step_Load, InSelectedTypeCategory, All_and_Projects, Project }
 
     /// <summary>A panel for the selected objects of a model.</summary>
     public class SelectionControl : UserControl
@@ -400,7 +400,7 @@ namespace fmHyperDentWPF.Controls
     /// <summary>The blank manager: a new blank by its attributes, or the blank of a project.</summary>
     public class BlankManagerStepControl : ProjectManagerStepControl
     {
-        public enum CreationMode { createNew, opened, BlankByAttributes, BlankFromProject }
+        public enum CreationMode { createNew, opened, SavedBlank, NewBlank = createNew, BlankByAttributes = createNew, BlankFromProject = opened, Blank_from_Project = opened }
 
         public delegate List<NestedPart> UpdateFromPartsHandler();
 
@@ -438,6 +438,8 @@ namespace fmHyperDentWPF.Controls
     /// <summary>The part manager: a part file with its intended type, material and colour.</summary>
     public class PartManagerStepControl : StepControl
     {
+        public PartManagerControl PartManControl { get; } = new PartManagerControl();
+
         public delegate void CloseStepHandler(bool success, PartManagerViewModel viewModel);
 
         public event CloseStepHandler CloseStepEvent;
@@ -447,6 +449,26 @@ namespace fmHyperDentWPF.Controls
         public void CloseStep(bool success) { CloseStepEvent?.Invoke(success, ViewModel); }
     }
 
+    /// <summary>The part manager's list of part files in the in-queue.</summary>
+    public class PartManagerControl : UserControl
+    {
+        public List<string> PartFiles { get; } = new List<string>();
+
+        public void AddPartsToInqueue(List<string> files) { PartFiles.AddRange(files); }
+    }
+
+    /// <summary>The sinter frame panel of the nesting step.</summary>
+    public class SinterframeControl : UserControl
+    {
+    }
+
+    /// <summary>The modes of the info bar of an operation.</summary>
+    public static class InfoModeBarOper
+    {
+        public const string MODE_PARTINFO_KEY = "partInfo";
+        public const string MODE_CONFIGVIEW_KEY = "configView";
+    }
+
     public class PartManagerViewModel : BindingItem
     {
         public string PartFilePath { get; set; }
@@ -454,5 +476,80 @@ namespace fmHyperDentWPF.Controls
         public PartTypeItem IntendedPartType { get; set; }
         public MaterialItem IntendedMaterial { get; set; }
         public ColorItem IntendedColor { get; set; }
+    }
+}
+
+namespace fmHyperDentWPF.Converters
+{
+    /// <summary>An image file path to the image; null where there is no file.</summary>
+    public class FilePath2BMPImageSourceConverter : System.Windows.Data.IValueConverter
+    {
+        public object Convert(object value, Type targetType, object parameter, System.Globalization.CultureInfo culture)
+        {
+            string path = value as string;
+            return !string.IsNullOrEmpty(path) && System.IO.File.Exists(path) ? System.Windows.Media.Imaging.BitmapFrame.Create(new Uri(System.IO.Path.GetFullPath(path))) : null;
+        }
+
+        public object ConvertBack(object value, Type targetType, object parameter, System.Globalization.CultureInfo culture) { throw new NotSupportedException(); }
+    }
+
+    /// <summary>The first image among the bound ones.</summary>
+    public class MultiFilePath2BMPImageSourceConverter : System.Windows.Data.IMultiValueConverter
+    {
+        public object Convert(object[] values, Type targetType, object parameter, System.Globalization.CultureInfo culture)
+        {
+            foreach (object value in values)
+                if (value is System.Windows.Media.ImageSource)
+                    return value;
+            return null;
+        }
+
+        public object[] ConvertBack(object value, Type[] targetTypes, object parameter, System.Globalization.CultureInfo culture) { throw new NotSupportedException(); }
+    }
+}
+
+namespace fmHyperDentWPF.CustomControls
+{
+    /// <summary>A command reference of a button to its command ("COMMAND") or its text ("TEXT").</summary>
+    public class CommandRefConverter : System.Windows.Data.IValueConverter
+    {
+        public static CommandRefConverter Instance { get; } = new CommandRefConverter();
+
+        public object Convert(object value, Type targetType, object parameter, System.Globalization.CultureInfo culture)
+        {
+            if ((parameter as string) == "COMMAND")
+                return value as System.Windows.Input.ICommand;
+            if ((parameter as string) == "TEXT")
+                return value?.ToString();
+            return value;
+        }
+
+        public object ConvertBack(object value, Type targetType, object parameter, System.Globalization.CultureInfo culture) { throw new NotSupportedException(); }
+    }
+}
+
+namespace fmHyperDentWPF.Calculation
+{
+    /// <summary>The connection of a calculation to its machine.</summary>
+    public class CalculationConnect
+    {
+        public fmHyperDentWPF.AppLogic.MachineConnect MachineConnect { get; set; }
+    }
+
+    /// <summary>The page that asks the user to set up the machine; it tells the decision.</summary>
+    public class MachineConnectPage : UserControl
+    {
+        public event EventHandler<bool> ProcessDecisionEvent;
+
+        public MachineConnectPage(CalculationConnect calcConnect)
+        {
+            CalcConnect = calcConnect;
+        }
+
+        public CalculationConnect CalcConnect { get; }
+
+        public void Decide(bool setupConfirmed) { ProcessDecisionEvent?.Invoke(this, setupConfirmed); }
+
+        public void Destroy() { ProcessDecisionEvent = null; }
     }
 }

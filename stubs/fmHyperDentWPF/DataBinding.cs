@@ -249,3 +249,20 @@ namespace fmHyperDentWPF.DataBinding
         }
     }
 }
+
+namespace fmHyperDentWPF.DataBinding
+{
+    /// <summary>A mill template to choose for a part; IsAssigned when it is the part's current one.</summary>
+    public class MillTemplateItem : BindingItem
+    {
+        public MillTemplateItem(MillStrategyProfile profile, MillStrategy strategy)
+        {
+            MillProfile = profile;
+            IsAssigned = strategy?.BaseProfile != null && strategy.BaseProfile.Name == profile?.Name;
+        }
+
+        public MillStrategyProfile MillProfile { get; }
+        public bool IsAssigned { get; }
+        public string Name => MillProfile?.Name;
+    }
+}

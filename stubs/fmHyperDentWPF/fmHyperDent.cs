@@ -11,6 +11,12 @@ namespace fmHyperDent
     {
     }
 
+    /// <summary>The panel of the move of a part; whether it shows the part's info.</summary>
+    public static class OperationMovePartPanel
+    {
+        public static bool sShowPartInfoInPanel;
+    }
+
     public static class Globals
     {
         public static int NrDecimalDigits() { return 2; }
@@ -19,7 +25,7 @@ namespace fmHyperDent
     /// <summary>The file dialog of the host. Dialogs show nothing here: the dialog answers with no file.</summary>
     public class OpenBlankDialog : System.Windows.Forms.UserControl
     {
-        public enum LoadMode { LoadProject, LoadBlank }
+        public enum LoadMode { LoadProject, LoadBlank, Open }
 
         public OpenBlankDialog(LoadMode mode)
         {
@@ -58,6 +64,8 @@ namespace fmHyperDent.Commands
 
         public List<NestedPart> Parts { get; } = new List<NestedPart>();
 
+        public static bool CanBeExecuted(fmInterfaceBase.Commands.CommandContext cc) { return cc != null && cc.AtLeastOneObjectSelected<NestedPart>().Exists(p => p.IsFree); }
+
         public override bool PreExecute(fmInterfaceBase.Commands.CommandContext cc)
         {
             Parts.AddRange(cc?.AtLeastOneObjectSelected<NestedPart>() ?? new List<NestedPart>());
@@ -77,14 +85,14 @@ namespace fmHyperDent.Commands
     /// <summary>Loads a blank of a type into a fixture slot of the model.</summary>
     public class LoadBlank : fmInterfaceBase.Commands.InstantCommand
     {
-        public LoadBlank(double scalingX, double scalingY, double scalingZ, BlankType type, string name, string extID, string charge, uint slotIdx)
+        public LoadBlank(double scalingX, double scalingY, double scalingZ, BlankType type, string name, string extID, string charge, uint slot)
         {
-            Blank = new Blank(type) { ScalingX = scalingX, ScalingY = scalingY, ScalingZ = scalingZ };
-            SlotIdx = slotIdx;
+            Blank = new Blank(type) { ScalingX = scalingX, ScalingY = scalingY, ScalingZ = scalingZ, ExternalID = extID, Charge = charge };
+            SlotPosition = slot;
         }
 
         public Blank Blank { get; }
-        public uint SlotIdx { get; }
+        public uint SlotPosition { get; }
         public bool ZoomOut { get; set; } = true;
 
         public override bool Execute(fmInterfaceBase.Commands.CommandContext cc)
@@ -92,9 +100,9 @@ namespace fmHyperDent.Commands
             DomainModel model = cc?.Model;
             if (model == null)
                 return false;
-            while (model.CountBlankmodels() <= SlotIdx)
+            while (model.CountBlankmodels() <= SlotPosition)
                 model.AddBlankmodel();
-            model.GetBlankmodelAt(SlotIdx).SetBlank(Blank);
+            model.GetBlankmodelAt(SlotPosition).SetBlank(Blank);
             return base.Execute(cc);
         }
     }
@@ -179,12 +187,75 @@ namespace fmHyperDent.AppLogic
         public static void DoConnectorSuggestion(BlankModel blankModel, List<NestedPart> parts) { }
     }
 
-    public static class hyperDENT
+}
+
+namespace fmHyperDent.AppLogic
+{
+    public static class FilterOperations
     {
-        /// <summary>Fits a dropped part to the model: it takes its place from the model.</summary>
-        public static void AutoAdjust(NestedPart part, DomainModel model)
+        /// <summary>The machine's mill strategies that serve the part type.</summary>
+        public static List<MillStrategyProfile> GetValidMillStrategies(IPartType partType, BlankMaterial material, Machinetool machinetool)
         {
-            part?.SetPositionFromModel(model);
+            MillTemplateType type = MillTemplateType.PartTypeDependent(partType);
+            return machinetool?.MillStrategies.FindAll(p => p.IsAssignableTo(type)) ?? new List<MillStrategyProfile>();
         }
+    }
+}
+
+namespace fmHyperDent
+{
+    /// <summary>Runs macros: asks the program for the blank model that parts are loaded into.</summary>
+    public static class MacroInterpreter
+    {
+        public delegate BlankModel GetBlankModelHandler();
+
+        public static event GetBlankModelHandler Macro_GetBlankModelLoadParts;
+
+        public static BlankModel BlankModelLoadParts => Macro_GetBlankModelLoadParts?.Invoke();
+    }
+}
+
+namespace fmHyperDent.Commands
+{
+    /// <summary>Shows an operation's panel in the operation window the program opens.</summary>
+    public static class ShowOperation
+    {
+        public delegate void ShowOperationWindowHandler(fmInterfaceBase.OperationBasePanel panel, bool saveRestoreView);
+
+        public static event ShowOperationWindowHandler ShowOperationWindowEvent;
+
+        public static void Show(fmInterfaceBase.OperationBasePanel panel, bool saveRestoreView) { ShowOperationWindowEvent?.Invoke(panel, saveRestoreView); }
+    }
+
+    public class MoveScrewChannel : fmInterfaceBase.Commands.Command { }
+    public class SetMarginLineInsertDirection : fmInterfaceBase.Commands.Command { }
+    public class SetPreplineType : fmInterfaceBase.Commands.Command { }
+    public class SetPreplineUndercut : fmInterfaceBase.Commands.Command { }
+    public class SetViewToMarginLineInsertDirection : fmInterfaceBase.Commands.InstantCommand { }
+    public class SetViewToOppositeMarginLineInsertDirection : fmInterfaceBase.Commands.InstantCommand { }
+
+    /// <summary>Moves the selected preparation line.</summary>
+    public class MovePrepLine : fmInterfaceBase.Commands.Command
+    {
+        public static bool CanBeExecuted(fmInterfaceBase.Commands.CommandContext cc) { return cc?.ExactlyOneFreeObjectSelected<PrepLine>() != null; }
+    }
+
+    /// <summary>Moves the selected connector.</summary>
+    public class MoveConnector : fmInterfaceBase.Commands.Command
+    {
+        public static bool CanBeExecuted(fmInterfaceBase.Commands.CommandContext cc) { return cc?.ExactlyOneFreeObjectSelected<Connector>() != null; }
+    }
+}
+
+namespace fmHyperDent.AppLogic
+{
+    /// <summary>Deletes what the delete command removes from the model.</summary>
+    public static class DeleteObjectHandler
+    {
+        public static bool Attached { get; private set; }
+
+        public static void AttachToEvents() { Attached = true; }
+
+        public static void DetachFromEvents() { Attached = false; }
     }
 }

@@ -290,6 +290,9 @@ namespace fmHyperDentWPF.Commands
 
     public class BlankModelSelect : fmInterfaceBase.Commands.InstantCommand { }
 
+    /// <summary>Shows the program's about window.</summary>
+    public class ShowAboutInfo : fmInterfaceBase.Commands.InstantCommand { }
+
     /// <summary>Calculates the toolpaths of the parts: which parts, by the program's mode.</summary>
     public class RunCalculateToolpaths : fmInterfaceBase.Commands.Command
     {
@@ -379,9 +382,14 @@ namespace fmHyperDentWPF
     {
         protected ProductDistributor mDistributor;
 
+        protected fmWPFApp.Commands.ExeCommandUtil mExeCommandUtil;
+
         public ProductDistributor Distributor => mDistributor;
 
         public virtual void Destroy() { }
+
+        /// <summary>Starts the move command that fits the selection; the program's collection knows its commands.</summary>
+        protected virtual bool OnMoveObjectRequest(bool isPrepareMode) { return false; }
     }
 
     /// <summary>Names where the program's loose UI components lie.</summary>

@@ -15,7 +15,7 @@ namespace fmWPFApp
             Closed += (sender, e) => Dispose(true);
         }
 
-        public enum StartupMode { Normal, LastSession, Minimized, Hidden }
+        public enum StartupMode { Normal, LastSession, Minimized, Hidden, ShowsNameWithSpecification }
 
         protected System.Windows.WindowState mLastWindowState;
 
@@ -112,18 +112,121 @@ namespace fmWPFApp
     }
 }
 
+namespace fmWPFApp
+{
+    /// <summary>The context menus of the views, by ID.</summary>
+    public class ContextMenuHandler
+    {
+        private static ContextMenuHandler sInstance;
+        private readonly Dictionary<string, ContextMenu> mMenus = new Dictionary<string, ContextMenu>();
+
+        public static ContextMenuHandler Instance => sInstance ?? (sInstance = new ContextMenuHandler());
+
+        public ContextMenu GetContextMenuFromID(string id)
+        {
+            ContextMenu menu;
+            return mMenus.TryGetValue(id, out menu) ? menu : null;
+        }
+
+        public ContextMenu GetMainMenu() { return GetContextMenuFromID("mainContextMenu"); }
+
+        public void ActivateMenuKeyBindings(ContextMenu menu) { }
+    }
+}
+
 namespace fmWPFApp.Controls
 {
+    /// <summary>Shows the properties of its selected object.</summary>
     public class DentalPropertyGrid : UserControl
     {
+        public static readonly System.Windows.DependencyProperty SelectedObjectProperty =
+            System.Windows.DependencyProperty.Register("SelectedObject", typeof(object), typeof(DentalPropertyGrid));
+
+        public object SelectedObject
+        {
+            get { return GetValue(SelectedObjectProperty); }
+            set { SetValue(SelectedObjectProperty, value); }
+        }
+
+        public static readonly System.Windows.DependencyProperty SelectedObjectHandleProperty =
+            System.Windows.DependencyProperty.Register("SelectedObjectHandle", typeof(object), typeof(DentalPropertyGrid));
+
+        /// <summary>The selected object given as a handle of the model.</summary>
+        public object SelectedObjectHandle
+        {
+            get { return GetValue(SelectedObjectHandleProperty); }
+            set { SetValue(SelectedObjectHandleProperty, value); }
+        }
+    }
+
+    /// <summary>A row to choose one item of a collection.</summary>
+    public class SingleChoiceControlRow : UserControl
+    {
+        public SingleChoiceViewModel ViewModel { get; } = new SingleChoiceViewModel();
+    }
+
+    public class SingleChoiceViewModel : System.ComponentModel.INotifyPropertyChanged
+    {
+        private object mSelectedItem;
+
+        public event System.ComponentModel.PropertyChangedEventHandler PropertyChanged;
+
+        public System.Collections.ObjectModel.ObservableCollection<object> Collection { get; set; }
+
+        public object SelectedItem
+        {
+            get { return mSelectedItem; }
+            set { mSelectedItem = value; PropertyChanged?.Invoke(this, new System.ComponentModel.PropertyChangedEventArgs("SelectedItem")); }
+        }
+    }
+
+    /// <summary>A step button of the workflow bar.</summary>
+    public class WorkflowButton : System.Windows.Controls.Primitives.ToggleButton
+    {
+        public string ID { get; set; }
+        public Sylenix.Utils.LocString Label { get; set; }
+        public string Description { get; set; }
+        public string ImageName { get; set; }
+        public bool IsLastButton { get; set; }
+        public bool IsHidden { get; set; }
+        public bool IsConnection { get; set; }
+        public bool IsParent { get; set; }
+        public bool IsProgress { get; set; }
+        public int PercentCompleted { get; private set; }
+
+        public void UpdateProcess(Sylenix.Dental.CalculationStatus calcStatus, Sylenix.Dental.CalculationSuccess calcSuccess, int percentCompleted, bool isUserCancelled)
+        {
+            PercentCompleted = percentCompleted;
+            Content = Label?.GetString() + (calcStatus == Sylenix.Dental.CalculationStatus.Running ? " " + percentCompleted + "%" : string.Empty);
+        }
     }
 
     public enum NavigationTouchMode { NONE, MOVE_AND_ROTATE, ROTATE_ARROWS }
 
     /// <summary>A bar of mode choice buttons; ActiveModeKey is the checked one.</summary>
+    public class CommandButtonToolbar : ToolBar
+    {
+    }
+
     public class ModeChoiceBar : ItemsControl
     {
-        public string ActiveModeKey { get; set; }
+        public delegate void ModeChangedHandler(string modeKey);
+
+        public event ModeChangedHandler ModeChangedEvent;
+
+        private string mActiveModeKey;
+
+        public string ActiveModeKey
+        {
+            get { return mActiveModeKey; }
+            set
+            {
+                if (mActiveModeKey == value)
+                    return;
+                mActiveModeKey = value;
+                ModeChangedEvent?.Invoke(value);
+            }
+        }
     }
 
     public class NavTouchControl : UserControl
@@ -218,11 +321,64 @@ namespace fmWPFApp.AppLogic
         public void DeregisterBlankModelChanged(BlankModelChangedHandler handler) { BlankModelChanged -= handler; }
 
         public void RaiseBlankModelChanged(Sylenix.Dental.BlankModel newModel) { BlankModelChanged?.Invoke(newModel); }
+
+        public delegate fmInterfaceBase.OperationWindow GetOperationWindowHandler();
+
+        /// <summary>The program hands out its open operation window.</summary>
+        public event GetOperationWindowHandler GetOperationWindow;
+
+        public fmInterfaceBase.OperationWindow OperationWindow => GetOperationWindow?.Invoke();
+
+        public bool MovePartCommandAttached { get; private set; }
+
+        /// <summary>The move of a part runs in the operation window.</summary>
+        public void AttachToMovePartCommand() { MovePartCommandAttached = true; }
     }
 }
 
 namespace fmWPFApp.Interaction.WPF
 {
+    public class RawKeyEventArgs : EventArgs
+    {
+        public RawKeyEventArgs(System.Windows.Input.Key key) { Key = key; }
+
+        public System.Windows.Input.Key Key { get; }
+    }
+
+    /// <summary>Listens to the keys pressed in the program while it lives.</summary>
+    public sealed class KeyboardListener : IDisposable
+    {
+        public event EventHandler<RawKeyEventArgs> KeyDown;
+        public event EventHandler<RawKeyEventArgs> KeyUp;
+
+        public KeyboardListener()
+        {
+            System.Windows.Input.InputManager.Current.PostProcessInput += OnPostProcessInput;
+        }
+
+        private void OnPostProcessInput(object sender, System.Windows.Input.ProcessInputEventArgs e)
+        {
+            System.Windows.Input.KeyEventArgs args = e.StagingItem.Input as System.Windows.Input.KeyEventArgs;
+            if (args == null)
+                return;
+            (args.IsDown ? KeyDown : KeyUp)?.Invoke(this, new RawKeyEventArgs(args.Key));
+        }
+
+        public void Dispose()
+        {
+            System.Windows.Input.InputManager.Current.PostProcessInput -= OnPostProcessInput;
+        }
+    }
+
+    public static class WPFConverters
+    {
+        /// <summary>A WPF key to its virtual key code.</summary>
+        public static int ConvertKeyValue(System.Windows.Input.Key key)
+        {
+            return System.Windows.Input.KeyInterop.VirtualKeyFromKey(key);
+        }
+    }
+
     /// <summary>Hands the main window's key presses to whoever registered.</summary>
     public class AppNavigations
     {
@@ -251,21 +407,6 @@ namespace fmWPFApp.Interaction.WPF
         public bool Drop(fmInterfaceBase.Interaction.Events.DragEventArgs args) { return DropOnController?.Invoke(this, args) ?? false; }
     }
 
-    /// <summary>How the slots of a fixture type are laid out: rows of slot indices.</summary>
-    public class FixtureTypeViewInfo
-    {
-        public List<List<int>> Rows { get; set; }
-
-        public static FixtureTypeViewInfo GetFromFixtureType(Sylenix.Dental.FixtureType fixtureType)
-        {
-            if (fixtureType == null)
-                return null;
-            List<int> row = new List<int>();
-            for (int i = 0; i < fixtureType.NrOfSlots; i++)
-                row.Add(i);
-            return new FixtureTypeViewInfo { Rows = new List<List<int>> { row } };
-        }
-    }
 }
 
 namespace fmWPFApp.LinkItem
@@ -293,7 +434,7 @@ namespace fmWPFApp.LinkItem
 }
 
 
-namespace fmWPFApp.UserInterface
+namespace fmWPFApp
 {
     public class CommandButton : System.Windows.Controls.Button
     {
@@ -301,10 +442,10 @@ namespace fmWPFApp.UserInterface
 
         public string InputGestureText { get; set; }
     }
+}
 
-    public class CommandButtonToolbar : ToolBar
-    {
-    }
+namespace fmWPFApp.UserInterface
+{
 
     /// <summary>Loads the program's loose XAML files from its UI component folder.</summary>
     public class UserInterfaceBuilder
@@ -324,7 +465,7 @@ namespace fmWPFApp.UserInterface
                 return System.Windows.Markup.XamlReader.Load(stream) as System.Windows.FrameworkElement;
         }
 
-        public void LoadUserInterface() { }
+        public void LoadUserInterface(System.Windows.FrameworkElement navigationPanel = null) { }
 
         public string GetShortcutText(fmWPFApp.Commands.AppCommand appCmd) { return string.Empty; }
     }
@@ -401,7 +542,7 @@ namespace fmWPFApp.Interaction.WPF
     }
 }
 
-namespace fmWPFApp
+namespace fmWPFApp.Commands
 {
     /// <summary>Runs macros given on the command line; LoadFile is the file a macro asked to load.</summary>
     public class MacroHandler
@@ -413,5 +554,19 @@ namespace fmWPFApp
         public string LoadFile { get; set; }
 
         public bool IsMacroPending { get; set; }
+    }
+}
+
+namespace fmWPFApp.Window
+{
+    /// <summary>A WPF window as the owner of a WinForms window.</summary>
+    public class Wpf32Window : System.Windows.Forms.IWin32Window
+    {
+        public Wpf32Window(System.Windows.Window window)
+        {
+            Handle = window != null ? new System.Windows.Interop.WindowInteropHelper(window).Handle : IntPtr.Zero;
+        }
+
+        public IntPtr Handle { get; }
     }
 }

@@ -129,6 +129,8 @@ namespace Sylenix.Dental
         public BlankModel Model { get; internal set; }
         public DomainObject Sinterframe { get; set; }
         public bool ShowInBrowser { get; set; } = true;
+        public MillStrategy MillStrategy { get; set; } = new MillStrategy();
+        public Blank Blank => Model?.GetBlank();
         public ProcessStatus ProcessStatus { get; set; }
         public double RequiredHeight { get; set; }
         public Matrix3d PartToWorldTransformation { get; set; } = new Matrix3d();
@@ -309,6 +311,35 @@ namespace Sylenix.Dental
     public class Machinetool
     {
         public string Name { get; set; }
+        public List<MillStrategyProfile> MillStrategies { get; } = new List<MillStrategyProfile>();
+    }
+
+    /// <summary>Which parts a mill strategy serves: any, or those of one part type.</summary>
+    public class MillTemplateType
+    {
+        public IPartType PartType { get; private set; }
+
+        public static MillTemplateType PartTypeDependent(IPartType partType) { return new MillTemplateType { PartType = partType }; }
+    }
+
+    /// <summary>A mill strategy of the machine, for all part types or for some.</summary>
+    public class MillStrategyProfile
+    {
+        public string Name { get; set; }
+        public List<string> PartTypeNames { get; } = new List<string>();
+
+        public bool IsAssignableTo(MillTemplateType type)
+        {
+            return PartTypeNames.Count == 0 || (type?.PartType != null && PartTypeNames.Contains(type.PartType.Name));
+        }
+    }
+
+    /// <summary>The mill strategy of a part: the profile it is based on.</summary>
+    public class MillStrategy
+    {
+        public MillStrategyProfile BaseProfile { get; private set; }
+
+        public void Assign(MillStrategyProfile profile, object parameters) { BaseProfile = profile; }
     }
 
     /// <summary>The undo stack of a model.</summary>
@@ -444,6 +475,9 @@ namespace Sylenix.Dental
 
     public class PonticPos : DomainObject { }
 
+    /// <summary>A connector between two parts of a blank.</summary>
+    public class Connector : DomainObject { }
+
     public class FeatureCurve : DomainObject { }
 
     public class ScrewChannel : DomainObject
@@ -471,6 +505,21 @@ namespace Sylenix.Dental
         public void DoAutosave() { Saved = true; }
 
         public void Dispose() { }
+    }
+
+    public static class hyperDENT
+    {
+        /// <summary>Fits a dropped part to the model: it takes its place from the model.</summary>
+        public static void AutoAdjust(NestedPart part, DomainModel model)
+        {
+            part?.SetPositionFromModel(model);
+        }
+
+        /// <summary>Whether the licence holds a feature. The licence stand-in holds none.</summary>
+        public static bool cl(string feature)
+        {
+            return false;
+        }
     }
 
     /// <summary>A mill boundary of a part, selectable in the prepare views.</summary>

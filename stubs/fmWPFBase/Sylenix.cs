@@ -61,6 +61,19 @@ namespace Sylenix.Utils
         {
             System.Diagnostics.Trace.WriteLine(message, mName);
         }
+
+        public void Log_Trace(string message, string fileName, int line, string member)
+        {
+            System.Diagnostics.Trace.WriteLine(message + " (" + member + ")", mName);
+        }
+    }
+
+    public static class SylenixLogger
+    {
+        public static void PrintTrace(string message)
+        {
+            System.Diagnostics.Trace.WriteLine(message, "Sylenix");
+        }
     }
 
     public static class ExitCode
@@ -171,6 +184,11 @@ namespace Sylenix.Dental
         public string AppName()
         {
             return mAppName;
+        }
+
+        public string AppVersion()
+        {
+            return typeof(AppGlobals).Assembly.GetName().Version.ToString();
         }
 
         public string OverlayId()

@@ -77,6 +77,9 @@ namespace fmInterfaceBase.Commands
         }
     }
 
+    /// <summary>Opens the program's help file.</summary>
+    public class ShowHelpFile : InstantCommand { }
+
     public class Delete : Command
     {
         public delegate bool CanBeExeExternalHandler(CommandContext cc);
@@ -463,6 +466,16 @@ namespace fmInterfaceBase.Windows.Dialogs
     public static class DialogUtil
     {
         /// <summary>Dialogs show nothing here: the dialog answers with no file.</summary>
+        private static readonly Dictionary<string, System.Drawing.Point> sPositions = new Dictionary<string, System.Drawing.Point>();
+
+        /// <summary>Places a dialog where it stood the last time, else at the given offset.</summary>
+        public static void InitDialogPosition(string name, System.Windows.Forms.Form dialog, int left, int top)
+        {
+            System.Drawing.Point position;
+            dialog.Location = sPositions.TryGetValue(name, out position) ? position : new System.Drawing.Point(left, top);
+            dialog.FormClosed += (sender, e) => sPositions[name] = dialog.Location;
+        }
+
         public static System.Windows.Forms.DialogResult ShowModalDialog(object dialog, object owner)
         {
             System.Diagnostics.Trace.WriteLine(dialog?.GetType().Name, "Dialog");
@@ -470,4 +483,68 @@ namespace fmInterfaceBase.Windows.Dialogs
         }
     }
 
+}
+
+namespace fmInterfaceBase
+{
+    /// <summary>The panel of an operation, shown in the operation window; it tells which of its buttons was clicked.</summary>
+    public class OperationBasePanel : System.Windows.Forms.UserControl
+    {
+        public delegate void OperationPanelButtonClickedHandler(string id);
+
+        public event OperationPanelButtonClickedHandler OnOperationPanelButtonClicked;
+
+        public string WindowText { get; set; }
+
+        public void ClickButton(string id) { OnOperationPanelButtonClicked?.Invoke(id); }
+    }
+
+    /// <summary>The window of an operation: it holds the operation's panel and tells when it has closed.</summary>
+    public class OperationWindow : WeifenLuo.WinFormsUI.Docking.DockContent
+    {
+        public delegate void WindowHasClosedHandler(string panelName, string panelNameParent);
+
+        public event WindowHasClosedHandler WindowHasClosedEvent;
+
+        public OperationWindow()
+        {
+            FormClosed += (sender, e) => WindowHasClosedEvent?.Invoke(Panel?.Name, Panel?.Parent?.Name);
+        }
+
+        public bool IsClosed { get; set; }
+
+        public OperationBasePanel Panel { get; private set; }
+
+        public bool InsertOperationPanel(OperationBasePanel panel, WeifenLuo.WinFormsUI.Docking.DockPanel dockPanel, fmInterfaceBase.Interaction.Graphics.IModelView modelView, ObjectSelection selection, bool docked)
+        {
+            if (panel == null)
+                return false;
+            Panel = panel;
+            Controls.Add(panel);
+            return true;
+        }
+
+        public void RefreshPanelSize()
+        {
+            if (Panel != null)
+                ClientSize = Panel.Size;
+        }
+
+        public bool ExternalProcessCmdKey(ref System.Windows.Forms.Message msg, System.Windows.Forms.Keys keys)
+        {
+            return ProcessCmdKey(ref msg, keys);
+        }
+    }
+}
+
+namespace fmInterfaceBase.Interaction.WinForms
+{
+    public static class WinFormsConverters
+    {
+        /// <summary>A virtual key code to the WinForms key.</summary>
+        public static System.Windows.Forms.Keys ConvertKeyValue(int virtualKey)
+        {
+            return (System.Windows.Forms.Keys)virtualKey;
+        }
+    }
 }

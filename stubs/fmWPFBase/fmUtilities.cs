@@ -6,6 +6,12 @@ namespace fmUtilities
 {
     public static class PathUtil
     {
+        /// <summary>A file in a folder given relative to the program's folder.</summary>
+        public static string GetAbsolutePath(string relativeDirectory, string fileName)
+        {
+            return GetCombinedPath(AppDomain.CurrentDomain.BaseDirectory, Path.Combine(relativeDirectory, fileName));
+        }
+
         public static string GetCombinedPath(string directory, string relativePath)
         {
             return Path.GetFullPath(Path.Combine(directory, relativePath.Replace('\\', Path.DirectorySeparatorChar)));

@@ -79,6 +79,11 @@ namespace fmWPFBase.Utilities
             return defaultText;
         }
 
+        /// <summary>Translates the texts of a control; with no language file loaded they keep their default text.</summary>
+        public static void TranslateCtrl(object control)
+        {
+        }
+
         public static string FormatDecimalNumber(double value, int decimals)
         {
             return value.ToString("F" + decimals, System.Globalization.CultureInfo.CurrentCulture);
@@ -88,6 +93,20 @@ namespace fmWPFBase.Utilities
 
 namespace fmWPFBase.Converter
 {
+    /// <summary>Binds a property to a translated text.</summary>
+    public static class LanguageConverter
+    {
+        public static void SetLanguageBinding(DependencyObject target, DependencyProperty property, Sylenix.Utils.LocString text)
+        {
+            target.SetValue(property, text?.GetString());
+        }
+
+        public static void SetLanguageBinding(DependencyObject target, DependencyProperty property, string stringId, string defaultText)
+        {
+            SetLanguageBinding(target, property, new Sylenix.Utils.LocString(stringId, defaultText));
+        }
+    }
+
     public static class ImageConverter
     {
         /// <summary>Loads an image file from the program's folder; null if there is none.</summary>
@@ -106,6 +125,16 @@ namespace fmWPFBase.Window
         public ExtendedWindow()
         {
             PreviewKeyDown += ExtendedWindow_PreviewKeyDown;
+            PreviewKeyUp += ExtendedWindow_PreviewKeyUp;
+        }
+
+        protected virtual void ExtendedWindow_PreviewKeyUp(object sender, KeyEventArgs e)
+        {
+        }
+
+        /// <summary>Called when the program's language changes.</summary>
+        protected virtual void OnLanguageChanged()
+        {
         }
 
         protected virtual void ExtendedWindow_PreviewKeyDown(object sender, KeyEventArgs e)
@@ -160,7 +189,7 @@ namespace fmWPFBase.Controls.UserControls
     {
         public enum ToolbarSide { Left, Right }
 
-        public enum InteractionType { Trigger, Toggle }
+        public enum InteractionType { Trigger, Toggle, Button = Trigger }
 
         public delegate void ToolbarButtonClickHandler(object sender, string identifier);
 
@@ -185,9 +214,9 @@ namespace fmWPFBase.Controls.UserControls
             set { DockPanel.SetDock(mToolbar, value == AlignmentY.Bottom ? Dock.Bottom : Dock.Top); }
         }
 
-        public void AddToolBarItem(ToolbarSide side, string identifier, Sylenix.Utils.LocString label, Sylenix.Utils.LocString title, Sylenix.Utils.LocString description, string imageName, InteractionType interaction)
+        public void AddToolBarItem(ToolbarSide side, string identifier, Sylenix.Utils.LocString label, Sylenix.Utils.LocString title, Sylenix.Utils.LocString description, string imageName, InteractionType interaction, object tag = null)
         {
-            ModeChoiceButton button = new ModeChoiceButton { Identifier = identifier, Content = label.GetString(), ToolTip = description.GetString() };
+            ModeChoiceButton button = new ModeChoiceButton { Identifier = identifier, Content = label.GetString(), ToolTip = description.GetString(), Tag = tag };
             button.Click += (sender, e) => ToolbarButtonClickEvent?.Invoke(this, identifier);
             DockPanel.SetDock(button, side == ToolbarSide.Left ? Dock.Left : Dock.Right);
             mButtons[identifier] = button;
@@ -198,6 +227,16 @@ namespace fmWPFBase.Controls.UserControls
         {
             ModeChoiceButton button;
             return mButtons.TryGetValue(identifier, out button) ? button : null;
+        }
+
+        /// <summary>Translates the texts again; with no language file loaded they keep their default text.</summary>
+        public void OnLanguageChanged() { }
+
+        public void Dispose()
+        {
+            mButtons.Clear();
+            mToolbar.Children.Clear();
+            mPages.Children.Clear();
         }
 
         public void AddStaticPage(Sylenix.Utils.LocString title, Sylenix.Utils.LocString description, string imageName, UIElement page)
@@ -391,30 +430,6 @@ namespace fmWPFBase.Process
     }
 }
 
-namespace fmWPFBase.UserControlHandler
-{
-    /// <summary>A step button of the workflow bar.</summary>
-    public class WorkflowButton : System.Windows.Controls.Primitives.ToggleButton
-    {
-        public string ID { get; set; }
-        public Sylenix.Utils.LocString Label { get; set; }
-        public string Description { get; set; }
-        public string ImageName { get; set; }
-        public bool IsLastButton { get; set; }
-        public bool IsHidden { get; set; }
-        public bool IsConnection { get; set; }
-        public bool IsParent { get; set; }
-        public bool IsProgress { get; set; }
-        public int PercentCompleted { get; private set; }
-
-        public void UpdateProcess(Sylenix.Dental.CalculationStatus calcStatus, Sylenix.Dental.CalculationSuccess calcSuccess, int percentCompleted, bool isUserCancelled)
-        {
-            PercentCompleted = percentCompleted;
-            Content = Label?.GetString() + (calcStatus == Sylenix.Dental.CalculationStatus.Running ? " " + percentCompleted + "%" : string.Empty);
-        }
-    }
-}
-
 namespace fmWPFBase.BaseClasses
 {
     /// <summary>A calculation of the model: where it writes and how it ended.</summary>
@@ -447,7 +462,7 @@ namespace fmWPFBase.Utilities
             return null;
         }
 
-        public static T FindLogicalChild<T>(DependencyObject parent, string name) where T : FrameworkElement
+        public static T FindLogicalChild<T>(DependencyObject parent, string name = "") where T : FrameworkElement
         {
             if (parent == null)
                 return null;
@@ -522,4 +537,24 @@ namespace fmWPFBase.Image
         }
     }
 
+}
+
+namespace fmWPFBase.Controls
+{
+    /// <summary>A grid whose rows are declared as content rows; each row gets an automatic height.</summary>
+    public class ContentElementsGrid : Grid
+    {
+        public List<ContentElementsGridRow> Rows { get; } = new List<ContentElementsGridRow>();
+
+        public override void EndInit()
+        {
+            base.EndInit();
+            foreach (ContentElementsGridRow row in Rows)
+                RowDefinitions.Add(new RowDefinition { Height = GridLength.Auto });
+        }
+    }
+
+    public class ContentElementsGridRow
+    {
+    }
 }

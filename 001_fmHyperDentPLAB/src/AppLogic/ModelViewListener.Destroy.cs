@@ -1,7 +1,7 @@
 using System;
 using System.Windows.Input;
 using fmHyperDentWPF.AppLogic;
-using fmWPFApp.UserInterface;
+using fmWPFApp;
 using fmWPFApp.Interaction.WPF;
 using fmWPFBase;
 

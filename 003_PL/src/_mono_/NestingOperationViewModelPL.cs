@@ -5,13 +5,10 @@ using System.Drawing;
 using System.Windows.Media;
 using Sylenix.Dental;
 using fmHyperDent.AppLogic;
-using fmUtils;
 using fmUtilities;
 using fmWPFBase;
 using fmWPFBase.Utilities;
 using fmWPFBase.Interfaces;
-using fmGraphics;
-using HelixToolkit.Wpf;
 using fmHyperDentWPF.AppLogic;
 using fmHyperDentWPF.DataBinding;
 using fmInterfaceBase;
@@ -21,12 +18,9 @@ using System.Collections.Generic;
 using System.Windows.Data;
 
 using InfoBox;
-using fmWPFBase.UserInterface;
 using fmHyperDentWPF.Controls;
 using System.Windows;
-using fmUtils.mldb.Event;
 using Sylenix.Utils;
-using fmWPFApp.Messages;
 using fmWPFApp.LinkItem;
 
 namespace meltaNor.Controls

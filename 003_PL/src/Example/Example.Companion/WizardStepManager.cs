@@ -10,7 +10,6 @@ using fmUtilities;
 using fmWPFApp.Controls;
 using fmWPFBase.Interfaces;
 using fmWPFBase.Utilities;
-using fmWPFBase.DataBinding;
 using fmWPFApp.Commands;
 using fmHyperDent.Commands;
 using fmHyperDentWPF.DataBinding;
@@ -539,7 +538,7 @@ namespace meltaNor.Companion
                             message += "    - " + strBlankName + "\n";
                         }
 
-                        if (fmInterfaceBase.Globals.ShowMessageBox(
+                        if (InfoBox.CustomMessageBox.ShowMessageBox(
                             message,
                             MultiLanguageUtil.TranslateStringID("Msg_Title_Warning", "Warning"),
                             InformationBoxButtons.AbortRetryIgnore,

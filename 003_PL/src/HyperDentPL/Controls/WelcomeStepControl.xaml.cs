@@ -1,12 +1,8 @@
-using Sylenix.DataAccess;
 using Sylenix.Dental;
-using Sylenix.Dental.Exchange.Schema.v20141010;
 using Sylenix.Utils;
-using fmAppBase.Business;
 using meltaNor.Companion;
 using fmWPFApp;
 using fmHyperDentWPF.AppLogic;
-using meltaNor.Companion.Extensions;
 using fmInterfaceBase;
 using System.Windows;
 using System.Windows.Controls;

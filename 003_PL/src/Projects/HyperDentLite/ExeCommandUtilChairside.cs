@@ -2,17 +2,13 @@ using System;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Forms;
-using fmHyperDent.ViewModel;
 using fmUtilities;
-using fmWPFApp.Interfaces;
-using Xceed.Wpf.Toolkit.Core.Converters;
 
 using fmHyperDent;
 using fmHyperDentWPF;
 using fmWPFApp;
 using meltaNor.Companion;
 using meltaNor.Commands;
-using fmHyperDent.Settings;
 
 
 using fmWPFApp.Commands;

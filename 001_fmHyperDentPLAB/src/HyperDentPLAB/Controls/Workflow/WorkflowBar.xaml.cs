@@ -4,7 +4,6 @@ using Sylenix.Utils;
 using fmWPFApp.Controls;
 using fmWPFBase.BaseClasses;
 using fmWPFBase.Interfaces;
-using fmWPFBase.UserControlHandler;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;

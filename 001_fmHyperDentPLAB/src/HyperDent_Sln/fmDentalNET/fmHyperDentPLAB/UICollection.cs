@@ -10,8 +10,6 @@ namespace dorvaVia
 {
     public class UICollectionRenritro : fmHyperDentWPF.UICollection
     {
-        private fmWPFApp.Commands.ExeCommandUtil mExeCommandUtil;
-
         public UICollectionRenritro() : base()
         {
             mDistributor = new ProductDistributorRenritro();

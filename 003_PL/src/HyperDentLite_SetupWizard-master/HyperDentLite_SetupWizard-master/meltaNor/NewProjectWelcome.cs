@@ -1,6 +1,4 @@
 using fmInterfaceBase.Commands;
-using fmUtils.Logging;
-using Managed.Import;
 using System;
 using System.Collections.Generic;
 using meltaNor.Companion;

@@ -1,5 +1,4 @@
 using fmInterfaceBase.Commands;
-using fmUtils.Logging;
 using Sylenix.Dental;
 using Sylenix.Utils;
 using fmHyperDent.AppLogic;
@@ -8,10 +7,7 @@ using fmHyperDentWPF.AppLogic;
 using fmHyperDentWPF.Controls;
 using fmHyperDentWPF.DataBinding;
 using fmWPFApp.AppLogic;
-using fmWPFBase.ColorPicker;
-using fmWPFBase.ColorPicker.Xceder;
 using fmWPFBase.Controls;
-using fmWPFBase.Functional.DropTarget;
 using fmWPFBase.Window;
 using InfoBox;
 using System;

@@ -1,12 +1,9 @@
 using fmInterfaceBase.Commands;
-using fmUtils.Logging;
 using Sylenix.Dental;
 using Sylenix.Utils;
 using meltaNor.Companion;
 using fmHyperDentWPF.AppLogic;
 using fmHyperDentWPF.Controls;
-using fmHyperDentWPF.Properties;
-using fmWPFApp.CommandLogic;
 using fmWPFBase.Controls;
 using fmWPFBase.Window;
 using System;

@@ -18,17 +18,8 @@ using fmWPFApp.UserInterface;
 using fmInterfaceBase.Commands;
 using fmInterfaceBase.Components;
 using fmWPFApp.LinkItem;
-using fmWPFApp.Data;
-using fmWPFApp.Utilities;
-using fmAppBase.Business;
 
 
-using fmHyperDentWPF.AppLogic.OperationHandler;
-using meltaNor.Companion.Utilities.Serialization;
-using fmInterfaceBase.Interaction.OperationHandling.StateMachine.ContextHandling;
-using meltaNor.Companion.Types;
-using meltaNor.Config;
-using meltaNor.Companion.Serializers;
 using meltaNor.Companion;
 using InfoBox;
 

@@ -8,11 +8,6 @@ using fmWPFBase.Settings;
 using fmWPFApp.UserInterface;
 using fmInterfaceBase.Commands;
 using fmInterfaceBase.AppLogic;
-using fmInterfaceBase.Base;
-using fmInterfaceBase.Base.Application.fmGraphics;
-using fmInterfaceBase.Attachment;
-using fmInterfaceBase.Attachment.SFU;
-using fmInterfaceBase.Interfaces;
 using System.Text;
 using Sylenix.Dental;
 

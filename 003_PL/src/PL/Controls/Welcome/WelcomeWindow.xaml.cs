@@ -5,8 +5,6 @@ using System.Windows.Controls;
 using meltaNor.Companion;
 using fmHyperDentWPF.AppLogic;
 using fmHyperDentWPF.Commands;
-using fmHyperDentWPF.Interfaces;
-using fmHyperDentWPF.WPFApp;
 using fmInterfaceBase.Commands;
 using fmWPFBase;
 using fmWPFBase.Controls;

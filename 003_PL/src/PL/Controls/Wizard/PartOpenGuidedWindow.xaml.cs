@@ -1,5 +1,4 @@
 using System.ComponentModel;
-using fmHyperDentWPF.Interfaces;
 using fmWPFApp.UserInterface;
 using fmWPFBase.Controls;
 using fmWPFBase.Controls.UserControls;

@@ -3,13 +3,13 @@ using System.Collections.Generic;
 using System.Windows;
 using System.Windows.Media;
 
+using WeifenLuo.WinFormsUI.Docking;
 using Sylenix.Utils;
 using Sylenix.Dental;
 
 using fmUtilities;
 using fmWPFApp.Commands;
 
-using WeifenLuo.WinFormsUI.Docking;
 using System.Windows.Media.Animation;
 
 namespace meltaNor

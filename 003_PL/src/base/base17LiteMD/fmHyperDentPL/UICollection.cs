@@ -3,30 +3,22 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Forms;
 
-using fmGraphics;
-using fmGraphics.Graphics3D;
-using fmGraphics.Commands;
 
 using fmInterfaceBase;
 using fmInterfaceBase.AppLogic;
 using fmInterfaceBase.Commands;
 
-using fmDental; 
-using fmDental.Data;
 using fmHyperDent.Commands;
-using fmHyperDent.DentalData;
 
 using fmUtilities;
 
 using fmWPFApp;
 using fmWPFBase;
-using fmWPFBase.Controls.CameraControl;
 
 using fmHyperDentWPF.Commands;
-using fmAppBase.Commands;
 using Sylenix.Dental;
 using fmHyperDentWPF.AppLogic;
-using Point = Sylenix.Utils.Point;
+using Point = fmInterfaceBase.Interaction.Point;
 using Matrix = System.Windows.Media.Matrix;
 using meltaNor.Controls;
 using meltaNor.Commands;
@@ -52,7 +44,7 @@ namespace meltaNor
             fmInterfaceBase.Commands.Delete.CanBeExeExternal += this.OnDeleteCanBeExeExternal;
             RunCalculateToolpaths.GetPartsToCalcMode += this.OnRunCalculateToolpaths_GetPartsToCalcMode;
             LoadObjectHandler.CreateLoadObject += OnCreateLoadObject;
-            fmHyperDent.AppLogic.AppEvents appEvents = fmHyperDent.AppLogic.AppEvents.GetInstance();
+            fmWPFApp.AppLogic.AppEvents appEvents = fmWPFApp.AppLogic.AppEvents.GetInstance();
             if (appEvents != null)
             {
                 appEvents.GetOperationWindow += OnGetOperationWindow;
@@ -143,7 +135,7 @@ namespace meltaNor
                         case "nesting":
                             return new NestingOperationControl();
                         case "blank":
-                            return new PartBlankOperationControl();
+                            return new dorvaVia.Controls.PartBlankOperationControl();
                         case "connector":
                             return new ConnectorOperationControl();
                         case "checkup":
@@ -190,7 +182,7 @@ namespace meltaNor
                                 }
                                 break;
                             case "blank":
-                                PartBlankOperationControl partBlankOperationControl = frameworkElement as PartBlankOperationControl;
+                                dorvaVia.Controls.PartBlankOperationControl partBlankOperationControl = frameworkElement as dorvaVia.Controls.PartBlankOperationControl;
                                 if (partBlankOperationControl != null)
                                 {
                                     partBlankOperationControl.Unload();

@@ -6,11 +6,9 @@ using System.Windows.Data;
 
 using Sylenix.Dental;
 
-using fmWPFApp.Command;
 
 using fmHyperDentWPF.AppLogic;
 using fmHyperDentWPF.DataBinding;
-using fmHyperDentWPF.Properties;
 using System.ComponentModel;
 
 

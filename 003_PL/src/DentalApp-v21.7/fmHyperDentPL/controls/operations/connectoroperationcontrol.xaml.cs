@@ -9,13 +9,11 @@ using System.Windows.Controls.Primitives;
 
 using Sylenix.Dental;
 
-using fmUtils;
 
 using fmHyperDentWPF.DataBinding;
 using fmWPFBase;
 using fmWPFBase.Utilities;
 using fmHyperDentWPF.Controls;
-using fmHyperDentWPF.Properties;
 using fmHyperDentWPF.AppLogic;
 using fmWPFApp.Controls;
 

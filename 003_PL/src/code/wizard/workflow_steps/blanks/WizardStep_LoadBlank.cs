@@ -3,12 +3,8 @@ using fmWPFApp;
 using meltaNor.Commands;
 using fmHyperDentWPF.AppLogic;
 using fmInterfaceBase.Commands;
-using fmWPFApp.Configuration;
-using meltaNor.Commands.BlankCmd;
 using System.Collections.Generic;
-using fmWPFApp.DialogWindow;
 using fmWPFBase.Utilities;
-using meltaNor.Commands.ViewpointCmd;
 using Sylenix.Dental;
 using InfoBox;
 

@@ -1,8 +1,6 @@
 using meltaNor.Companion;
 using fmHyperDentWPF.AppLogic;
 using fmInterfaceBase.Commands;
-using fmWPFApp.Configuration;
-using fmWPFApp.DialogWindow;
 using Sylenix.Dental;
 
 namespace meltaNor.Companion

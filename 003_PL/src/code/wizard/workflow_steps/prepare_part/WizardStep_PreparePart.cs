@@ -1,20 +1,8 @@
 using Sylenix.Dental;
-using fmDentalNETWPFApp.MultiThreading;
 using fmHyperDentWPF.AppLogic;
-using fmHyperDentBase.AppLogic;
-using fmHyperDentBase.DataModel;
-using fmHyperDentBase.Dialogs;
 using meltaNor.Commands;
-using meltaNor.Commands.BlankCmd;
-using meltaNor.Commands.HyperCmd;
-using meltaNor.Commands.ViewpointCmd;
-using meltaNor.Configuration;
-using fmHyperDentWPF.Models;
 using fmInterfaceBase.Commands;
 using fmWPFApp;
-using fmWPFApp.Configuration;
-using fmWPFApp.Dialogs;
-using fmWPFApp.DialogWindow;
 using fmWPFBase.Utilities;
 using InfoBox;
 

@@ -3,7 +3,6 @@ using System.IO;
 using System.Windows;
 using System.Windows.Controls;
 using meltaNor.Commands;
-using meltaNor.Commands.AddWorkPiece;
 using fmHyperDentWPF.Commands;
 using fmInterfaceBase.Commands;
 using fmInterfaceBase.Windows.Dialogs;
@@ -62,7 +61,7 @@ namespace meltaNor.Commands
         //-------------------------------------------------------------------------
         public override void PostExecute(CommandContext cc)
         {
-            meltaNorWindow appHDLWindow = fmWPFBase.Globals.Instance().GetMainAppWindow() as meltaNorWindow;
+            meltaNorWindow appHDLWindow = fmWPFBase.Globals.GetInstance().GetMainAppWindow() as meltaNorWindow;
             if (appHDLWindow != null && mProjectManagerControl != null)
             {
                 mProjectManagerControl.OnClosing();
@@ -87,7 +86,7 @@ namespace meltaNor.Commands
                 if (cc.Model != null && cc.Model.IsModified)
                 {
                     // are there any blanks 
-                    if (fmWPFApp.Globals.Instance().GetCommandContext().GetAllBlanks().Count > 0)
+                    if (fmWPFApp.Globals.GetInstance().GetCommandContext().GetAllBlanks().Count > 0)
                     {
                         InformationBoxResult res = InfoBox.CustomMessageBox.ShowMessageBox(fmWPFBase.Utilities.MultiLanguageUtil.TranslateStringID("Form_HyperDent_Project_NotSaved", "Current project has been modified. Save changes?"),
                                                                                            Sylenix.Dental.AppGlobals.Instance().AppName(),
@@ -96,7 +95,7 @@ namespace meltaNor.Commands
 
                         if (res == InformationBoxResult.Yes)
                         {
-                            meltaNorWindow appHDLWindow = fmWPFBase.Globals.Instance().GetMainAppWindow() as meltaNorWindow;
+                            meltaNorWindow appHDLWindow = fmWPFBase.Globals.GetInstance().GetMainAppWindow() as meltaNorWindow;
                             if (appHDLWindow.DoSaveModel() == false)
                             {
                                 FireCommandEnded();
@@ -183,7 +182,7 @@ namespace meltaNor.Commands
             mProjectManagerControl.CloseStepEvent += OnProjectManagerCloseStep;
 
             // Display control
-            meltaNorWindow appHDLWindow = fmWPFBase.Globals.Instance().GetMainAppWindow() as meltaNorWindow;
+            meltaNorWindow appHDLWindow = fmWPFBase.Globals.GetInstance().GetMainAppWindow() as meltaNorWindow;
             if (appHDLWindow != null)
             {
                 appHDLWindow.ShowDeactivationMask(false);
@@ -214,7 +213,7 @@ namespace meltaNor.Commands
                     }
                 }
 
-                meltaNorWindow appHDLWindow = fmWPFBase.Globals.Instance().GetMainAppWindow() as meltaNorWindow;
+                meltaNorWindow appHDLWindow = fmWPFBase.Globals.GetInstance().GetMainAppWindow() as meltaNorWindow;
                 if (!string.IsNullOrEmpty(partFilePath) && appHDLWindow != null)
                 {
 
@@ -251,7 +250,7 @@ namespace meltaNor.Commands
                 {
                     string filepath = dlg.OpenDialog.FileName;
 
-                    meltaNorWindow appHDLWindow = fmWPFBase.Globals.Instance().GetMainAppWindow() as meltaNorWindow;
+                    meltaNorWindow appHDLWindow = fmWPFBase.Globals.GetInstance().GetMainAppWindow() as meltaNorWindow;
                     if (appHDLWindow == null || string.IsNullOrEmpty(filepath))
                         return false;
 

@@ -1,10 +1,7 @@
 using System.Runtime.Remoting;
 
-using Sylenix.SylenixLib;
-using Sylenix.Plot;
 using Sylenix.Utils;
 using meltaNor.Commands;
-using fmInterfaceBase.Graphics;
 using fmInterfaceBase.Interaction.Graphics;
 
 namespace meltaNor.AppLogic

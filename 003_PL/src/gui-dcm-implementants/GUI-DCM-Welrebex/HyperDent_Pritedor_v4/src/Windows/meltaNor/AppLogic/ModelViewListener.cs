@@ -9,13 +9,11 @@ using System.Windows.Media.TextFormatting;
 using fmHyperDent;
 using meltaNor.Companion;
 using fmHyperDentWPF.AppLogic;
-using fmInterfaceBase.Graphics;
 using fmInterfaceBase.Interaction.Events;
 using fmInterfaceBase.Interaction.Graphics;
 
 using fmWPFApp;
 using fmWPFApp.AppLogic;
-using fmWPFBase.Extensions;
 
 using fmWPFBase.Controls.UserControls;
 using fmWPFBase.Interfaces;
@@ -69,7 +67,7 @@ namespace meltaNor.AppLogic
         protected void OnOpenContextMenu(fmInterfaceBase.Interaction.Events.MouseEventArgs e)
         {
             // for some reason, windows is loosing it's sense the original positioning of this contextmenu was decided off a mouse click.
-            fmAppWindow appWindow = fmWPFBase.Globals.Instance().GetMainAppWindow() as fmAppWindow;
+            fmAppWindow appWindow = fmWPFBase.Globals.GetInstance().GetMainAppWindow() as fmAppWindow;
             if (appWindow != null && appWindow.AppContextMenu != null)
             {
                 appWindow.AppContextMenu.IsOpen = true;
@@ -79,7 +77,7 @@ namespace meltaNor.AppLogic
         //-------------------------------------------------------------------------
         private bool OnIsContextMenuOpened()
         {
-            fmAppWindow appWindow = fmWPFBase.Globals.Instance().GetMainAppWindow() as fmAppWindow;
+            fmAppWindow appWindow = fmWPFBase.Globals.GetInstance().GetMainAppWindow() as fmAppWindow;
             return (appWindow != null && appWindow.AppContextMenu != null && appWindow.AppContextMenu.IsVisible);
         }
 
@@ -91,7 +89,7 @@ namespace meltaNor.AppLogic
                 return;
             }
 
-            meltaNorWindow appHDLWindow = fmWPFBase.Globals.Instance().GetMainAppWindow() as meltaNorWindow;
+            meltaNorWindow appHDLWindow = fmWPFBase.Globals.GetInstance().GetMainAppWindow() as meltaNorWindow;
             if (appHDLWindow == null)
             {
                 return;
@@ -244,7 +242,7 @@ namespace meltaNor.AppLogic
         //-------------------------------------------------------------------------
         private void UpdateMainContainerButtonBindings()
         {
-            meltaNorWindow appHDLWindow = fmWPFBase.Globals.Instance().GetMainAppWindow() as meltaNorWindow;
+            meltaNorWindow appHDLWindow = fmWPFBase.Globals.GetInstance().GetMainAppWindow() as meltaNorWindow;
             if (appHDLWindow == null)
             {
                 return;

@@ -3,12 +3,9 @@ using System.Windows.Controls;
 
 using meltaNor.Companion;
 
-using Sylenix.SylenixLib;
 using Sylenix.Dental;
-using fmWPFBase.Extensions;
 using fmHyperDentWPF.Commands;
 using fmInterfaceBase.Commands;
-using meltaNor.Commands.AddWorkPiece;
 using fmWPFApp.Commands;
 using fmWPFApp;
 using fmHyperDentWPF.Controls;

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 
-using meltaNor.Commands.AddWorkPiece;
 using fmHyperDentWPF.Commands;
 using fmInterfaceBase.Commands;
 using fmInterfaceBase.Interaction.Graphics;
@@ -11,7 +10,6 @@ using Sylenix.Utils;
 using fmHyperDent;
 using fmHyperDentWPF.Controls;
 using fmHyperDentWPF.AppLogic;
-using fmRoot;
 
 using fmWPFApp;
 
@@ -21,7 +19,6 @@ using fmHyperDentWPF;
 
 using Path = System.IO.Path;
 using fmWPFBase.Controls.UserControls;
-using Sylenix.Geometry;
 
 namespace meltaNor.Commands
 {
@@ -93,7 +90,7 @@ namespace meltaNor.Commands
                 mPartLoadControl.OnClosing();
                 mPartLoadControl.OnRelease();
 
-                meltaNorWindow appHDLWindow = fmWPFBase.Globals.Instance().GetMainAppWindow() as meltaNorWindow;
+                meltaNorWindow appHDLWindow = fmWPFBase.Globals.GetInstance().GetMainAppWindow() as meltaNorWindow;
                 if (appHDLWindow != null)
                 {
                     appHDLWindow.ShowTopControl(mPartLoadControl, false);
@@ -143,7 +140,7 @@ namespace meltaNor.Commands
                 mPartLoadControl = new PartManagerStepControl();
                 mPartLoadControl.CloseStepEvent += OnPartLoadCloseStep;
 
-                meltaNorWindow appHDLWindow = fmWPFBase.Globals.Instance().GetMainAppWindow() as meltaNorWindow;
+                meltaNorWindow appHDLWindow = fmWPFBase.Globals.GetInstance().GetMainAppWindow() as meltaNorWindow;
                 if (appHDLWindow != null)
                 {
                     appHDLWindow.ShowDeactivationMask(false);
@@ -184,7 +181,7 @@ namespace meltaNor.Commands
                 // is there a tray view?
                 bool useTray = traySceneView != null; 
 
-                IModelView pModelView = traySceneView != null && traySceneView.ModelView != null ? traySceneView.ModelView : fmWPFApp.Globals.Instance().GetCommandContext().ModelView;
+                IModelView pModelView = traySceneView != null && traySceneView.ModelView != null ? traySceneView.ModelView : fmWPFApp.Globals.GetInstance().GetCommandContext().ModelView;
 
                 if (!string.IsNullOrEmpty(partFilePath) && pModelView != null)
                 {
@@ -206,7 +203,7 @@ namespace meltaNor.Commands
 
                             if (!useTray)
                             {
-                                meltaNorWindow appHDLWindow = fmWPFBase.Globals.Instance().GetMainAppWindow() as meltaNorWindow;
+                                meltaNorWindow appHDLWindow = fmWPFBase.Globals.GetInstance().GetMainAppWindow() as meltaNorWindow;
                                 if (appHDLWindow != null)
                                 {
                                     appHDLWindow.ObjectDropped(nPart, false);

@@ -1,0 +1,10 @@
+namespace meltaNor
+{
+    public class ProductDistributorLite : fmHyperDentWPF.ProductDistributor
+    {
+        protected override string OnGetUIComponentPath()
+        {
+            return @"UIComponents\PL\";
+        }
+    }
+}
