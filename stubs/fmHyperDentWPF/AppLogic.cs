@@ -17,21 +17,20 @@ namespace fmHyperDentWPF.AppLogic
         /// <summary>The program makes ("create") and releases ("unload") the operation panel of a scene.</summary>
         public static event CallToOperationControlHandler CallToOperationControlEvent;
 
-        private UIElement mOperationView;
+        // kept as object: the scene views load in tests, where the WPF assemblies are missing
+        private object mOperationView;
 
         public SceneView(string id, DomainModel model)
         {
             ID = id;
             CommandContext = new CommandContext { Model = model };
-            ModelView = new fmWPFApp.ModelView.ModelView(CommandContext);
-            CommandContext.ModelView = ModelView;
         }
 
         public string ID { get; }
 
         public Sylenix.Utils.LocString Label => new Sylenix.Utils.LocString("SceneView_" + ID, ID);
 
-        public fmWPFApp.ModelView.ModelView ModelView { get; }
+        public fmWPFApp.ModelView.ModelView ModelView => CommandContext.ModelView;
 
         public CommandContext CommandContext { get; }
 
@@ -39,7 +38,7 @@ namespace fmHyperDentWPF.AppLogic
 
         public DomainModel Model => CommandContext.Model;
 
-        public UIElement OperationView => mOperationView ?? (mOperationView = CallToOperationControlEvent?.Invoke(ID, "create") as UIElement);
+        public UIElement OperationView => (UIElement)(mOperationView ?? (mOperationView = CallToOperationControlEvent?.Invoke(ID, "create") as UIElement));
 
         public void UnloadOperationView()
         {
@@ -84,11 +83,9 @@ namespace fmHyperDentWPF.AppLogic
         public BlankSceneView(DomainModel model) : base("blank", model)
         {
             ModelTray = mTrayContext.Model.AddBlankmodel();
-            ModelViewTray = new fmWPFApp.ModelView.ModelView(mTrayContext);
-            mTrayContext.ModelView = ModelViewTray;
         }
 
-        public fmWPFApp.ModelView.ModelView ModelViewTray { get; }
+        public fmWPFApp.ModelView.ModelView ModelViewTray => mTrayContext.ModelView;
 
         public BlankModel ModelTray { get; }
 

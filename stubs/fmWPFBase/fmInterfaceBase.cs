@@ -135,9 +135,18 @@ namespace fmInterfaceBase.Commands
 
         public ObjectSelection Selection { get; set; } = new ObjectSelection();
 
-        public fmWPFApp.ModelView.ModelView ModelView { get; set; }
+        // kept as object, and made on first use: the command context loads in tests, where the WPF assemblies are missing
+        private object mModelView;
 
-        public Scene Scene => ModelView?.Controller?.Scene;
+        /// <summary>The 3D view of the context's model.</summary>
+        public fmWPFApp.ModelView.ModelView ModelView
+        {
+            get { return (fmWPFApp.ModelView.ModelView)(mModelView ?? (mModelView = new fmWPFApp.ModelView.ModelView(this))); }
+            set { mModelView = value; }
+        }
+
+        /// <summary>The scene of the context's view; it belongs to the context, so that it is there without a view.</summary>
+        public ModelScene3d Scene { get; } = new ModelScene3d();
 
         private List<T> Selected<T>(bool onlyFree)
         {
@@ -214,6 +223,7 @@ namespace fmInterfaceBase.Commands
     public class CommandHandler
     {
         public delegate bool CommandCanExeInContextHandler(CommandEntry cmdEntry, CommandContext cc);
+        public delegate void CommandChangedHandler(Command cmd);
 
         private static CommandHandler sInstance;
 
@@ -223,6 +233,10 @@ namespace fmInterfaceBase.Commands
         }
 
         public event CommandCanExeInContextHandler CommandCanExeInContextEvent;
+
+        /// <summary>Raised when a command other than an instant one becomes the current command, and when it ends.</summary>
+        public event CommandChangedHandler CommandStartedEvent;
+        public event CommandChangedHandler CommandEndedEvent;
 
         public string CmdExeModule { get; set; }
 
@@ -254,7 +268,10 @@ namespace fmInterfaceBase.Commands
             if (!cmd.PreExecute(cc))
                 return false;
             if (!(cmd is InstantCommand) && !cmd.CommandHasEnded)
+            {
                 CurrentCommand = cmd;
+                CommandStartedEvent?.Invoke(cmd);
+            }
             return cmd.Execute(cc);
         }
 
@@ -276,9 +293,12 @@ namespace fmInterfaceBase.Commands
 
         internal void OnCommandEnded(Command cmd)
         {
-            if (CurrentCommand == cmd)
+            bool wasCurrent = CurrentCommand == cmd;
+            if (wasCurrent)
                 CurrentCommand = null;
             cmd.PostExecute(Context);
+            if (wasCurrent)
+                CommandEndedEvent?.Invoke(cmd);
         }
     }
 }

@@ -41,7 +41,7 @@ namespace fmWPFApp.ModelView
             mContext = context;
         }
 
-        public ModelScene3d Scene { get; } = new ModelScene3d();
+        public ModelScene3d Scene => mContext.Scene;
 
         public event SceneReadyHandler SceneReady;
         public event SceneDrawHandler SceneDraw;

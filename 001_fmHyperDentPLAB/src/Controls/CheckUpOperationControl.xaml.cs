@@ -555,7 +555,6 @@ namespace dorvaVia.Controls
 
                 bool expanded = UserActionRecordings.GetAsBool("checkup_browserExpanded", false);
                 ViewModel.IsPartBrowserExpanded = expanded;
-                ViewModel.PartBrowserHeight     = height;
             }
         }
 

@@ -745,6 +745,10 @@ namespace dorvaVia.Companion
                             }
                             mComparablesBefore.Add(BlankModelComparable.CreateComparableFromBlankModel(blankmodel, parts));
                         }
+                        else
+                        {
+                            mComparablesBefore.Add(null);
+                        }
                     }
                 }
             }
@@ -806,6 +810,10 @@ namespace dorvaVia.Companion
                                 }
                             }
                             mComparablesAfter.Add(BlankModelComparable.CreateComparableFromBlankModel(blankmodel, parts));
+                        }
+                        else
+                        {
+                            mComparablesAfter.Add(null);
                         }
                     }
                 }

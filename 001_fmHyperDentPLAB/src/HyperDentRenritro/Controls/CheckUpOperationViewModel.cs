@@ -809,6 +809,7 @@ namespace dorvaVia.Controls
     #region private events
     private void OnFieldChanged(object sender, string name)
     {
+      name = (!string.IsNullOrEmpty(name)) ? name.ToLower() : string.Empty;
       if(name == "useMessageHighlighting".ToLower())
       {
         mUseMessageHighlighting = null;

@@ -824,7 +824,7 @@ namespace dorvaVia.Controls
 		{
 			// get path an copy to clipboard..
 			string path = BlankPath;
-			if (!string.IsNullOrEmpty(path))
+			if (HasBlank)
 			{
 				// copy
 				System.Windows.Clipboard.SetText(path);
@@ -841,7 +841,7 @@ namespace dorvaVia.Controls
 		{
 			// get path and show it in the explorer..
 			string path = BlankPath;
-			if (!string.IsNullOrEmpty(path))
+			if (HasBlank)
 			{
 				try
 				{

@@ -250,6 +250,11 @@ namespace dorvaVia {
 			if (mEnvControl != null) {
 				mEnvControl.IsEnabled = false;
 			}
+			if (cmd is fmHyperDent.Commands.MovePart) {
+				ShowGraphicalInfo(MovePartInfoViewModel.ID);
+			} else if (cmd is fmHyperDentWPF.Commands.TiltPartInBlankMode) {
+				ShowGraphicalInfo(TiltPartInfoViewModel.ID);
+			}
 		}
 
 		protected override void CommandEnded(Command cmd) {
@@ -266,6 +271,11 @@ namespace dorvaVia {
 			}
 			if (mEnvControl != null) {
 				mEnvControl.IsEnabled = currentCommand == null;
+			}
+			if (cmd is fmHyperDent.Commands.MovePart && !cmd.DirectExec) {
+				HideGraphicalInfo(MovePartInfoViewModel.ID);
+			} else if (cmd is fmHyperDentWPF.Commands.TiltPartInBlankMode && !cmd.DirectExec) {
+				HideGraphicalInfo(TiltPartInfoViewModel.ID);
 			}
 		}
 
@@ -421,7 +431,7 @@ namespace dorvaVia {
 					mMovePartInfoControl.Detach();
 				}
 			}
-			if (id == "TiltPartInBlank") {
+			if (id == TiltPartInfoViewModel.ID) {
 				Create_TiltPartInfo();
 				if (viewGraphicalBottomPanel != null) {
 					if (show) {

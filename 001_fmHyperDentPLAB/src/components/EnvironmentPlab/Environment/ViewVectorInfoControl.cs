@@ -156,7 +156,7 @@ namespace dorvaVia.Controls
 
 			// did it change?
 			if (null != this.mAngleVec && null != angleVec &&
-				this.mAngleVec.X == angleVec.X && this.mAngleVec.Y == angleVec.Y && this.mAngleVec.Y == angleVec.Y)
+				this.mAngleVec.X == angleVec.X && this.mAngleVec.Y == angleVec.Y && this.mAngleVec.Z == angleVec.Z)
 				return;
 
 			// store it

@@ -1314,7 +1314,7 @@ namespace dorvaVia.Companion
             {
                 controller.DropFileProject -= this.OnDropFileProject;
                 controller.DropFileObject -= this.OnDropFileObject;
-                controller.ObjectSelected -= this.OnObjectSelected;
+                (ModelViewHandler.Instance.CheckUpSceneView?.ModelView?.Controller ?? controller).ObjectSelected -= this.OnObjectSelected;
             }
 
             var traySceneView = ModelViewHandler.Instance.TraySceneView;
