@@ -465,6 +465,7 @@ namespace fmInterfaceBase.Components
     {
         public MessageItem(MessageSeverity severity, string text, string group, System.Drawing.Color color, System.Collections.IList linkItems)
         {
+            ItemID = text;
             ItemSeverity = severity;
             ItemText = text;
             MessageGroup = group;
@@ -472,6 +473,7 @@ namespace fmInterfaceBase.Components
             LinkItems = linkItems;
         }
 
+        /// <summary>What groups equal messages; the text unless the program sets it.</summary>
         public string ItemID { get; set; }
         public MessageSeverity ItemSeverity { get; }
         public string ItemText { get; }

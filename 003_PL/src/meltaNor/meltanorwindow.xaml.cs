@@ -81,6 +81,7 @@ namespace meltaNor
 
             // Create main viewmodel
             this.DataContext = new meltaNorViewModel();
+            this.workflowBar.WorkflowStepChanged += this.OnWorkflowStepChanged;
 
             // Create model view listener
             this.mModelViewListener = new ModelViewListener();
@@ -786,6 +787,7 @@ namespace meltaNor
 
                 this.mModelViewListener.Destroy();
             }
+            this.workflowBar.WorkflowStepChanged -= this.OnWorkflowStepChanged;
 
             // Release user interface recorder
             this.ReleaseUserActionRecordings();

@@ -734,6 +734,7 @@ namespace meltaNor.Companion
 
             TraySceneView viewTray = ModelViewHandler.Instance.TraySceneView;
             this.mBlankModel = viewTray?.Model;
+            this.mSelection = viewTray?.ObjectSelection;
             if (this.mBlankModel != null)
             {
                 this.mBlankModel.ObjectAdded += this.OnObjectAdded;

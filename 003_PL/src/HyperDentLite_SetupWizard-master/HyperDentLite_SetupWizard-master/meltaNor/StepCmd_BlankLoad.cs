@@ -277,7 +277,7 @@ namespace meltaNor.Commands
 								fmHyperDentWPF.AppLogic.SceneView curSceneView = ModelViewHandler.Instance.CurrentSceneView;
 								DomainModel curModel = curSceneView != null && curSceneView.ModelView.Model != null ? curSceneView.ModelView.Model : null;
 
-								CreateNewBlank(
+								if (!CreateNewBlank(
 									curModel,
 									(uint)slotIdx,
 									typeItem.BlankType,
@@ -287,7 +287,10 @@ namespace meltaNor.Commands
 									blankViewModel.NameIdentification,
 									blankViewModel.ExternalID,
 									blankViewModel.Charge
-								);
+								))
+								{
+									return;
+								}
 							}
 						}
 						break;
@@ -448,12 +451,15 @@ namespace meltaNor.Commands
 								isNewBlankCreated = mAppWindow.LoadBlank(projFileFromLoading, (uint)slotIdx);
 							}
 						}
-						ProjectItem projPreSelected = mProjectItem;
-						if (projPreSelected != null && System.IO.File.Exists(projPreSelected.DatabaseFile))
+						else
 						{
-							using (new fmWPFBase.Process.ProcessPanel(control))
+							ProjectItem projPreSelected = mProjectItem;
+							if (projPreSelected != null && System.IO.File.Exists(projPreSelected.DatabaseFile))
 							{
-								isNewBlankCreated = mAppWindow.LoadBlank(projPreSelected.DatabaseFile, (uint)slotIdx);
+								using (new fmWPFBase.Process.ProcessPanel(control))
+								{
+									isNewBlankCreated = mAppWindow.LoadBlank(projPreSelected.DatabaseFile, (uint)slotIdx);
+								}
 							}
 						}
 						break;

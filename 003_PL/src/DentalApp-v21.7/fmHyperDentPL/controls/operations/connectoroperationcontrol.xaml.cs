@@ -33,6 +33,12 @@ namespace meltaNor.Controls
     {
       InitializeComponent();
 
+      mConnectorControl = fmWPFApp.UserInterface.UserInterfaceBuilder.GetInstance().LoadControl("ConnectorCompanionControl.xaml");
+      if (mConnectorControl != null)
+      {
+        operationGrid.Children.Add(mConnectorControl);
+      }
+
       DataContext = new ConnectorOperationViewModel();
       this.ViewModel.PropertyChanged += OnPropertyChanged;
       this.Loaded += OnLoaded;

@@ -118,12 +118,11 @@ namespace meltaNor.Companion
       {
         AllowedPageIDs = this.AllowedPageIDs,
       };
+      step.CommandEnded += OnCommandEnded;
       if (!CommandHandler.GetInstance().CommandExe(step))
       {
         OnCommandEnded(step);
       }
-
-      step.CommandEnded += OnCommandEnded;
     }
 
 
