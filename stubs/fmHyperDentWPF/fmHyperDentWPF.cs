@@ -73,27 +73,26 @@ namespace fmHyperDentWPF.AppLogic
             return model?.GetBlank() != null;
         }
 
-        public bool CanLoadIntoExistingBlanks(int partCount)
-        {
-            for (uint i = 0; i < Project.CountBlankmodels(); i++)
-                if (CanLoadIntoExistingBlank(Project.GetBlankmodelAt(i)))
-                    return true;
-            return false;
-        }
-
-        /// <summary>More blanks fit while the fixture has a slot without a blank.</summary>
-        public bool CanLoadMoreBlanks
+        /// <summary>How many blank models of the project hold a blank.</summary>
+        private uint LoadedBlankCount
         {
             get
             {
-                uint slots = Project.GetFixture()?.Type?.NrOfSlots ?? 1;
                 uint loaded = 0;
                 for (uint i = 0; i < Project.CountBlankmodels(); i++)
                     if (CanLoadIntoExistingBlank(Project.GetBlankmodelAt(i)))
                         loaded++;
-                return loaded < slots;
+                return loaded;
             }
         }
+
+        public bool CanLoadIntoExistingBlanks(int partCount)
+        {
+            return LoadedBlankCount > 0;
+        }
+
+        /// <summary>More blanks fit while the fixture has a slot without a blank.</summary>
+        public bool CanLoadMoreBlanks => LoadedBlankCount < (Project.GetFixture()?.Type?.NrOfSlots ?? 1);
 
         public void LoadIntoBlank(int partCount, bool allValid, bool cancelCurrentStep = true)
         {

@@ -12,13 +12,13 @@ namespace fmWPFApp
         {
             Loaded += (sender, e) => OnLoad();
             Closing += (sender, e) => CloseAllContents();
-            Closed += (sender, e) => Dispose(true);
             fmInterfaceBase.Commands.CommandHandler.GetInstance().CommandStartedEvent += CommandStarted;
             fmInterfaceBase.Commands.CommandHandler.GetInstance().CommandEndedEvent += CommandEnded;
             Closed += (sender, e) =>
             {
                 fmInterfaceBase.Commands.CommandHandler.GetInstance().CommandStartedEvent -= CommandStarted;
                 fmInterfaceBase.Commands.CommandHandler.GetInstance().CommandEndedEvent -= CommandEnded;
+                Dispose(true);
             };
         }
 
