@@ -298,10 +298,10 @@ namespace fmHyperDentWPF.AppLogic
         public NestedPart PartToPrepare => mPartsToPrepare != null && mPartsToPrepare.Count > 0 ? mPartsToPrepare[0] : null;
     }
 
-    /// <summary>The program's command line.</summary>
+    /// <summary>The program's command line, without the program's own path.</summary>
     public static class CommandLineHandler
     {
-        public static List<string> CommandLineArgs { get; } = new List<string>(Environment.GetCommandLineArgs());
+        public static List<string> CommandLineArgs { get; } = new List<string>(System.Linq.Enumerable.Skip(Environment.GetCommandLineArgs(), 1));
 
         public static bool IsCommandLineParamExisting(List<string> names)
         {

@@ -6,6 +6,25 @@ namespace fmHyperDentWPF
     /// <summary>The main window of a hyperDENT program: the project model and its view.</summary>
     public class fmHyperDentWPFWindow : fmWPFApp.fmAppWindow
     {
+        /// <summary>With macros allowed, the command line's files are opened once the window has loaded: a part file into the in-queue, any other as the model to load.</summary>
+        public fmHyperDentWPFWindow()
+        {
+            Sylenix.Dental.hyperDENTApp app = Sylenix.AppBase.Application.Instance as Sylenix.Dental.hyperDENTApp;
+            if (app == null || Globals.GetInstance()?.AllowMacros != true)
+                return;
+            System.Predicate<string> isPartFile = file => System.Array.IndexOf(new[] { ".stl", ".ply", ".obj" }, System.IO.Path.GetExtension(file).ToLowerInvariant()) >= 0;
+            System.Collections.Generic.List<string> files = app.CommandlineParameters.FindAll(System.IO.File.Exists);
+            // the workflow's start reads the model file to load
+            files.FindAll(file => !isPartFile(file)).ForEach(file => fmWPFApp.Commands.MacroHandler.GetInstance().LoadFile = file);
+            Loaded += (sender, e) => files.ForEach(file =>
+            {
+                if (isPartFile(file))
+                    MacroHandler_OpenObject(file, System.IO.Path.GetFileNameWithoutExtension(file));
+                else
+                    MacroHandler_OpenModel(file);
+            });
+        }
+
         public Sylenix.Dental.DomainModel Model => (fmWPFBase.Globals.GetInstance() as fmWPFApp.Globals)?.GetCommandContext()?.Model;
 
         public fmWPFApp.ModelView.ModelView ModelView => (fmWPFBase.Globals.GetInstance() as fmWPFApp.Globals)?.GetCommandContext()?.ModelView;

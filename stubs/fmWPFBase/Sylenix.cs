@@ -113,7 +113,7 @@ namespace Sylenix.AppBase
         public Sylenix.Utils.LocString Label { get; }
     }
 
-    /// <summary>The host application: it owns the settings (kept in memory here).</summary>
+    /// <summary>The host application: it owns the settings, read from settings.ini beside the program.</summary>
     public class Application
     {
         private readonly string mAppName;
@@ -130,9 +130,26 @@ namespace Sylenix.AppBase
 
         public MissingDirectoryData LastMissDirectory { get; set; }
 
+        /// <summary>Reads settings.ini, one "name=value" a line ("#" starts a comment); a whole number is kept as int, true/false as bool.</summary>
         public void LoadAppSettings()
         {
             AppSettings = new Sylenix.Dental.AppGlobals(mAppName);
+            string file = System.IO.Path.Combine(System.AppDomain.CurrentDomain.BaseDirectory, "settings.ini");
+            if (!System.IO.File.Exists(file))
+                return;
+            foreach (string line in System.IO.File.ReadAllLines(file))
+            {
+                string text = line.Trim();
+                if (text.Length == 0 || text.StartsWith("#"))
+                    continue;
+                int equals = text.IndexOf('=');
+                if (equals < 0)
+                    throw new System.FormatException(file + ": no '=' in \"" + text + "\"");
+                string value = text.Substring(equals + 1).Trim();
+                int number;
+                bool flag;
+                AppSettings.SetValue(text.Substring(0, equals).Trim(), int.TryParse(value, out number) ? number : bool.TryParse(value, out flag) ? (object)flag : value);
+            }
         }
 
         /// <summary>The stand-in registers no configuration directories, so none is missing.</summary>
@@ -209,8 +226,6 @@ namespace Sylenix.Dental
 
     public class hyperDENTApp : Sylenix.AppBase.Application
     {
-        private readonly List<string> mCommandlineParameters = new List<string>();
-
         public hyperDENTApp(string appName) : base(appName)
         {
         }
@@ -221,7 +236,9 @@ namespace Sylenix.Dental
 
         public uint MaintenanceExpirationWarningPeriod { get; private set; }
 
-        public void AddCommandlineParameter(string parameter) { mCommandlineParameters.Add(parameter); }
+        public List<string> CommandlineParameters { get; } = new List<string>();
+
+        public void AddCommandlineParameter(string parameter) { CommandlineParameters.Add(parameter); }
 
         /// <summary>The licence stand-in has no licence server: it always refuses.</summary>
         public void InitLicensing(int checkLicenseOptionsFlags, bool softwareLicensing, string defaultLicenseLocation)

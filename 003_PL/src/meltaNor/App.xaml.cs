@@ -11,6 +11,9 @@ namespace meltaNor {
         /// App
         /// </summary>
         public App() {
+            // Set Application
+            InitializeComponent();
+
             System.Windows.Application.Current.ShutdownMode = System.Windows.ShutdownMode.OnMainWindowClose;
 
             // Register CreateGlobalsInstance() event handler
@@ -18,6 +21,13 @@ namespace meltaNor {
 
             // Create app
             Sylenix.Dental.hyperDENTApp app = new Sylenix.Dental.hyperDENTApp("hyperDENTPL");
+
+            // add command line arguments
+            foreach (string commandLineArg in fmHyperDentWPF.AppLogic.CommandLineHandler.CommandLineArgs) {
+                if (!String.IsNullOrEmpty(commandLineArg)) {
+                    app.AddCommandlineParameter(commandLineArg);
+                }
+            }
 
             // license related variables
             List<fmInterfaceBase.AppLogic.InitMessage> initMessages = new List<fmInterfaceBase.AppLogic.InitMessage>();
@@ -44,6 +54,9 @@ namespace meltaNor {
 
             try {
                 app.LoadAppSettings();
+
+                // evaluate command line parameters
+                fmHyperDentWPF.AppLogic.CommandLineHandler.EvaluateCommandLineParameters(app.AppSettings);
             } catch (Exception) {
                 InfoBox.CustomMessageBox.ShowMessageBox("Global settings are corrupt, missing or inaccessible. hyperDENT will close.",
                     new object[] { "hyperDENT", System.Windows.Forms.MessageBoxButtons.OK, System.Windows.Forms.MessageBoxIcon.Hand });

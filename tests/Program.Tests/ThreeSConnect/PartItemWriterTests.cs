@@ -9,10 +9,11 @@ using Xunit;
 
 namespace Program.Tests.ThreeSConnect
 {
-    /// <summary>3SConnect: an order file read into parts, and the parts written into the part-status in-queue.</summary>
+    /// <summary>3SConnect: an order file read into parts, and the parts written into the part-status in-queue that settings.ini names.</summary>
     public class PartItemWriterTests : IDisposable
     {
         private readonly string mDir = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName());
+        private readonly string mSettings = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "settings.ini");
         private readonly string mInqueue;
         private readonly StringWriter mTrace = new StringWriter();
         private readonly TextWriterTraceListener mListener;
@@ -21,9 +22,8 @@ namespace Program.Tests.ThreeSConnect
         {
             mInqueue = Path.Combine(mDir, "partstatus");
             Directory.CreateDirectory(mInqueue);
-            Sylenix.Dental.hyperDENTApp app = new Sylenix.Dental.hyperDENTApp("3SConnect");
-            app.LoadAppSettings();
-            app.AppSettings.SetValue("partstatmanagerpath", mInqueue);
+            File.WriteAllLines(mSettings, new[] { "# 3SConnect", "", "partstatmanagerpath=" + mInqueue });
+            new Sylenix.Dental.hyperDENTApp("3SConnect").LoadAppSettings();
             mListener = new TextWriterTraceListener(mTrace);
             Trace.Listeners.Add(mListener);
         }
@@ -32,6 +32,7 @@ namespace Program.Tests.ThreeSConnect
         {
             Trace.Listeners.Remove(mListener);
             Directory.Delete(mDir, true);
+            File.Delete(mSettings);
         }
 
         private string WriteOrder(string name, string text)
@@ -71,6 +72,10 @@ namespace Program.Tests.ThreeSConnect
             Assert.Equal(new[] { "partheight=0", "partname=crown_11", "projectname=", "material=ZR_HT", "materialname=Zirconia HT",
                                  "ToothNumber=11", "Customer=Lab B", "OrderNo=4711" },
                          part.Attributes.Select(a => a.Item1 + "=" + a.Item2));
+
+            // as App.Main goes on: one part-status file per part under new\
+            Assert.True(PartItemWriter.WritePartItemInfos(parts));
+            Assert.Equal(new[] { Path.Combine(mInqueue, @"new\", "crown_11") }, Directory.GetFiles(Path.Combine(mInqueue, @"new\")));
         }
 
         [Fact]
@@ -108,6 +113,14 @@ namespace Program.Tests.ThreeSConnect
             Assert.Equal(@"..\meshes\crown_11.stl", file.InnerText);
             Assert.Equal(new[] { "partname=crown_11", "material=ZR_HT", "ToothNumber=" },
                          file.Attributes.Cast<XmlAttribute>().Select(a => a.Name + "=" + a.Value));
+        }
+
+        [Fact]
+        public void LoadAppSettings_ACorruptSettingsFileEndsTheStart()
+        {
+            File.WriteAllLines(mSettings, new[] { "partstatmanagerpath" });
+            Assert.Throws<FormatException>(() => new Sylenix.Dental.hyperDENTApp("3SConnect").LoadAppSettings());
+            Assert.False(global::ThreeSConnect.AppLogic.AppChecks.CheckConfigDirs());
         }
 
         [Fact]

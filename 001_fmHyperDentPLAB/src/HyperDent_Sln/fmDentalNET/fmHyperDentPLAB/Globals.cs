@@ -52,6 +52,14 @@ namespace dorvaVia
             }
         }
 
+        public override bool AllowMacros
+        {
+            get
+            {
+                return true;
+            }
+        }
+
         public string imageSplash
         {
             get
