@@ -1,12 +1,16 @@
 using System.ComponentModel;
 using System.Windows;
 using System.Windows.Controls;
+using System.Windows.Data;
 using fmHyperDentWPF.DataBinding;
 
 namespace dorvaVia.Controls
 {
     public partial class PartBlankOperationControl : UserControl, fmWPFBase.Interfaces.IDestroyable
     {
+        private readonly PartBlankItemSortComparer mNotAssignedSorting = new PartBlankItemSortComparer();
+        private readonly PartBlankItemSortComparer mPartBlankSorting = new PartBlankItemSortComparer();
+
         public PartBlankOperationControl()
         {
             InitializeComponent();
@@ -57,6 +61,36 @@ namespace dorvaVia.Controls
                 foreach (PartBlankItem item in items)
                     listBox.SelectedItems.Add(item);
             }
+        }
+
+        private PartBlankItemSortComparer GetSorting(object listView)
+        {
+            return listView == notAssignedLV ? mNotAssignedSorting : mPartBlankSorting;
+        }
+
+        private void OnColumnHeaderClick(object sender, RoutedEventArgs e)
+        {
+            GridViewColumnHeader header = e.OriginalSource as GridViewColumnHeader;
+            if (header == null || header.Tag == null)
+                return;
+
+            // a click on the sorted column toggles the direction, on another one sorts it ascending
+            PartBlankItemSortComparer sorting = GetSorting(sender);
+            sorting.Direction = sorting.Column == (string)header.Tag && sorting.Direction == ListSortDirection.Ascending ? ListSortDirection.Descending : ListSortDirection.Ascending;
+            sorting.Column = (string)header.Tag;
+            ApplySorting((ListView)sender);
+        }
+
+        private void OnItemsSourceUpdated(object sender, DataTransferEventArgs e)
+        {
+            ApplySorting((ListView)sender);
+        }
+
+        private void ApplySorting(ListView listView)
+        {
+            ListCollectionView view = CollectionViewSource.GetDefaultView(listView.ItemsSource) as ListCollectionView;
+            if (view != null && GetSorting(listView).Column != null)
+                view.CustomSort = GetSorting(listView);
         }
 
         private void OnNotAssignedSelectionChanged(object sender, SelectionChangedEventArgs e)

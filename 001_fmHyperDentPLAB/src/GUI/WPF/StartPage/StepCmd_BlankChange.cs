@@ -244,11 +244,12 @@ namespace dorvaVia.Commands
 								{
 									using (new ProcessPanel(mBlankStepControl))
 									{
-										CreateNewBlank(Model, (uint)selectedSlotIdx, blankTypeItem.BlankType,
+										if (CreateNewBlank(Model, (uint)selectedSlotIdx, blankTypeItem.BlankType,
 											blankTypeItem.ScalingX != null ? (double)blankTypeItem.ScalingX : 1.0,
 											blankTypeItem.ScalingY != null ? (double)blankTypeItem.ScalingY : 1.0,
 											blankTypeItem.ScalingZ != null ? (double)blankTypeItem.ScalingZ : 1.0,
-											blankViewModel.NameIdentification, blankViewModel.ExternalID ?? string.Empty, blankViewModel.Charge ?? string.Empty);
+											blankViewModel.NameIdentification, blankViewModel.ExternalID ?? string.Empty, blankViewModel.Charge ?? string.Empty) == false)
+											return;
 									}
 								}
 								break;

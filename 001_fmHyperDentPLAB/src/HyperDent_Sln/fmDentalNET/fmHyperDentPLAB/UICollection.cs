@@ -21,6 +21,7 @@ namespace dorvaVia
             SelectionOperationManager.CreateSelectionOperationManager += SelectionOperationManagerRenritro.CreateManager;
 
             SceneView.CallToOperationControlEvent += this.OnCallToOperationControl;
+            OperationInfo.Instance.EndCurrentModeEvent += OnEndCurrentMode;
         }
 
         public override void Destroy()
@@ -42,11 +43,22 @@ namespace dorvaVia
             SelectionOperationManager.CreateSelectionOperationManager -= SelectionOperationManagerRenritro.CreateManager;
 
             SceneView.CallToOperationControlEvent -= this.OnCallToOperationControl;
+            OperationInfo.Instance.EndCurrentModeEvent -= OnEndCurrentMode;
         }
 
         private fmWPFApp.Commands.ExeCommandUtil OnGetExeCommandUtilInstance()
         {
             return mExeCommandUtil;
+        }
+
+        private void OnEndCurrentMode()
+        {
+            PrepareNestedOperationControl ctrl =
+                fmWPFBase.Utilities.VisualUtil.FindChild<PrepareNestedOperationControl>(Globals.GetInstance().GetMainAppWindow(), string.Empty);
+            if (ctrl != null && ctrl.ViewModel != null)
+            {
+                ctrl.SetNoMode();
+            }
         }
 
         private object OnCallToOperationControl(string sceneID, string callID, params object[] parameters)

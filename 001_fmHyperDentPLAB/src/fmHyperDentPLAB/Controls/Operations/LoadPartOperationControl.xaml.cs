@@ -139,6 +139,7 @@ namespace dorvaVia.Controls
         private void OnLoaded(object sender, RoutedEventArgs e)
         {
             ViewModel?.OnLoaded();
+            partInqueueControl.ViewModel.IsLoadPartsActive = ViewModel.IsLoadPartsActive;
 
             WizardStepManager.Instance.WizardStepChangedEvent += OnWizardStepChanged;
             WizardStepManager.Instance.GetFocusedPartsInStep += OnGetFocusedPartsInStep;

@@ -94,6 +94,9 @@ namespace dorvaVia.Companion
             {
                 handler.CommandCanExeInContextEvent += this.OnCommandCanExeInContext;
             }
+
+            SetModeOperationManager.Instance.InsertControl += this.OnSetModeOperation_InsertControl;
+            SetModeOperationManager.Instance.RemoveControl += this.CloseOperation;
         }
 
         private void IntializeSteps()
@@ -1205,6 +1208,11 @@ namespace dorvaVia.Companion
             this.InsertOperationElement(frameworkElement, label);
         }
 
+        private void OnSetModeOperation_InsertControl(FrameworkElement elementToInsert, LocString label, string imageName)
+        {
+            this.SetToWizardStep(WizardStep_SetOperation.ID, elementToInsert, label);
+        }
+
         private void StartWorkflow()
         {
             if (!string.IsNullOrEmpty(MacroHandler.GetInstance().LoadFile) &&
@@ -1302,6 +1310,9 @@ namespace dorvaVia.Companion
                 handler.CommandCanExeInContextEvent -= this.OnCommandCanExeInContext;
             }
 
+            SetModeOperationManager.Instance.InsertControl -= this.OnSetModeOperation_InsertControl;
+            SetModeOperationManager.Instance.RemoveControl -= this.CloseOperation;
+
             var modelView = ModelViewHandler.Instance.NestingSceneView;
             this.mModel = modelView?.Model;
             if (this.mModel != null)
@@ -1314,7 +1325,12 @@ namespace dorvaVia.Companion
             {
                 controller.DropFileProject -= this.OnDropFileProject;
                 controller.DropFileObject -= this.OnDropFileObject;
-                (ModelViewHandler.Instance.CheckUpSceneView?.ModelView?.Controller ?? controller).ObjectSelected -= this.OnObjectSelected;
+            }
+
+            var checkUpController = ModelViewHandler.Instance.CheckUpSceneView?.ModelView?.Controller;
+            if (checkUpController != null)
+            {
+                checkUpController.ObjectSelected -= this.OnObjectSelected;
             }
 
             var traySceneView = ModelViewHandler.Instance.TraySceneView;
