@@ -39,13 +39,6 @@ namespace fmHyperDentWPF.AppLogic
         public DomainModel Model => CommandContext.Model;
 
         public UIElement OperationView => (UIElement)(mOperationView ?? (mOperationView = CallToOperationControlEvent?.Invoke(ID, "create") as UIElement));
-
-        public void UnloadOperationView()
-        {
-            if (mOperationView != null)
-                CallToOperationControlEvent?.Invoke(ID, "unload", mOperationView);
-            mOperationView = null;
-        }
     }
 
     /// <summary>A scene that shows one blank model.</summary>
@@ -244,8 +237,6 @@ namespace fmHyperDentWPF.AppLogic
         public static OperationInfo Instance { get; } = new OperationInfo();
 
         public event EndCurrentModeHandler EndCurrentModeEvent;
-
-        public void EndCurrentMode() { EndCurrentModeEvent?.Invoke(); }
     }
 
     /// <summary>The connection to the milling machine and its states; the stand-in has no machine, so it never runs.</summary>

@@ -119,7 +119,6 @@ namespace fmHyperDentWPF.Controls
 
         public static event PartTypeUserDecisionHandler PartTypeUserDecisionEvent;
 
-        public static void DecidePartType(fmHyperDentWPF.DataBinding.PartTypeItem partType) { PartTypeUserDecisionEvent?.Invoke(partType); }
     }
 
     /// <summary>The connector panel: its modes and the one started.</summary>
@@ -144,7 +143,6 @@ namespace fmHyperDentWPF.Controls
     {
         public static event EventHandler<bool> CalcMessagesExpanded;
 
-        public static void RaiseCalcMessagesExpanded(object sender, bool isExpanded) { CalcMessagesExpanded?.Invoke(sender, isExpanded); }
     }
 }
 
@@ -220,7 +218,6 @@ namespace fmHyperDentWPF.Controls
                 ViewModel.Parts.Add(new PartItem { PartFile = file });
         }
 
-        public void SelectBlankModel(int blankModelIdx, fmInterfaceBase.Interaction.Point cursorPos) { BlankModelSelected?.Invoke(blankModelIdx, cursorPos); }
 
         public void Reupdate() { }
 
@@ -255,9 +252,7 @@ namespace fmHyperDentWPF.Controls
             set { mIsLoadPartsActive = value; NotifyPropertyChanged("IsLoadPartsActive"); }
         }
 
-        public void FirePartCmdType(PartCmdType cmdType) { PartCmdTypeFired?.Invoke(cmdType, new List<PartItem>(SelectedItems)); }
 
-        public PartInBlankType FirePartInBlankType() { return PartInBlankTypeFired?.Invoke(new List<PartItem>(SelectedItems)) ?? PartInBlankType.Single; }
     }
 
     /// <summary>A step dialog: it closes with success or not.</summary>
@@ -286,8 +281,6 @@ namespace fmHyperDentWPF.Controls
         }
 
         public ListViewModel<MachineItem> ViewModel { get; }
-
-        public void CloseStep(bool success) { CloseStepEvent?.Invoke(success, this); }
     }
 
     public class FixtureStepControl : StepControl
@@ -303,8 +296,6 @@ namespace fmHyperDentWPF.Controls
         }
 
         public FixtureViewModel ViewModel { get; }
-
-        public void CloseStep(bool success) { CloseStepEvent?.Invoke(success, this); }
     }
 
     /// <summary>A list to pick from.</summary>
@@ -340,11 +331,6 @@ namespace fmHyperDentWPF.Controls
         public fmInterfaceBase.Commands.CommandContext Context { get; }
 
         public BlankModelChooseMode Mode { get; }
-
-        public void CloseStep(bool success, int blankModelIdx)
-        {
-            CloseStepEvent?.Invoke(success, blankModelIdx, Context?.Model?.GetBlankmodelAt((uint)Math.Max(blankModelIdx, 0)), new fmInterfaceBase.Interaction.Point(0, 0));
-        }
     }
 
     /// <summary>Picks a fixture slot.</summary>
@@ -355,8 +341,6 @@ namespace fmHyperDentWPF.Controls
         public event CloseStepHandler CloseStepEvent;
 
         public int NewSlotIdx { get; set; } = -1;
-
-        public void CloseStep(bool success) { CloseStepEvent?.Invoke(success, this); }
     }
 
     /// <summary>The project manager: a project picked from the list or from a file.</summary>
@@ -386,8 +370,6 @@ namespace fmHyperDentWPF.Controls
         public ProjectManagerViewModel ViewModel { get; } = new ProjectManagerViewModel();
 
         public ProjectItem SelectedProject => ViewModel.SelectedItem;
-
-        public void CloseStep(bool success) { CloseStepEvent?.Invoke(success, SelectedProject, ViewModel); }
     }
 
     public class ProjectManagerViewModel : BindingItem
@@ -424,8 +406,6 @@ namespace fmHyperDentWPF.Controls
             slotCount = Parameters?.ContextModel != null ? 1 : 0;
             return SelectedSlotIdx < 0 && !UseSelectedSlotIdx && slotCount != 1;
         }
-
-        public List<NestedPart> GetPartsToFit() { return UpdateFromParts?.Invoke() ?? new List<NestedPart>(); }
     }
 
     public class NewBlankViewModel : BindingItem
@@ -443,10 +423,6 @@ namespace fmHyperDentWPF.Controls
         public delegate void CloseStepHandler(bool success, PartManagerViewModel viewModel);
 
         public event CloseStepHandler CloseStepEvent;
-
-        public PartManagerViewModel ViewModel { get; } = new PartManagerViewModel();
-
-        public void CloseStep(bool success) { CloseStepEvent?.Invoke(success, ViewModel); }
     }
 
     /// <summary>The part manager's list of part files in the in-queue.</summary>
@@ -533,7 +509,6 @@ namespace fmHyperDentWPF.Calculation
     /// <summary>The connection of a calculation to its machine.</summary>
     public class CalculationConnect
     {
-        public fmHyperDentWPF.AppLogic.MachineConnect MachineConnect { get; set; }
     }
 
     /// <summary>The page that asks the user to set up the machine; it tells the decision.</summary>
@@ -547,8 +522,6 @@ namespace fmHyperDentWPF.Calculation
         }
 
         public CalculationConnect CalcConnect { get; }
-
-        public void Decide(bool setupConfirmed) { ProcessDecisionEvent?.Invoke(this, setupConfirmed); }
 
         public void Destroy() { ProcessDecisionEvent = null; }
     }

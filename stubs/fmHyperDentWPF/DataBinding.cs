@@ -239,14 +239,9 @@ namespace fmHyperDentWPF.DataBinding
         public NestedPart Part { get; }
     }
 
-    /// <summary>An observable collection that adds several items at once.</summary>
+    /// <summary>An observable collection.</summary>
     public class ObservableRangeCollection<T> : ObservableCollection<T>
     {
-        public void AddRange(IEnumerable<T> items)
-        {
-            foreach (T item in items)
-                Add(item);
-        }
     }
 }
 
@@ -263,6 +258,5 @@ namespace fmHyperDentWPF.DataBinding
 
         public MillStrategyProfile MillProfile { get; }
         public bool IsAssigned { get; }
-        public string Name => MillProfile?.Name;
     }
 }

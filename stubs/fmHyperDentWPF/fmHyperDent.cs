@@ -73,8 +73,6 @@ namespace fmHyperDent.Commands
         }
 
         public override bool Execute(fmInterfaceBase.Commands.CommandContext cc) { return true; }
-
-        public void ApplyModification() { MovePartModificationApplied?.Invoke(this); }
     }
 
     /// <summary>Nests the parts into their blank.</summary>
@@ -210,8 +208,6 @@ namespace fmHyperDent
         public delegate BlankModel GetBlankModelHandler();
 
         public static event GetBlankModelHandler Macro_GetBlankModelLoadParts;
-
-        public static BlankModel BlankModelLoadParts => Macro_GetBlankModelLoadParts?.Invoke();
     }
 }
 
@@ -223,8 +219,6 @@ namespace fmHyperDent.Commands
         public delegate void ShowOperationWindowHandler(fmInterfaceBase.OperationBasePanel panel, bool saveRestoreView);
 
         public static event ShowOperationWindowHandler ShowOperationWindowEvent;
-
-        public static void Show(fmInterfaceBase.OperationBasePanel panel, bool saveRestoreView) { ShowOperationWindowEvent?.Invoke(panel, saveRestoreView); }
     }
 
     public class MoveScrewChannel : fmInterfaceBase.Commands.Command { }

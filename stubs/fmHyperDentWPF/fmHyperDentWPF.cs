@@ -246,10 +246,6 @@ namespace fmHyperDentWPF.Operation
 
         public event InsertControlHandler InsertControl;
         public event RemoveControlHandler RemoveControl;
-
-        public void Insert(System.Windows.FrameworkElement element, Sylenix.Utils.LocString label, string imageName) { InsertControl?.Invoke(element, label, imageName); }
-
-        public void Remove(System.Windows.FrameworkElement element, bool isParentOperation) { RemoveControl?.Invoke(element, isParentOperation); }
     }
 }
 
@@ -360,8 +356,6 @@ namespace fmHyperDentWPF.Projectlab
         public delegate void CloseStepHandler(bool success, EnvironmentMachineFixtureControl control);
 
         public event CloseStepHandler CloseStepEvent;
-
-        public void CloseStep(bool success) { CloseStepEvent?.Invoke(success, this); }
     }
 }
 
@@ -402,8 +396,6 @@ namespace fmHyperDentWPF
 
         protected fmWPFApp.Commands.ExeCommandUtil mExeCommandUtil;
 
-        public ProductDistributor Distributor => mDistributor;
-
         public virtual void Destroy() { }
 
         /// <summary>Starts the move command that fits the selection; the program's collection knows its commands.</summary>
@@ -417,8 +409,6 @@ namespace fmHyperDentWPF
         {
             fmWPFApp.UserInterface.UserInterfaceBuilder.GetInstance().ComponentPath = OnGetUIComponentPath();
         }
-
-        public string UIComponentPath => OnGetUIComponentPath();
 
         protected virtual string OnGetUIComponentPath() { return string.Empty; }
 

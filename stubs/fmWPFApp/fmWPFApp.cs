@@ -252,13 +252,6 @@ namespace fmWPFApp.Controls
 
         public static event WizardStepRequestHandler WizardStepRequestEvent;
         public static event WizardStepCanExeHandler WizardStepCanExeEvent;
-
-        /// <summary>A click on the step's button: the wizard goes there when it may.</summary>
-        public static void Request(fmWPFBase.Process.ProgressItem progressItem)
-        {
-            if (WizardStepCanExeEvent?.Invoke(progressItem) != false)
-                WizardStepRequestEvent?.Invoke(progressItem);
-        }
     }
 
     /// <summary>The wizard step buttons that run a command ask the wizard through these events.</summary>
@@ -266,12 +259,6 @@ namespace fmWPFApp.Controls
     {
         public static event WizardStepButton.WizardStepRequestHandler WizardStepRequestEvent;
         public static event WizardStepButton.WizardStepCanExeHandler WizardStepCanExeEvent;
-
-        public static void Request(fmWPFBase.Process.ProgressItem progressItem)
-        {
-            if (WizardStepCanExeEvent?.Invoke(progressItem) != false)
-                WizardStepRequestEvent?.Invoke(progressItem);
-        }
     }
 }
 
@@ -333,8 +320,6 @@ namespace fmWPFApp.AppLogic
 
         /// <summary>The program hands out its open operation window.</summary>
         public event GetOperationWindowHandler GetOperationWindow;
-
-        public fmInterfaceBase.OperationWindow OperationWindow => GetOperationWindow?.Invoke();
 
         public bool MovePartCommandAttached { get; private set; }
 
@@ -398,22 +383,7 @@ namespace fmWPFApp.Interaction.WPF
         public void RegisterKeyDown(KeyDownHandler handler) { KeyDown += handler; }
 
         public void DeregisterKeyDown(KeyDownHandler handler) { KeyDown -= handler; }
-
-        public void RaiseKeyDown(System.Windows.Input.KeyEventArgs e) { KeyDown?.Invoke(e); }
     }
-
-    /// <summary>The controller of a model view shown in WPF: it tells of objects dropped on it.</summary>
-    public class WPFOpenGLController : fmWPFApp.ModelView.ModelViewController
-    {
-        public delegate bool DropOnControllerHandler(object sender, fmInterfaceBase.Interaction.Events.DragEventArgs args);
-
-        public event DropOnControllerHandler DropOnController;
-
-        public WPFOpenGLController(fmInterfaceBase.Commands.CommandContext context) : base(context) { }
-
-        public bool Drop(fmInterfaceBase.Interaction.Events.DragEventArgs args) { return DropOnController?.Invoke(this, args) ?? false; }
-    }
-
 }
 
 namespace fmWPFApp.LinkItem
@@ -482,8 +452,6 @@ namespace fmWPFApp.Commands
 {
     public class AppCommand : System.Windows.Input.ICommand
     {
-        public AppCommand(fmInterfaceBase.Commands.CommandEntry cmdEntry) { CmdEntry = cmdEntry; }
-
         public fmInterfaceBase.Commands.CommandEntry CmdEntry { get; }
 
         public event EventHandler CanExecuteChanged;

@@ -48,13 +48,6 @@ namespace Sylenix.Dental
 
     public class ObjectMessageItem
     {
-        public ObjectMessageItem(string id, MessageSeverity severity, Sylenix.Utils.LocString message)
-        {
-            ID = id;
-            Severity = severity;
-            Message = message;
-        }
-
         public string ID { get; }
         public MessageSeverity Severity { get; }
         public Sylenix.Utils.LocString Message { get; }
@@ -63,12 +56,6 @@ namespace Sylenix.Dental
     public class ObjectMessages : List<ObjectMessageItem>
     {
         public event MessagesChangedHandler MessagesChanged;
-
-        public void AddMessage(ObjectMessageItem item)
-        {
-            Add(item);
-            MessagesChanged?.Invoke(this);
-        }
     }
 
     public interface IPartType
@@ -104,8 +91,6 @@ namespace Sylenix.Dental
             return Messages.Any(m => m.Severity == MessageSeverity.MESSAGE_SEVERITY_ERROR);
         }
 
-        public void AddPrepLine(PrepLine prepLine) { mPrepLines.Add(prepLine); }
-        public void AddScrewChannel(ScrewChannel screwChannel) { mScrewChannels.Add(screwChannel); }
         public PrepLine[] GetPrepLines() { return mPrepLines.ToArray(); }
         public ScrewChannel[] GetAllScrewChannels() { return mScrewChannels.ToArray(); }
         public int CountPrepLines() { return mPrepLines.Count; }
@@ -139,13 +124,10 @@ namespace Sylenix.Dental
         public override bool IsFree => !mSystemLocked && !mUserLocked;
 
         public bool GetToolPathsExist() { return mToolPathsExist; }
-        public void SetToolPathsExist(bool exist) { mToolPathsExist = exist; }
         public bool GetSystemLocked() { return mSystemLocked; }
-        public void SetSystemLocked(bool locked) { mSystemLocked = locked; }
         public bool GetUserLocked() { return mUserLocked; }
         public void SetUserLocked(bool locked) { mUserLocked = locked; }
         public bool IsPersistent() { return mPersistent; }
-        public void SetPersistent(bool persistent) { mPersistent = persistent; }
 
         public bool Holds(DomainObject domainObject)
         {
@@ -399,11 +381,6 @@ namespace Sylenix.Dental
         {
             ModelDatabaseEntry entry;
             return blankModel != null && mDatabases.TryGetValue(blankModel, out entry) ? entry : null;
-        }
-
-        public void SetModelDatabase(BlankModel blankModel, string filename)
-        {
-            mDatabases[blankModel] = new ModelDatabaseEntry { Filename = filename };
         }
 
         public void IdleProcessing() { }

@@ -23,8 +23,6 @@ namespace Sylenix.Geo
 
     public class Point3d
     {
-        public Point3d() { }
-
         public Point3d(double x, double y, double z)
         {
             X = x;

@@ -70,8 +70,6 @@ namespace Sylenix.Dental
 
         private readonly HashSet<object> mHidden = new HashSet<object>();
 
-        public bool IsShown(object obj) { return !mHidden.Contains(obj) && !mHidden.Contains(this); }
-
         public void ShowAll() { mHidden.Clear(); }
 
         public void HideAll() { mHidden.Add(this); }

@@ -85,11 +85,6 @@ namespace fmInterfaceBase.Commands
         public delegate bool CanBeExeExternalHandler(CommandContext cc);
 
         public static event CanBeExeExternalHandler CanBeExeExternal;
-
-        public static bool CanBeExecuted(CommandContext cc)
-        {
-            return CanBeExeExternal == null || CanBeExeExternal(cc);
-        }
     }
 
     public class CommandEntry
@@ -307,12 +302,6 @@ namespace fmInterfaceBase.Interaction
 {
     public struct Point
     {
-        public Point(double x, double y)
-        {
-            X = x;
-            Y = y;
-        }
-
         public double X { get; set; }
         public double Y { get; set; }
     }
@@ -340,7 +329,6 @@ namespace fmInterfaceBase.Interaction.Events
 
     public class MouseEventArgs : EventArgs
     {
-        public fmInterfaceBase.Interaction.Point Position { get; set; }
     }
 }
 
@@ -373,10 +361,7 @@ namespace fmInterfaceBase.Interaction.Graphics
     {
         DomainModel Model { get; }
         IController Controller { get; }
-        event OpenContextMenuHandler OpenContextMenu;
-        event IsContextMenuOpenedHandler IsContextMenuOpened;
         NestedPart LoadObject(string file, object parameters = null);
-        Sylenix.Geo.Point3d WorldToWinCoordInView(Sylenix.Geo.Point3d point);
     }
 }
 
@@ -517,8 +502,6 @@ namespace fmInterfaceBase
         public event OperationPanelButtonClickedHandler OnOperationPanelButtonClicked;
 
         public string WindowText { get; set; }
-
-        public void ClickButton(string id) { OnOperationPanelButtonClicked?.Invoke(id); }
     }
 
     /// <summary>The window of an operation: it holds the operation's panel and tells when it has closed.</summary>

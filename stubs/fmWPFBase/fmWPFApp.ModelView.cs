@@ -1,9 +1,10 @@
 // Stand-in for the hyperDENT host framework (fmWPFApp.ModelView), not this project's code.
-// It lies in this assembly because the command context of fmInterfaceBase names it.
+// It lies in this assembly because the command context of fmInterfaceBase names it; so does the controller it makes.
 using System.Collections.Generic;
 using Sylenix.Dental;
 using Sylenix.Graphics;
 using fmInterfaceBase.Interaction.Graphics;
+using fmWPFApp.Interaction.WPF;
 
 namespace fmWPFApp.ModelView
 {
@@ -15,7 +16,26 @@ namespace fmWPFApp.ModelView
         public ModelView(fmInterfaceBase.Commands.CommandContext context)
         {
             mContext = context;
-            Controller = new ModelViewController(context);
+            WPFOpenGLController controller = new WPFOpenGLController(context);
+            Controller = controller;
+
+            // what is dropped on the view goes to its controller
+            AllowDrop = true;
+            Drop += (sender, e) =>
+            {
+                fmInterfaceBase.Interaction.Events.DragEventArgs args = new fmInterfaceBase.Interaction.Events.DragEventArgs();
+                foreach (string format in e.Data.GetFormats())
+                {
+                    object data = e.Data.GetData(format);
+                    if (data is System.Collections.IEnumerable items && !(data is string))
+                        args.Data.AddRange(System.Linq.Enumerable.Cast<object>(items));
+                    else
+                        args.Data.Add(data);
+                }
+                System.Windows.Point position = e.GetPosition(this);
+                args.Position = new fmInterfaceBase.Interaction.Point { X = position.X, Y = position.Y };
+                e.Handled = controller.Drop(args);
+            };
         }
 
         public DomainModel Model => mContext.Model;
@@ -63,5 +83,20 @@ namespace fmWPFApp.ModelView
         }
 
         public void SceneInvalid() { }
+    }
+}
+
+namespace fmWPFApp.Interaction.WPF
+{
+    /// <summary>The controller of a model view shown in WPF: it tells of objects dropped on it.</summary>
+    public class WPFOpenGLController : fmWPFApp.ModelView.ModelViewController
+    {
+        public delegate bool DropOnControllerHandler(object sender, fmInterfaceBase.Interaction.Events.DragEventArgs args);
+
+        public event DropOnControllerHandler DropOnController;
+
+        public WPFOpenGLController(fmInterfaceBase.Commands.CommandContext context) : base(context) { }
+
+        public bool Drop(fmInterfaceBase.Interaction.Events.DragEventArgs args) { return DropOnController?.Invoke(this, args) ?? false; }
     }
 }
