@@ -89,8 +89,9 @@ namespace dorvaVia.Controls
         private void ApplySorting(ListView listView)
         {
             ListCollectionView view = CollectionViewSource.GetDefaultView(listView.ItemsSource) as ListCollectionView;
-            if (view != null && GetSorting(listView).Column != null)
-                view.CustomSort = GetSorting(listView);
+            PartBlankItemSortComparer sorting = GetSorting(listView);
+            if (view != null && sorting.Column != null)
+                view.CustomSort = sorting;
         }
 
         private void OnNotAssignedSelectionChanged(object sender, SelectionChangedEventArgs e)
