@@ -551,7 +551,7 @@ namespace dorvaVia.Controls
             if (ViewModel != null)
             {
                 double height = UserActionRecordings.GetAsFloating("checkup_browserHeight", -1);
-                ViewModel.PartBrowserHeight = Math.Max(height , 24);
+                ViewModel.PartBrowserHeight = height > 0 ? Math.Max(height , 24) : height;
 
                 bool expanded = UserActionRecordings.GetAsBool("checkup_browserExpanded", false);
                 ViewModel.IsPartBrowserExpanded = expanded;

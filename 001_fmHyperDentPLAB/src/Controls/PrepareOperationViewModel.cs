@@ -1072,6 +1072,12 @@ namespace dorvaVia.Controls
                 }
             }
 
+            // another part in prepare mode may still carry an error
+            if (!errorFound && FixedParts != null)
+            {
+                errorFound = FixedParts.Exists(np => np?.Part != null && np.Part.HasErrorMessage());
+            }
+
             IsOKAvailableExternal = !errorFound;
             NotifyPropertyChanged("IsOKAvailableExternal");
         }
@@ -1394,7 +1400,7 @@ namespace dorvaVia.Controls
         public void Execute_StartWizard()
         {
             IsWizardEnabled = true;
-            SelectedPrepareMode = (PrepareModesBasic != null && PrepareModesBasic.Count > 1 ? PrepareModesBasic[0] : null);
+            SelectedPrepareMode = (PrepareModesBasic != null && PrepareModesBasic.Count > 0 ? PrepareModesBasic[0] : null);
             ShowCurrentParts(ModelViewHandler.Instance?.CurrentSceneView?.ModelView);
         }
 

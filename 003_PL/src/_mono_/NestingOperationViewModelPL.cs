@@ -245,10 +245,11 @@ namespace meltaNor.Controls
 		public void UpdateTemplates()
 		{
 			NestedPart nestedPart = Globals.GetInstance().GetCommandContext().ExactlyOneObjectSelected<NestedPart>();
+			// no templates of the previous part stay
+			this.CollectionMillTemplate = new ObservableCollection<MillTemplateItem>();
+			this.SelectedMillTemplate = null;
 			if(nestedPart == null || nestedPart.Part == null)
 			{
-				this.CollectionMillTemplate = new ObservableCollection<MillTemplateItem>();
-				this.SelectedMillTemplate = null;
 				return;
 			}
 			

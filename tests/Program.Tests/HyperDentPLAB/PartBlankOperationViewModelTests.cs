@@ -27,6 +27,11 @@ namespace Program.Tests.HyperDentPLAB
             panel.SynchronizeObjectSelectionTray(new List<PartBlankItem> { panel.NotAssignedCollection[0] });
             Assert.Equal(new object[] { first }, view.ObjectSelectionTray.GetObjects());
 
+            // an empty blank's row is passed over, and the selection reports its changes again
+            panel.SynchronizeObjectSelectionTray(new List<PartBlankItem> { new PartBlankItem(view.ModelTray, 0), panel.NotAssignedCollection[1] });
+            Assert.Equal(new object[] { second }, view.ObjectSelectionTray.GetObjects());
+            Assert.True(view.ObjectSelectionTray.EnableSelectionChangedEvent);
+
             panel.OnClosing();
             view.ModelTray.DeleteNestedPart(first);
             view.ModelTray.DeleteNestedPart(second);

@@ -150,7 +150,7 @@ namespace dorvaVia
                     widthEndOffset: widthFocusEndOffset, 
                     heightEndOffset: heightFocusEndOffset);
             }
-            else
+            else if (modelControl != null)
             {
                 modelControl.SceneReady += OnSceneReady;
             }

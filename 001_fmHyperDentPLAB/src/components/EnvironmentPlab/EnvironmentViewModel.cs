@@ -784,6 +784,7 @@ namespace dorvaVia.Controls
 
 					// refresh UI...
 					NotifyPropertyChanged(nameof(ShowExternalIDInput));
+					NotifyPropertyChanged(nameof(ExternalID));
 					NotifyPropertyChanged(nameof(ShowChargeInputWithoutExtID));
 					NotifyPropertyChanged(nameof(ShowChargeInputWithExtID));
 				}
@@ -796,6 +797,7 @@ namespace dorvaVia.Controls
 
 					// refresh UI...
 					NotifyPropertyChanged(nameof(ShowChargeInput));
+					NotifyPropertyChanged(nameof(Charge));
 					NotifyPropertyChanged(nameof(ShowChargeInputWithoutExtID));
 					NotifyPropertyChanged(nameof(ShowChargeInputWithExtID));
 				}

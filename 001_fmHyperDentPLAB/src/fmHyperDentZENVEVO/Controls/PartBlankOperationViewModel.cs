@@ -260,7 +260,7 @@ namespace dorvaVia.Controls
                             {
                                 PartBlankItem item = obj as PartBlankItem;
                                 if (item == null || item.Part == null)
-                                    return;
+                                    continue;
 
                                 bool isInTray = false;
                                 if (lBlankModel != null)
@@ -483,7 +483,7 @@ namespace dorvaVia.Controls
                             {
                                 PartBlankItem item = obj as PartBlankItem;
                                 if (item == null || item.Part == null)
-                                    return;
+                                    continue;
 
                                 bool isInTray = false;
                                 if (lModel != null)

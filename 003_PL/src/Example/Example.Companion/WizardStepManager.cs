@@ -211,7 +211,14 @@ namespace meltaNor.Companion
                 }
                 else
                 {
+                    WizardStep wizStep_prev = this.WizardStep_Current;
                     this.RestoreCachedStep();
+
+                    // tilt changes of the prepare collection step: not every restored step checks them
+                    if (wizStep_prev == WizardStep_PrepareCollection.Instance)
+                    {
+                        WizardStep_PrepareCollection.Instance.EndComparable();
+                    }
                 }
             }
             else if (modeKey == WizardStep_Cancel.ID)
@@ -414,7 +421,7 @@ namespace meltaNor.Companion
                 }
             }
 
-            string ext = Path.GetExtension(file);
+            string ext = Path.GetExtension(file).ToLower();
 
             if (ext == ".hdproj" ||
                 ext == ".hdprojz" ||

@@ -67,6 +67,7 @@ namespace meltaNor.Controls
           {
             caption = new LocString("Renritro_Workflow_LoadPartOrProject", "To begin, load a part or choose an existing clamping situation.");
           }
+          fmWPFBase.Converter.LanguageConverter.SetLanguageBinding(captionTextBlock, TextBlock.TextProperty, caption);
 
           if (basePanel != null)
             basePanel.Children.Add(mWelcomeControl);

@@ -572,19 +572,25 @@ namespace meltaNor.Controls
                         lwin.ShowDeactivationMask(true);
                         System.Windows.FrameworkElement fwel = lwin.GetOperationContainer() as System.Windows.FrameworkElement;
                         fwel.Visibility = System.Windows.Visibility.Hidden;
-                        using (new fmWPFBase.Process.ProcessPanel(fwel))
+                        try
                         {
-                            WizardStepManager.Instance.SetToWizardStep(WizardStep_Calculate.ID);
-                            if (CommandHandler.GetInstance() != null)
+                            using (new fmWPFBase.Process.ProcessPanel(fwel))
                             {
-                                //if command cannot be executed, switch back to CheckUp
-                                if(!CommandHandler.GetInstance().CommandExe(new fmHyperDentWPF.Commands.RunCalculateToolpaths()))
+                                WizardStepManager.Instance.SetToWizardStep(WizardStep_Calculate.ID);
+                                if (CommandHandler.GetInstance() != null)
                                 {
-                                    WizardStepManager.Instance.SetToWizardStep(WizardStep_CheckUp.ID);
+                                    //if command cannot be executed, switch back to CheckUp
+                                    if(!CommandHandler.GetInstance().CommandExe(new fmHyperDentWPF.Commands.RunCalculateToolpaths()))
+                                    {
+                                        WizardStepManager.Instance.SetToWizardStep(WizardStep_CheckUp.ID);
+                                    }
                                 }
                             }
                         }
-                        fwel.Visibility = System.Windows.Visibility.Visible;
+                        finally
+                        {
+                            fwel.Visibility = System.Windows.Visibility.Visible;
+                        }
                     }
                 }
                 finally
@@ -661,6 +667,10 @@ namespace meltaNor.Controls
                 item1.IsLastSlot = true;
             if (pos0 == pos1)
             {
+                if (item0.PartInBlankIdx == item1.PartInBlankIdx)
+                {
+                    return 0; //same place
+                }
                 if (item0.PartInBlankIdx <= item1.PartInBlankIdx)
                 {
                     return -1; //item0 should preceed item1

@@ -423,7 +423,7 @@ namespace dorvaVia.Controls
         private void OnCalculationStatusChanged(CalculationStatus calcStatus)
         {
             var calculator = fmHyperDentWPF.AppLogic.CalculationHandler.Instance?.Calculator;
-            var success = calculator.Success;
+            var success = calculator != null ? calculator.Success : CalculationSuccess.Success_Undefined;
 
             switch (calcStatus)
             {
@@ -456,7 +456,7 @@ namespace dorvaVia.Controls
             var handler = fmHyperDentWPF.AppLogic.CalculationHandler.Instance;
             var calculator = handler?.Calculator;
             var calcStatus = handler != null ? handler.CalcStatus : CalculationStatus.Finished;
-            var success = calculator.Success;
+            var success = calculator != null ? calculator.Success : CalculationSuccess.Success_Undefined;
 
             UpdateProcessOnItems(calcStatus, success, percentCompleted);
         }

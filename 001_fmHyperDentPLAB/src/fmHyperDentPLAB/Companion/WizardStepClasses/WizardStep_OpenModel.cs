@@ -39,7 +39,10 @@ namespace dorvaVia.Companion
 
             ProjectOpenWorkflow eWorkflow = new ProjectOpenWorkflow();
             eWorkflow.CommandEnded += OnCommandEnded;
-            CommandHandler.GetInstance().CommandExe(eWorkflow);
+            if (!CommandHandler.GetInstance().CommandExe(eWorkflow))
+            {
+                OnCommandEnded(eWorkflow);
+            }
         }
 
         public override void StepEnd()

@@ -61,6 +61,8 @@ namespace dorvaVia.Controls
 
             if (tmp1 == tmp2)
             {
+                if (vx.PartInBlankIdx == vy.PartInBlankIdx)
+                    return 0;
                 if (vx.PartInBlankIdx <= vy.PartInBlankIdx)
                     return -1;
                 return 1;
@@ -589,6 +591,7 @@ namespace dorvaVia.Controls
             Loaded -= OnLoadedFirst;
             Loaded -= OnLoaded;
             Unloaded -= OnUnloaded;
+            OnUnloaded(this, null);
 
             if (WizardStepManager.Instance != null)
             {

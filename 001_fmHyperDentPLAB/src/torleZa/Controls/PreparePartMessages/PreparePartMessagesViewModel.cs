@@ -202,6 +202,7 @@ namespace dorvaVia.Controls
                 {
                     if (part != null)
                     {
+                        part.FieldChanged           -= OnFieldChanged;
                         part.FieldChanged           += OnFieldChanged;
 
                         ObjectMessages? msgs        = part?.Part?.Messages;

@@ -85,6 +85,8 @@ namespace ThreeSConnect.AppLogic {
                         app.LastMissDirectory = mMissDirData;
 
                         repeat = true;
+                    } else {
+                        return false;
                     }
                 }
             } while (repeat);

@@ -77,6 +77,11 @@ namespace meltaNor
             fmInterfaceBase.Commands.Delete.CanBeExeExternal -= this.OnDeleteCanBeExeExternal;
             RunCalculateToolpaths.GetPartsToCalcMode -= this.OnRunCalculateToolpaths_GetPartsToCalcMode;
             LoadObjectHandler.CreateLoadObject -= OnCreateLoadObject;
+            fmWPFApp.AppLogic.AppEvents appEvents = fmWPFApp.AppLogic.AppEvents.GetInstance();
+            if (appEvents != null)
+            {
+                appEvents.GetOperationWindow -= OnGetOperationWindow;
+            }
 
             fmHyperDent.AppLogic.DeleteObjectHandler.DetachFromEvents();
         }
@@ -317,9 +322,15 @@ namespace meltaNor
                 mOperWindow.Show(new fmWPFApp.Window.Wpf32Window(Globals.GetInstance().GetMainAppWindow()));
                 (Globals.GetInstance().GetMainAppWindow() as meltaNorWindow).HandleEditOperation(true);
             }
-            else if (CommandHandler.GetInstance() != null)
+            else
             {
-                CommandHandler.GetInstance().EndAllCommands();
+                // the window is not shown, so it never closes: release the panel here
+                mOperPanel.OnOperationPanelButtonClicked -= OnOperationPanelButtonClicked;
+                if (CommandHandler.GetInstance() != null)
+                {
+                    CommandHandler.GetInstance().EndAllCommands();
+                }
+                return;
             }
 
             if (mMainWindow == null)

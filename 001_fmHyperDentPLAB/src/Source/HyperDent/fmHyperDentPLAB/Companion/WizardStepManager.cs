@@ -260,7 +260,14 @@ namespace dorvaVia.Companion
                 }
                 else
                 {
+                    WizardStep prevStep = this.WizardStep_Current;
                     this.RestoreCachedStep();
+
+                    // tilt changes of the prepare in collection step: not every restored step checks them
+                    if (prevStep == WizardStep_PreparePartNested.Instance)
+                    {
+                        WizardStep_PreparePartNested.Instance.EndComparable();
+                    }
                 }
             }
             else if (modeKey == WizardStep_Cancel.ID)
@@ -492,7 +499,7 @@ namespace dorvaVia.Companion
                 if (string.IsNullOrEmpty(@file)) return false;
             }
 
-            string ext = Path.GetExtension(@file);
+            string ext = Path.GetExtension(@file).ToLower();
             if (ext == ".hdproj" || ext == ".hdprojz" || ext == ".hforder")
             {
                 isProjectExtension = true;
@@ -1128,20 +1135,25 @@ namespace dorvaVia.Companion
                         {
                             frameworkElement.Visibility = Visibility.Hidden;
 
-                            using (new ProcessPanel(frameworkElement))
+                            try
                             {
-                                // calculation state
-                                this.SetToWizardStep(WizardStep_Calculate.ID);
-
-                                // calculation exe
-                                if (CommandHandler.GetInstance() != null && !CommandHandler.GetInstance().CommandExe(new RunCalculateToolpaths()))
+                                using (new ProcessPanel(frameworkElement))
                                 {
-                                    // pf canceled
-                                    this.SetToWizardStep(WizardStep_CheckUp.ID);
+                                    // calculation state
+                                    this.SetToWizardStep(WizardStep_Calculate.ID);
+
+                                    // calculation exe
+                                    if (CommandHandler.GetInstance() != null && !CommandHandler.GetInstance().CommandExe(new RunCalculateToolpaths()))
+                                    {
+                                        // pf canceled
+                                        this.SetToWizardStep(WizardStep_CheckUp.ID);
+                                    }
                                 }
                             }
-
-                            frameworkElement.Visibility = Visibility.Visible;
+                            finally
+                            {
+                                frameworkElement.Visibility = Visibility.Visible;
+                            }
                         }
                     }
                 }

@@ -217,8 +217,10 @@ namespace dorvaVia {
 
                 logger.Log_Debug("App(...) - reading globals(...) ended", absFileName: "App.xaml.cs");
             }
-            catch (Exception)
+            catch (Exception ex)
             {
+                logger.Log_Debug($"App(...) - reading globals(...) ended with error {ex.Message}", absFileName: "App.xaml.cs");
+
                 // if the error was crucial, reset setting the appropriate error code
                 if (!ThreeSConnect.AppLogic.AppChecks.CheckConfigDirs())
                 {
@@ -423,11 +425,11 @@ namespace dorvaVia {
                 application.MainWindow = appWindow;
                 if (bStealthMode)
                 {
-                    appWindow.StartupBehavior = fmWPFApp.fmAppWindow.StartupMode.Minimized;
+                    appWindow.StartupBehavior = fmWPFApp.fmAppWindow.StartupMode.Hidden;
                 }
                 else if (bHideMode)
                 {
-                    appWindow.StartupBehavior = fmWPFApp.fmAppWindow.StartupMode.Hidden;
+                    appWindow.StartupBehavior = fmWPFApp.fmAppWindow.StartupMode.Minimized;
                 }
 
                 if (!bNoSplash)
@@ -491,7 +493,7 @@ namespace dorvaVia {
 
         private void CurrentDomain_UnhandledException(object sender, UnhandledExceptionEventArgs e)
         {
-            InfoBox.CustomMessageBox.ShowMessageBox(e.ToString());
+            InfoBox.CustomMessageBox.ShowMessageBox(e.ExceptionObject.ToString());
         }
 
         private fmWPFBase.Globals Globals_CreateGlobalsInstance()

@@ -496,6 +496,7 @@ namespace dorvaVia.Commands
                 }                
                 else if (mBlankStepControl != null)
                 {
+                    this.mFixStepControl = null;
                     (mBlankStepControl as fmHyperDentWPF.Controls.ProjectManagerStepControl)?.EnableInteraction(true);
                 }
                 else
@@ -663,7 +664,7 @@ namespace dorvaVia.Commands
                                         partNames.Add(prt);
                                     }
                                     dorvaVia.Companion.WizardStep_LoadPartsIntoBlank.EvaluatePartsNotLoaded(partNames); // show message, and also save MA analysis record for QA
-                                    break;
+                                    return;
                                 }
                             }
 
@@ -882,6 +883,7 @@ namespace dorvaVia.Commands
                 // return to the blank load
                 if (mBlankStepControl != null)
                 {
+                    (mBlankStepControl as fmHyperDentWPF.Controls.ProjectManagerStepControl)?.EnableInteraction(true);
                     mainWindow.ShowTopControl(mBlankStepControl, true);
                 }                
             }

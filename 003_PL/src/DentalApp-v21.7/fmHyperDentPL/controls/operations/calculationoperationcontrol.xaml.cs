@@ -120,6 +120,8 @@ namespace meltaNor.Controls
         {
           mcOperGrid.Children.Remove(mMachineConnectPage);
           mMachineConnectPage.Destroy();
+          mMachineConnectPage.ProcessDecisionEvent -= OnProcessDecision;
+          mMachineConnectPage = null;
         } 
         mcOperGrid.Visibility = System.Windows.Visibility.Hidden;
       }
@@ -149,6 +151,8 @@ namespace meltaNor.Controls
         {
           mcOperGrid.Children.Remove(mMachineConnectPage);
           mMachineConnectPage.Destroy();
+          mMachineConnectPage.ProcessDecisionEvent -= OnProcessDecision;
+          mMachineConnectPage = null;
         }
 
         mcOperGrid.Visibility = System.Windows.Visibility.Hidden;

@@ -337,7 +337,10 @@ namespace meltaNor.Companion
 
       var openProject = new ProjectOpenWorkflow();
       openProject.CommandEnded += OnCommandEnded;
-      CommandHandler.GetInstance().CommandExe(openProject);
+      if (!CommandHandler.GetInstance().CommandExe(openProject))
+      {
+        OnCommandEnded(openProject);
+      }
     }
 
 

@@ -229,10 +229,10 @@ namespace dorvaVia.Operation
             FrameworkElement control;
 
             control = new ImplantInterfaceSelectionControl(model, selectedObjects);
-            this.mControlMap.Add("implantinterface", control);
+            this.mControlMap["implantinterface"] = control;
 
             control = new HoleSelectionControl(model, selectedObjects);
-            this.mControlMap.Add("anyhole", control);
+            this.mControlMap["anyhole"] = control;
         }
 
         protected override FrameworkElement GetPonticControl(DomainModel model, List<Object> selectedObjects)

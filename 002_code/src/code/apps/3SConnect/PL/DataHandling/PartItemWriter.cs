@@ -277,6 +277,7 @@ namespace ThreeSConnect.DataHandling
         }
       }
 
+      bool allSaved = true;
       foreach(PartItem part in partItems)
       {
         if(part == null)
@@ -334,6 +335,7 @@ namespace ThreeSConnect.DataHandling
           }
           catch(Exception)
           {
+            allSaved = false;
             var msg = new LocString("Msg_EWriteFile", 
                                     string.Format(@"Error writing file [File]", path3ox));
             msg.InsertParameter("File", path3ox);
@@ -347,7 +349,7 @@ namespace ThreeSConnect.DataHandling
         }
       }
 
-      return true;
+      return allSaved;
     }
 
     public static string GetAttribute(XmlNode xmlNode, string identifier)
@@ -542,7 +544,7 @@ namespace ThreeSConnect.DataHandling
       {
         string retValue = parentNode.InnerText;
 
-        if (retValue != null && !retValue.Equals(string.Empty) && IsValueNode(parentNode) && Path.GetExtension(retValue).Equals(extension))
+        if (retValue != null && !retValue.Equals(string.Empty) && IsValueNode(parentNode) && Path.GetExtension(retValue).EqualsNonCaseSensitive(extension))
           return retValue;
 
         if (parentNode.Attributes != null && parentNode.Attributes.Count > 0)
@@ -555,7 +557,7 @@ namespace ThreeSConnect.DataHandling
 
               string curExt = Path.GetExtension(retValue);
               if (curExt != null && !curExt.Equals(string.Empty))
-                if(curExt.Equals(extension))
+                if(curExt.EqualsNonCaseSensitive(extension))
                   return retValue;
             }
           }
