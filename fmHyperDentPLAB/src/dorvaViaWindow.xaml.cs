@@ -481,7 +481,7 @@ namespace dorvaVia {
 		}
 
 		#endregion
-		#region User Inteface
+		#region User Interface
 
 		/// <summary>
 		/// Lädt (erst mit Initialisierung) die Benutzer Oberfläche
@@ -635,9 +635,9 @@ namespace dorvaVia {
 			if (MessageTextBlock != null) {
 				MessageTextBlock.Text = infoText;
 				MessageTextBlock.FontSize = sMessageFontSizeBig;
-				double textBlockLenth = TextBlockUtils.MeasureString(MessageTextBlock).Width;
+				double textBlockLength = TextBlockUtils.MeasureString(MessageTextBlock).Width;
 				double currentWidth = MessageTextBlock.ActualWidth;
-				MessageTextBlock.FontSize = textBlockLenth > currentWidth ? sMessageFontSizeNormal : sMessageFontSizeBig;
+				MessageTextBlock.FontSize = textBlockLength > currentWidth ? sMessageFontSizeNormal : sMessageFontSizeBig;
 			}
 			if (MessageTextImage != null) {
 				MessageTextImage.Visibility = !string.IsNullOrEmpty(infoText) ? Visibility.Visible : Visibility.Hidden;

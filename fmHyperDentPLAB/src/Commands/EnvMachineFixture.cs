@@ -81,8 +81,8 @@ namespace dorvaVia.Commands
             }
             catch (Exception ex)
             {
-                LocString locString5 = new LocString("Msg_Title_Error", "Error");
-                CustomMessageBox.ShowMessageBox(ex.Message, locString5.GetString(), InformationBoxButtons.OK, InformationBoxIcon.Error);
+                LocString title = new LocString("Msg_Title_Error", "Error");
+                CustomMessageBox.ShowMessageBox(ex.Message, title.GetString(), InformationBoxButtons.OK, InformationBoxIcon.Error);
                 FireCommandEnded();
                 return false;
             }

@@ -439,7 +439,7 @@ namespace dorvaVia.Commands
 				}
 
 				Sylenix.Dental.IPartType parttype = (viewModel != null && viewModel.IntendedPartType != null) ? viewModel.IntendedPartType.PartType : null;
-				Sylenix.Dental.Material matarial = (viewModel != null && viewModel.IntendedMaterial != null) ? viewModel.IntendedMaterial.Material : null;
+				Sylenix.Dental.Material material = (viewModel != null && viewModel.IntendedMaterial != null) ? viewModel.IntendedMaterial.Material : null;
 				Sylenix.Dental.ColorDefinition colordefinition = (viewModel != null && viewModel.IntendedColor != null) ? viewModel.IntendedColor.ColorDef : null;
 
 				fmHyperDentWPF.AppLogic.TraySceneView traySceneView = (fmHyperDentWPF.AppLogic.ModelViewHandler.Instance.TraySceneView != null) ? fmHyperDentWPF.AppLogic.ModelViewHandler.Instance.TraySceneView : null;
@@ -456,7 +456,7 @@ namespace dorvaVia.Commands
 							newNestedPart.Part != null)
 						{
 							newNestedPart.Part.Type = parttype;
-							newNestedPart.Part.IntendedMaterial = matarial;
+							newNestedPart.Part.IntendedMaterial = material;
 							newNestedPart.Part.IntendedColor = colordefinition?.Name ?? string.Empty;
 
 							var autoSaver = new Sylenix.Dental.PartSaver(newNestedPart);

@@ -291,8 +291,8 @@ namespace dorvaVia.Commands
             }
             catch(Exception e)
             {
-                Sylenix.Utils.LocString ls1 = new Sylenix.Utils.LocString("Msg_Title_Error", "Error");
-                InfoBox.CustomMessageBox.ShowMessageBox(e.Message, new Object[] { ls1.GetString(), InfoBox.InformationBoxButtons.OK, InfoBox.InformationBoxIcon.Error });
+                Sylenix.Utils.LocString title = new Sylenix.Utils.LocString("Msg_Title_Error", "Error");
+                InfoBox.CustomMessageBox.ShowMessageBox(e.Message, new Object[] { title.GetString(), InfoBox.InformationBoxButtons.OK, InfoBox.InformationBoxIcon.Error });
 
                 FireCommandEnded();
                 return false;

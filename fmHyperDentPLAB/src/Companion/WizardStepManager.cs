@@ -82,7 +82,7 @@ namespace dorvaVia.Companion
 
         private WizardStepManager()
         {
-            this.IntializeSteps();
+            this.InitializeSteps();
 
             WizardStepButton.WizardStepRequestEvent += this.OnWizardStepRequest;
             WizardStepButton.WizardStepCanExeEvent += this.OnWizardStepCanExe;
@@ -99,7 +99,7 @@ namespace dorvaVia.Companion
             SetModeOperationManager.Instance.RemoveControl += this.CloseOperation;
         }
 
-        private void IntializeSteps()
+        private void InitializeSteps()
         {
         }
 
@@ -1235,8 +1235,8 @@ namespace dorvaVia.Companion
             }
             else
             {
-                bool inquqeue = (bool?)Sylenix.AppBase.Application.Instance?.AppSettings?.GetValue("partstatinqueue") ?? true;
-                if (inquqeue)
+                bool inqueue = (bool?)Sylenix.AppBase.Application.Instance?.AppSettings?.GetValue("partstatinqueue") ?? true;
+                if (inqueue)
                 {
                     // show Assistent
                     this.SetToWizardStep(WizardStep_LoadParts.ID);

@@ -223,8 +223,8 @@ namespace dorvaVia.Controls
       }
       catch (Exception error)
       {
-        LocString cptn = new LocString("Msg_Title_Error", "Error");
-        CustomMessageBox.ShowMessageBox(error.Message, cptn.GetString(), InformationBoxButtons.OK, InformationBoxIcon.Error);
+        LocString title = new LocString("Msg_Title_Error", "Error");
+        CustomMessageBox.ShowMessageBox(error.Message, title.GetString(), InformationBoxButtons.OK, InformationBoxIcon.Error);
       }
     }
 

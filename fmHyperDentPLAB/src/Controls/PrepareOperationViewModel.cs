@@ -1186,10 +1186,10 @@ namespace dorvaVia.Controls
 
         private void AppKeyDown(System.Windows.Input.KeyEventArgs e)
         {
-            bool ctrload = System.Windows.Input.Keyboard.IsKeyDown(System.Windows.Input.Key.LeftCtrl) ||
+            bool ctrlPressed = System.Windows.Input.Keyboard.IsKeyDown(System.Windows.Input.Key.LeftCtrl) ||
                 System.Windows.Input.Keyboard.IsKeyDown(System.Windows.Input.Key.RightCtrl);
 
-            if (e.Key == System.Windows.Input.Key.A && ctrload)
+            if (e.Key == System.Windows.Input.Key.A && ctrlPressed)
             {
                 if (SelectedPrepareMode == null && InitialSelection != null)
                 {
@@ -1432,7 +1432,7 @@ namespace dorvaVia.Controls
         }
         #endregion
 
-        #region INotifyPropertyChanged Memebers
+        #region INotifyPropertyChanged Members
 
         private bool mClosingReceived = false;
         public event PropertyChangedEventHandler PropertyChanged;

@@ -194,8 +194,7 @@ namespace dorvaVia.Controls
             try
             {
                 TraySceneView sView = ModelViewHandler.Instance?.TraySceneView;
-                SceneView viewSView = sView;
-                fmInterfaceBase.Interaction.Graphics.IModelView mView = viewSView?.ModelView;
+                fmInterfaceBase.Interaction.Graphics.IModelView mView = sView?.ModelView;
 
                 if (sView == null)
                 {
