@@ -112,8 +112,8 @@ namespace dorvaVia.Commands
 
 			LoadObjectHandler.Instance?.SetModel_BlankModelUserFocused(mCc?.GetBlankModelFromContext(true));
 
-			NestedPart[] notPersitentParts = LoadObjectHandler.Instance.BlankModelUserFocused?.GetNotPersistentParts();
-			mPartsBefore = notPersitentParts != null ? new List<NestedPart>(notPersitentParts) : new List<NestedPart>();
+			NestedPart[] notPersistentParts = LoadObjectHandler.Instance.BlankModelUserFocused?.GetNotPersistentParts();
+			mPartsBefore = notPersistentParts != null ? new List<NestedPart>(notPersistentParts) : new List<NestedPart>();
 
 			return base.PreExecute(cc);
 		}

@@ -93,7 +93,7 @@ namespace dorvaVia.Commands
         public override void PostExecute(CommandContext cc)
         {
             var lAppWindow = Globals.GetInstance().GetMainAppWindow();
-            var lRenriTroWindow = lAppWindow as dorvaViaWindow;
+            var lRenritroWindow = lAppWindow as dorvaViaWindow;
 
             using (new WaitCursor())
             {
@@ -171,19 +171,19 @@ namespace dorvaVia.Commands
                     }
 
 
-                    if (lRenriTroWindow != null)
-                        lRenriTroWindow.ObjectsDropped(lPartsLoaded);
+                    if (lRenritroWindow != null)
+                        lRenritroWindow.ObjectsDropped(lPartsLoaded);
 
                     ConnectorOperations.DoConnectorSuggestion(lBlankModelLastBlankLoaded, lPartsLoaded);
 
-                    if (lRenriTroWindow != null && lRenriTroWindow.Model?.GetUndoManager() is UndoManager lUndoManager) lUndoManager.ClearTransactions();
+                    if (lRenritroWindow != null && lRenritroWindow.Model?.GetUndoManager() is UndoManager lUndoManager) lUndoManager.ClearTransactions();
                 }
             }
 
             if (mSlotStepControl != null)
             {
-                if (lRenriTroWindow != null)
-                    lRenriTroWindow.ShowTopControl(mSlotStepControl, false);
+                if (lRenritroWindow != null)
+                    lRenritroWindow.ShowTopControl(mSlotStepControl, false);
 
                 mSlotStepControl.OnClosing();
                 mSlotStepControl.OnRelease();

@@ -491,11 +491,11 @@ namespace dorvaVia.Companion
             string @file = files[0];
             if (string.IsNullOrEmpty(@file)) return false;
 
-            string resulFilename = string.Empty;
+            string resultFilename = string.Empty;
 
-            if (FileSystemUtil.ResolveShortcutFile(@file, ref resulFilename))
+            if (FileSystemUtil.ResolveShortcutFile(@file, ref resultFilename))
             {
-                @file = resulFilename;
+                @file = resultFilename;
                 if (string.IsNullOrEmpty(@file)) return false;
             }
 
@@ -595,12 +595,12 @@ namespace dorvaVia.Companion
             if (files == null || files.Count == 0) return false;
 
             List<string> filenames = new List<string>(files.Count);
-            string resulFilename = string.Empty;
+            string resultFilename = string.Empty;
             foreach (string @file in files)
             {
-                if (FileSystemUtil.ResolveShortcutFile(@file, ref resulFilename))
+                if (FileSystemUtil.ResolveShortcutFile(@file, ref resultFilename))
                 {
-                    filenames.Add(resulFilename);
+                    filenames.Add(resultFilename);
                 }
                 else
                 {
@@ -1027,24 +1027,24 @@ namespace dorvaVia.Companion
             var preparePartSceneView = handler?.PreparePartSceneView;
             var traySceneView = handler?.TraySceneView;
 
-            BlankModel blankApostrof = preparePartSceneView?.Model;
+            BlankModel blankPreparePart = preparePartSceneView?.Model;
             BlankModel blankHyperdent = traySceneView?.Model;
             ObjectSelection traySceneSelection = traySceneView?.ObjectSelection;
 
             if (traySceneSelection != null)
                 traySceneSelection.Clear();
 
-            // get last part in apostrof (only focused part, not yet added in model view)
+            // get last part in the prepare part view (only focused part, not yet added in model view)
             NestedPart lastPart = null;
-            if (blankApostrof != null)
+            if (blankPreparePart != null)
             {
-                NestedPart[] blankParts = blankApostrof.GetParts();
+                NestedPart[] blankParts = blankPreparePart.GetParts();
                 if (blankParts != null && blankParts.Length > 0)
                 {
                     lastPart = blankParts[blankParts.Length - 1];
 
                     if (lastPart != null)
-                        blankApostrof.UnlinkNestedPart(lastPart);
+                        blankPreparePart.UnlinkNestedPart(lastPart);
                 }
             }
 

@@ -1009,7 +1009,7 @@ namespace dorvaVia.Companion
 
             // delete all parts in trays
             BlankModel traysModel = ModelViewHandler.Instance.TraySceneView.Model;
-            BlankModel invenModel = ModelViewHandler.Instance.PreparePartSceneView.Model;
+            BlankModel preparePartModel = ModelViewHandler.Instance.PreparePartSceneView.Model;
 
             if (traysModel != null)
             {
@@ -1027,9 +1027,9 @@ namespace dorvaVia.Companion
                 }
             }
 
-            if (invenModel != null)
+            if (preparePartModel != null)
             {
-                NestedPart[] parts = invenModel.GetParts();
+                NestedPart[] parts = preparePartModel.GetParts();
 
                 if (parts != null)
                 {
@@ -1037,7 +1037,7 @@ namespace dorvaVia.Companion
                     {
                         if (p != null)
                         {
-                            invenModel.DeleteNestedPart(p);
+                            preparePartModel.DeleteNestedPart(p);
                         }
                     }
                 }

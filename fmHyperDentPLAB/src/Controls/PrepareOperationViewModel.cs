@@ -186,12 +186,12 @@ namespace dorvaVia.Controls
             {
                 if (mSelectedParts != null && mSelectedParts.Count > 0)
                 {
-                    foreach (NestedPart listnp in mSelectedParts)
+                    foreach (NestedPart selectedPart in mSelectedParts)
                     {
-                        if ((listnp != null) && (listnp.Part != null) && (listnp == np))
+                        if ((selectedPart != null) && (selectedPart.Part != null) && (selectedPart == np))
                         {
-                            listnp.Part.FieldChanged -= OnPartFieldChanged;
-                            mSelectedParts.Remove(listnp);
+                            selectedPart.Part.FieldChanged -= OnPartFieldChanged;
+                            mSelectedParts.Remove(selectedPart);
                             return;
                         }
                     }
