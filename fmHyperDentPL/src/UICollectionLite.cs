@@ -154,11 +154,7 @@ namespace meltaNor
                     FrameworkElement frameworkElement = null;
                     if (parameters != null && parameters.Length != 0)
                     {
-                        object obj = parameters[0];
-                        if (obj != null)
-                        {
-                            frameworkElement = obj as FrameworkElement;
-                        }
+                        frameworkElement = parameters[0] as FrameworkElement;
                     }
                     if (frameworkElement != null)
                     {

@@ -96,9 +96,9 @@ namespace meltaNor.Commands
 		{
 			SylenixLogger.PrintTrace("-- Called --");
 			fmWPFBase.Process.WaitCursor waitCursor = new fmWPFBase.Process.WaitCursor();
-			meltaNorWindow mAParent = Globals.GetInstance().GetMainAppWindow() as meltaNorWindow;
-			BlankModel mBlankEdited = LoadObjectHandler.Instance.BlankModelLastBlankLoaded;
-			if (mBlankLoadStep == BlankLoadStep.BlankLoadComplete && mBlankEdited != null && mPartsBefore != null)
+			meltaNorWindow mainWindow = Globals.GetInstance().GetMainAppWindow() as meltaNorWindow;
+			BlankModel blankEdited = LoadObjectHandler.Instance.BlankModelLastBlankLoaded;
+			if (mBlankLoadStep == BlankLoadStep.BlankLoadComplete && blankEdited != null && mPartsBefore != null)
 			{
 				foreach (NestedPart item in mPartsBefore)
 				{
@@ -107,18 +107,13 @@ namespace meltaNor.Commands
 						ModelViewHandler instance = ModelViewHandler.Instance;
 						if (instance != null)
 						{
-							SceneView preparePartSceneView = instance.PreparePartSceneView;
-							if (((preparePartSceneView != null) ? ((preparePartSceneView as fmHyperDentWPF.AppLogic.SceneView)?.ObjectSelection) : null) != null)
+							ObjectSelection objectSelection = (instance.PreparePartSceneView as fmHyperDentWPF.AppLogic.SceneView)?.ObjectSelection;
+							if (objectSelection != null)
 							{
-								ModelViewHandler instance2 = ModelViewHandler.Instance;
-								ObjectSelection objectSelection = (instance2 != null) ? ((instance2.PreparePartSceneView as fmHyperDentWPF.AppLogic.SceneView)?.ObjectSelection) : null;
-								if (objectSelection != null)
-								{
-									objectSelection.Remove(item);
-								}
+								objectSelection.Remove(item);
 							}
 						}
-						if (item.Model != mBlankEdited)
+						if (item.Model != blankEdited)
 						{
 							item.Model.UnlinkNestedPart(item);
 						}
@@ -127,33 +122,33 @@ namespace meltaNor.Commands
 				List<NestedPart> list = new List<NestedPart>();
 				foreach (NestedPart partBefore in mPartsBefore)
 				{
-					if (partBefore != null && partBefore.Part != null && partBefore.Model != mBlankEdited)
+					if (partBefore != null && partBefore.Part != null && partBefore.Model != blankEdited)
 					{
-						NestedPart nestedPart2 = mBlankEdited.AddPart(partBefore.Part);
-						if (nestedPart2 != null)
+						NestedPart nestedPart = blankEdited.AddPart(partBefore.Part);
+						if (nestedPart != null)
 						{
-							list.Add(nestedPart2);
+							list.Add(nestedPart);
 						}
 					}
 				}
-				if (mAParent != null)
+				if (mainWindow != null)
 				{
-					mAParent.ObjectsDropped(list);
+					mainWindow.ObjectsDropped(list);
 				}
-				ConnectorOperations.DoConnectorSuggestion(mBlankEdited, list);
-				mAParent?.Model?.GetUndoManager()?.ClearTransactions();
+				ConnectorOperations.DoConnectorSuggestion(blankEdited, list);
+				mainWindow?.Model?.GetUndoManager()?.ClearTransactions();
 			}
 			waitCursor?.Dispose();
 			if (mBlankStepControl != null)
 			{
-				mAParent?.ShowTopControl(mBlankStepControl, false);
+				mainWindow?.ShowTopControl(mBlankStepControl, false);
 				mBlankStepControl.OnClosing();
 				mBlankStepControl.OnRelease();
 				mBlankStepControl = null;
 			}
 			if (mSlotStepControl != null)
 			{
-				mAParent?.ShowTopControl(mSlotStepControl, false);
+				mainWindow?.ShowTopControl(mSlotStepControl, false);
 				mSlotStepControl.OnClosing();
 				mSlotStepControl.OnRelease();
 				mSlotStepControl = null;
@@ -171,10 +166,10 @@ namespace meltaNor.Commands
 					return false;
 				}
 			}
-			catch (Exception value)
+			catch (Exception ex)
 			{
 				LocString locString = new LocString("Msg_Title_Error", "Error");
-				CustomMessageBox.ShowMessageBox(value.Message, locString.GetString(), InformationBoxButtons.OK, InformationBoxIcon.Error);
+				CustomMessageBox.ShowMessageBox(ex.Message, locString.GetString(), InformationBoxButtons.OK, InformationBoxIcon.Error);
 				FireCommandEnded();
 				return false;
 			}
@@ -216,8 +211,7 @@ namespace meltaNor.Commands
 			}
 			if (cc != null && cc.ModelView != null)
 			{
-				TraySceneView traySceneView2 = ((ModelViewHandler.Instance.TraySceneView != null) ? ModelViewHandler.Instance.TraySceneView : null);
-				if (((traySceneView2 != null && traySceneView2.ModelView != null) ? traySceneView2.ModelView : cc.ModelView) == null)
+				if (((traySceneView != null && traySceneView.ModelView != null) ? traySceneView.ModelView : cc.ModelView) == null)
 				{
 					return false;
 				}
@@ -239,11 +233,11 @@ namespace meltaNor.Commands
 				});
 				mBlankStepControl.CloseStepEvent += new ProjectManagerStepControl.CloseStepHandler(OnBlankLoadCloseStep);
 
-				meltaNorWindow mAppWindow = Globals.GetInstance().GetMainAppWindow() as meltaNorWindow;
-				if (mAppWindow != null)
+				meltaNorWindow mainWindow = Globals.GetInstance().GetMainAppWindow() as meltaNorWindow;
+				if (mainWindow != null)
 				{
-					mAppWindow.ShowDeactivationMask(false);
-					mAppWindow.ShowTopControl(mBlankStepControl, true);
+					mainWindow.ShowDeactivationMask(false);
+					mainWindow.ShowTopControl(mBlankStepControl, true);
 				}
 				return true;
 			}
@@ -301,12 +295,12 @@ namespace meltaNor.Commands
 						string projFileFromLoading = mBlankStepControl.ViewModel?.FilePath ?? string.Empty;
 						if (!string.IsNullOrEmpty(projFileFromLoading))
 						{
-							meltaNorWindow mAParent = Globals.GetInstance().GetMainAppWindow() as meltaNorWindow;
-							if (mAParent != null)
+							meltaNorWindow mainWindow = Globals.GetInstance().GetMainAppWindow() as meltaNorWindow;
+							if (mainWindow != null)
 							{
 								using (new fmWPFBase.Process.ProcessPanel(mBlankStepControl))
 								{
-									if (!mAParent.LoadBlank(projFileFromLoading, (uint)slotIdx))
+									if (!mainWindow.LoadBlank(projFileFromLoading, (uint)slotIdx))
 									{
 										return;
 									}
@@ -318,12 +312,12 @@ namespace meltaNor.Commands
 							ProjectItem projPreSelected = mBlankStepControl.SelectedProject;
 							if (projPreSelected != null && System.IO.File.Exists(projPreSelected.DatabaseFile))
 							{
-								meltaNorWindow mAParent = Globals.GetInstance().GetMainAppWindow() as meltaNorWindow;
-								if (mAParent != null)
+								meltaNorWindow mainWindow = Globals.GetInstance().GetMainAppWindow() as meltaNorWindow;
+								if (mainWindow != null)
 								{
 									using (new fmWPFBase.Process.ProcessPanel(mBlankStepControl))
 									{
-										if (!mAParent.LoadBlank(projPreSelected.DatabaseFile, (uint)slotIdx))
+										if (!mainWindow.LoadBlank(projPreSelected.DatabaseFile, (uint)slotIdx))
 										{
 											return;
 										}
@@ -361,12 +355,12 @@ namespace meltaNor.Commands
 				mSlotStepControl = new SlotStepControl();
 				mSlotStepControl.CloseStepEvent += new SlotStepControl.CloseStepHandler(OnSlotCloseStep);
 
-				meltaNorWindow mAppWindow = Globals.GetInstance().GetMainAppWindow() as meltaNorWindow;
-				if (mAppWindow != null)
+				meltaNorWindow mainWindow = Globals.GetInstance().GetMainAppWindow() as meltaNorWindow;
+				if (mainWindow != null)
 				{
-					mAppWindow.ShowDeactivationMask(false);
+					mainWindow.ShowDeactivationMask(false);
 
-					mAppWindow.ShowTopControl(mSlotStepControl, true);
+					mainWindow.ShowTopControl(mSlotStepControl, true);
 					System.Windows.Application.Current.Dispatcher.Invoke(delegate { }, System.Windows.Threading.DispatcherPriority.ContextIdle);
 
 					if (mBlankStepControl != null)
@@ -398,8 +392,8 @@ namespace meltaNor.Commands
 			{
 				return;
 			}
-			meltaNorWindow mAppWindow = Globals.GetInstance().GetMainAppWindow() as meltaNorWindow;
-			if (mAppWindow == null)
+			meltaNorWindow mainWindow = Globals.GetInstance().GetMainAppWindow() as meltaNorWindow;
+			if (mainWindow == null)
 			{
 				return;
 			}
@@ -448,7 +442,7 @@ namespace meltaNor.Commands
 						{
 							using (new fmWPFBase.Process.ProcessPanel(control))
 							{
-								isNewBlankCreated = mAppWindow.LoadBlank(projFileFromLoading, (uint)slotIdx);
+								isNewBlankCreated = mainWindow.LoadBlank(projFileFromLoading, (uint)slotIdx);
 							}
 						}
 						else
@@ -458,7 +452,7 @@ namespace meltaNor.Commands
 							{
 								using (new fmWPFBase.Process.ProcessPanel(control))
 								{
-									isNewBlankCreated = mAppWindow.LoadBlank(projPreSelected.DatabaseFile, (uint)slotIdx);
+									isNewBlankCreated = mainWindow.LoadBlank(projPreSelected.DatabaseFile, (uint)slotIdx);
 								}
 							}
 						}
@@ -483,7 +477,7 @@ namespace meltaNor.Commands
 
 			if (mSlotStepControl != null)
 			{
-				mAppWindow.ShowTopControl(mSlotStepControl, false);
+				mainWindow.ShowTopControl(mSlotStepControl, false);
 				mSlotStepControl.OnClosing();
 				mSlotStepControl.OnRelease();
 				mSlotStepControl = null;
@@ -529,9 +523,9 @@ namespace meltaNor.Commands
 
 				if ((bool)AppGlobals.Instance().GetValue("savedBlanks_AutoNamingParams_Indexing") && (bool)AppGlobals.Instance().GetValue("savedBlanks_AutoNamingParams_Indexing_Sequential"))
 				{
-					int num = (int)AppGlobals.Instance().GetValue("savedBlank_LastIndex");
-					num += 1;
-					AppGlobals.Instance().SetValue("savedBlank_LastIndex", num);
+					int lastIndex = (int)AppGlobals.Instance().GetValue("savedBlank_LastIndex");
+					lastIndex += 1;
+					AppGlobals.Instance().SetValue("savedBlank_LastIndex", lastIndex);
 				}
 				return true;
 			}

@@ -514,7 +514,7 @@ namespace meltaNor.Companion
                     WindowUtil.WaitForRendering();
                     if (pnvOpControl != null)
                     {
-                        pnvOpControl.ViewModel.HandlePartVisiblity();
+                        pnvOpControl.ViewModel.HandlePartVisibility();
                     }
                 }
 
@@ -606,9 +606,9 @@ namespace meltaNor.Companion
                         BlankModel bModel = domainModel.GetBlankmodelAt(i);
                         if (bModel != null)
                         {
-                            List<NestedPart> nPartLi =
+                            List<NestedPart> nestedParts =
                                 mPartsInMode != null && mPartsInMode.Count > 0 ? mPartsInMode : new List<NestedPart>(bModel.GetParts());
-                            AutoNester.NestPartsInBlank(bModel, nPartLi, NestingLocation.NestingTypeCollection, true, false);
+                            AutoNester.NestPartsInBlank(bModel, nestedParts, NestingLocation.NestingTypeCollection, true, false);
                         }
                     }
                 }

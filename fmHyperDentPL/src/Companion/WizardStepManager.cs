@@ -755,10 +755,10 @@ namespace meltaNor.Companion
                 return true;
             }
 
-            ExeCommandUtil exeCommandUtilGWPF = ExeCommandUtil.GetInstance();
-            if (exeCommandUtilGWPF != null)
+            ExeCommandUtil exeCommandUtil = ExeCommandUtil.GetInstance();
+            if (exeCommandUtil != null)
             {
-                if (exeCommandUtilGWPF.CommandCanBeExecuted(cmdEntry.CmdType) == false)
+                if (exeCommandUtil.CommandCanBeExecuted(cmdEntry.CmdType) == false)
                 {
                     return false;
                 }

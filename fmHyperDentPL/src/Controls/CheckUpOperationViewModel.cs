@@ -196,8 +196,8 @@ namespace meltaNor.Controls
             }
             catch (Exception ex)
             {
-                Sylenix.Utils.LocString strFmUtils_Msg_Title_Error = new Sylenix.Utils.LocString("Msg_Title_Error", "Error");
-                InfoBox.CustomMessageBox.ShowMessageBox(ex.Message, strFmUtils_Msg_Title_Error.GetString(), InformationBoxButtons.OK, InformationBoxIcon.Error);
+                Sylenix.Utils.LocString title = new Sylenix.Utils.LocString("Msg_Title_Error", "Error");
+                InfoBox.CustomMessageBox.ShowMessageBox(ex.Message, title.GetString(), InformationBoxButtons.OK, InformationBoxIcon.Error);
             }
         }
 
@@ -342,7 +342,7 @@ namespace meltaNor.Controls
                                 }
                                 else
                                 {
-                                    bool hlpPartInExistingBlank = false;
+                                    bool partInExistingBlank = false;
                                     if (model != null)
                                     {
                                         NestedPart[] modelParts = model.GetParts();
@@ -352,13 +352,13 @@ namespace meltaNor.Controls
                                             {
                                                 if (modelPart != null && modelPart.ID == selectedItem.Part.ID)
                                                 {
-                                                    hlpPartInExistingBlank = true;
+                                                    partInExistingBlank = true;
                                                     break;
                                                 }
                                             }
                                         }
                                     }
-                                    if (hlpPartInExistingBlank)
+                                    if (partInExistingBlank)
                                     {
                                         selection.Add(selectedItem.Part);
                                     }

@@ -879,7 +879,7 @@ namespace meltaNor.Controls
 
             fmHyperDentWPF.AppLogic.PrepareObjectGlobals.Instance.PartsToPrepare = new List<NestedPart> { FixedPart };
 
-            HandlePartVisiblity();
+            HandlePartVisibility();
 
             PrepareModes = new ObservableCollection<PrepareModeItem>(PrepareMode.GetPrepareModeItems(FixedPart));
         }
@@ -887,10 +887,10 @@ namespace meltaNor.Controls
         /// <summary>
         /// Hide all parts but our fixed one
         /// </summary>
-        public void HandlePartVisiblity()
+        public void HandlePartVisibility()
         {
-            var soMngr = fmHyperDentWPF.AppLogic.ModelViewHandler.Instance;
-            var modelView = soMngr?.CurrentSceneView.ModelView;
+            var modelViewHandler = fmHyperDentWPF.AppLogic.ModelViewHandler.Instance;
+            var modelView = modelViewHandler?.CurrentSceneView.ModelView;
             var controller = modelView?.Controller;
             var scene = controller?.Scene as ModelScene3d;
 

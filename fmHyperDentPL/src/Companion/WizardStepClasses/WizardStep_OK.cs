@@ -58,12 +58,12 @@ namespace meltaNor.Companion
       get
       {
         // 13591 Ok nur bei nicht Messagestes Preppart zulässig
-        WizardStep _curstep = null;
+        WizardStep curStep = null;
         if (meltaNor.Companion.WizardStepManager.Instance != null)
         {
-          _curstep = meltaNor.Companion.WizardStepManager.Instance.WizardStep_Current;
+          curStep = meltaNor.Companion.WizardStepManager.Instance.WizardStep_Current;
         }
-        if (_curstep != null && _curstep is WizardStep_PreparePart)
+        if (curStep != null && curStep is WizardStep_PreparePart)
         {
           ModelViewHandler modelViewHandler = ModelViewHandler.Instance;
           PrepareInqueueSceneView sceneView = modelViewHandler?.PreparePartSceneView;

@@ -121,7 +121,7 @@ namespace meltaNor.Companion
           {
             if (scene.OperationView is Controls.PrepareOperationControl up)
             {
-              up.ViewModel.HandlePartVisiblity();
+              up.ViewModel.HandlePartVisibility();
             }
           }
 

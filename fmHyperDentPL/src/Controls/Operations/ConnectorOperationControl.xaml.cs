@@ -288,7 +288,7 @@ namespace meltaNor.Controls
         }
 
         // Create new Observable collection
-        System.Collections.ObjectModel.ObservableCollection<MessageItemGrouped> observCollection = new System.Collections.ObjectModel.ObservableCollection<MessageItemGrouped>();
+        System.Collections.ObjectModel.ObservableCollection<MessageItemGrouped> observableCollection = new System.Collections.ObjectModel.ObservableCollection<MessageItemGrouped>();
 
         // Add new messages
         List<NestedPart> newParts = Globals.GetInstance().GetCommandContext().AtLeastOneObjectSelected<NestedPart>();
@@ -328,16 +328,16 @@ namespace meltaNor.Controls
           {
             if (tempMessage != null)
             {
-              observCollection.Add(tempMessage);
+              observableCollection.Add(tempMessage);
             }
           }
         }
 
         // Add group style to the message list
-        System.Windows.Data.CollectionView collv = (System.Windows.Data.CollectionView)System.Windows.Data.CollectionViewSource.GetDefaultView(observCollection);
+        System.Windows.Data.CollectionView collv = (System.Windows.Data.CollectionView)System.Windows.Data.CollectionViewSource.GetDefaultView(observableCollection);
         collv.GroupDescriptions.Add(new System.Windows.Data.PropertyGroupDescription("MessageGroup"));
 
-        return observCollection;
+        return observableCollection;
       }
     }
 
