@@ -19,14 +19,6 @@ namespace ThreeSConnect.Controls
       gridAbout.ColumnDefinitions[0].Width = new GridLength(imageAbout != null ? imageAbout.Width : 400.0);
       gridAbout.RowDefinitions[0].Height = new GridLength(imageAbout != null ? imageAbout.Height : 200.0);
 
-      FormattedText formattedText = new FormattedText(
-        label,
-        System.Globalization.CultureInfo.CurrentUICulture,
-        FlowDirection.LeftToRight,
-        new Typeface(labelAbout.FontFamily, labelAbout.FontStyle, labelAbout.FontWeight, labelAbout.FontStretch),
-        labelAbout.FontSize,
-        Brushes.Black);
-
       labelAbout.Content = label;
     }
 

@@ -116,7 +116,7 @@ namespace ThreeSConnect.Controls
       {
         if (mSingleCheckExamineActive == false)
         {
-          PartItem changedPart = sender != null ? sender as PartItem : null;
+          PartItem changedPart = sender as PartItem;
           if (changedPart != null && changedPart.Checked == true)
           {
             try

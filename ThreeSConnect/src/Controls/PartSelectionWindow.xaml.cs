@@ -106,8 +106,8 @@ namespace ThreeSConnect.Controls
                 return;
 
             if (identifier.Equals ("about")) {
-                AboutWindow aw = new AboutWindow (ImageConverter.ConvertImage ("corpLogo.png"), Globals.GetInstance ().Copyright);
-                aw.ShowDialog (this);
+                AboutWindow aboutWindow = new AboutWindow (ImageConverter.ConvertImage ("corpLogo.png"), Globals.GetInstance ().Copyright);
+                aboutWindow.ShowDialog (this);
             }else if (identifier.Equals ("ok")) {
                 this.Close ();
             } else if (identifier.Equals ("openhd")) {

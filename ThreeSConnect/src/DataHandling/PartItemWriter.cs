@@ -38,12 +38,12 @@ namespace ThreeSConnect.DataHandling
 
     #region static
 
-    public static List<PartItem> ReadPartItems(List<string> callListPartInqueue)
+    public static List<PartItem> ReadPartItems(List<string> paths3ox)
     {
       List<PartItem> outParts = new List<PartItem>();
-      if(callListPartInqueue != null && callListPartInqueue.Count > 0)
+      if(paths3ox != null && paths3ox.Count > 0)
       {
-        foreach (string path3ox in callListPartInqueue)
+        foreach (string path3ox in paths3ox)
         {
           if(path3ox == null)
             continue;
@@ -66,7 +66,7 @@ namespace ThreeSConnect.DataHandling
       if (File.Exists(path3ox) == false)
       {
         var msg = new LocString("Msg_EFileNotFound", 
-                                string.Format("File [File] not found!", path3ox)); 
+                                "File [File] not found!"); 
         msg.InsertParameter("File", path3ox);
         var title = new LocString("Msg_Title_Error", "Error");
 
@@ -85,7 +85,7 @@ namespace ThreeSConnect.DataHandling
       catch
       {
         var msg = new LocString("Msg_EInvalidXml", 
-                                string.Format("File [File] is not a valid XML-file!", path3ox)); 
+                                "File [File] is not a valid XML-file!"); 
         msg.InsertParameter("File", path3ox);
         var title = new LocString("Msg_Title_Error", "Error");
 
@@ -122,10 +122,10 @@ namespace ThreeSConnect.DataHandling
 
               PartItem part = new PartItem();
 
-              XmlNode cAMFiles = GetFirstChildNodeWithName(modelElementNode, "CAMFiles");
-              if (cAMFiles != null)
+              XmlNode camFiles = GetFirstChildNodeWithName(modelElementNode, "CAMFiles");
+              if (camFiles != null)
               {
-                string cadPath = GetFirstPathValueWithExtension(cAMFiles, ".stl");
+                string cadPath = GetFirstPathValueWithExtension(camFiles, ".stl");
                 if (cadPath != null && !cadPath.Equals(string.Empty))
                 {
                   string relToInqueue = string.Empty;
@@ -135,7 +135,7 @@ namespace ThreeSConnect.DataHandling
                     relToInqueue = PathUtil.RelativePathTo(Path.Combine(appSettings.GetValue("partstatmanagerpath") != null ? (string)appSettings.GetValue("partstatmanagerpath") : string.Empty, @"new\"), cadPath);
                   }
                   part.MeshFilePath = cadPath;
-                  part.MeshFilePathRelToInqueue = (relToInqueue != null && !string.IsNullOrEmpty(relToInqueue)) ? relToInqueue : cadPath;
+                  part.MeshFilePathRelToInqueue = !string.IsNullOrEmpty(relToInqueue) ? relToInqueue : cadPath;
                 }
               }
 
@@ -228,7 +228,7 @@ namespace ThreeSConnect.DataHandling
       if (partstatmanagerpath == null || partstatmanagerpath.Equals(string.Empty) || Directory.Exists(partstatmanagerpath) == false)
       {
         var msg = new LocString("Msg_EDirNotFound", 
-                                string.Format("Directory [Dir] not found!", partstatmanagerpath));
+                                "Directory [Dir] not found!");
         msg.InsertParameter("Dir", partstatmanagerpath);
         var title = new LocString("Msg_Title_Error", "Error");
 
@@ -243,7 +243,7 @@ namespace ThreeSConnect.DataHandling
       if (PathUtil.HasFolderWritePermission(partstatmanagerpath) == false)
       {
         var msg = new LocString("Msg_EDirNotWriteable", 
-                                string.Format("Directory [Dir] not writeable!", partstatmanagerpath));
+                                "Directory [Dir] not writeable!");
         msg.InsertParameter("Dir", partstatmanagerpath);
         var title = new LocString("Msg_Title_Error", "Error");
 
@@ -264,7 +264,7 @@ namespace ThreeSConnect.DataHandling
         if(Directory.Exists(newPath) == false)
         {
           var msg = new LocString("Msg_ECreateDir", 
-                                  string.Format("Error creating directory [Dir]!", newPath));
+                                  "Error creating directory [Dir]!");
           msg.InsertParameter("Dir", newPath);
           var title = new LocString("Msg_Title_Error", "Error");
 
@@ -328,17 +328,17 @@ namespace ThreeSConnect.DataHandling
             continue;
           }
 
-          string path3ox = Path.Combine(newPath, itemName);
+          string partStatusPath = Path.Combine(newPath, itemName);
           try
           {
-            doc.Save(path3ox);
+            doc.Save(partStatusPath);
           }
           catch(Exception)
           {
             allSaved = false;
             var msg = new LocString("Msg_EWriteFile", 
-                                    string.Format(@"Error writing file [File]", path3ox));
-            msg.InsertParameter("File", path3ox);
+                                    @"Error writing file [File]");
+            msg.InsertParameter("File", partStatusPath);
             var title = new LocString("Msg_Title_Error", "Error");
 
             CustomMessageBox.ShowMessageBox(msg.GetString(),
@@ -569,9 +569,9 @@ namespace ThreeSConnect.DataHandling
           {
             if (childNode != null)
             {
-              string test = GetFirstPathValueWithExtension(childNode, extension);
-              if (test != null && !test.Equals(string.Empty))
-                return test;
+              string childPath = GetFirstPathValueWithExtension(childNode, extension);
+              if (childPath != null && !childPath.Equals(string.Empty))
+                return childPath;
             }
           }
         }
