@@ -895,7 +895,7 @@ namespace meltaNor
             {
                 if(enableTouchManipulation)
                 {
-                    singleTouchControl.Visibility = (navigationMode == 2) ? Visibility.Visible : Visibility.Collapsed;
+                    singleTouchControl.Visibility = (navigationMode == (int)NavigationTouchMode.ROTATE_ARROWS) ? Visibility.Visible : Visibility.Collapsed;
                 }
                 else
                 {
@@ -908,7 +908,7 @@ namespace meltaNor
             {
                 if (enableTouchManipulation)
                 {
-                    touchControl.Visibility = (navigationMode == 1) ? Visibility.Visible : Visibility.Collapsed;
+                    touchControl.Visibility = (navigationMode == (int)NavigationTouchMode.MOVE_AND_ROTATE) ? Visibility.Visible : Visibility.Collapsed;
                 }
                 else
                 {
@@ -986,7 +986,7 @@ namespace meltaNor
                 {
                     if (enableTouchManipulation)
                     {
-                        touchControl.Visibility = (navigationMode == 1) ? Visibility.Visible : Visibility.Collapsed;
+                        touchControl.Visibility = (navigationMode == (int)NavigationTouchMode.MOVE_AND_ROTATE) ? Visibility.Visible : Visibility.Collapsed;
                     }
                     else
                     {
@@ -998,7 +998,7 @@ namespace meltaNor
                 {
                     if (enableTouchManipulation)
                     {
-                        singleTouchControl.Visibility = (navigationMode == 2) ? Visibility.Visible : Visibility.Collapsed;
+                        singleTouchControl.Visibility = (navigationMode == (int)NavigationTouchMode.ROTATE_ARROWS) ? Visibility.Visible : Visibility.Collapsed;
                     }
                     else
                     {
