@@ -524,7 +524,7 @@ namespace dorvaVia.Companion
                 }
             }
 
-            CommandContext context = (Globals.GetInstance() as Globals)?.GetCommandContext();
+            CommandContext context = Globals.GetInstance()?.GetCommandContext();
             DomainModel model = context?.Model;
             if (model != null && model.IsModified)
             {
@@ -955,7 +955,7 @@ namespace dorvaVia.Companion
 
             if (featureDataObjects == null)
             {
-                var commandContext = (Globals.GetInstance() as Globals)?.GetCommandContext();
+                var commandContext = Globals.GetInstance()?.GetCommandContext();
                 if (commandContext != null)
                 {
                     if (!commandContext.IsAtLeastOneFreeObjectSelected<NestedPart>()) return;
@@ -1125,7 +1125,7 @@ namespace dorvaVia.Companion
             {
                 try
                 {
-                    CommandContext commandContext = (Globals.GetInstance() as Globals)?.GetCommandContext();
+                    CommandContext commandContext = Globals.GetInstance()?.GetCommandContext();
                     if (RunCalculateToolpaths.CanBeExecuted(commandContext))
                     {
                         mainPanel.ShowDeactivationMask(true);

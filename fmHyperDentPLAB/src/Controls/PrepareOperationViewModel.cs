@@ -30,13 +30,13 @@ namespace dorvaVia.Controls
     {
         public PrepareOperationViewModel()
         {
-            ObjectSelection selection = ((Globals)Globals.GetInstance()).GetCommandContext().Selection;
+            ObjectSelection selection = Globals.GetInstance().GetCommandContext().Selection;
             if (selection != null)
             {
                 selection.Changed += OnSelectionChanged;
                 InitialSelection = selection;
             }
-            BlankModel blankmodel = ((Globals)Globals.GetInstance()).GetCommandContext().BlankModel;
+            BlankModel blankmodel = Globals.GetInstance().GetCommandContext().BlankModel;
             if (blankmodel != null)
             {
                 blankmodel.ObjectAdded += OnObjectAdded;
@@ -68,7 +68,7 @@ namespace dorvaVia.Controls
                 NotifyPropertyChanged("WizardNextEnabled");
                 NotifyPropertyChanged("IsOKAvailable");
             }
-            OnSelectionChanged(((Globals)Globals.GetInstance()).GetCommandContext().Selection);
+            OnSelectionChanged(Globals.GetInstance().GetCommandContext().Selection);
             fmWPFApp.Interaction.WPF.AppNavigations.Instance.RegisterKeyDown(AppKeyDown);
         }
         public bool OnLoadedPost()
@@ -228,7 +228,7 @@ namespace dorvaVia.Controls
             object[] selectedObjects = selection.GetObjects();
             if (selectedObjects == null)
                 return new List<NestedPart>(0);
-            BlankModel blankmodel = ((Globals)Globals.GetInstance())?.GetCommandContext()?.BlankModel;
+            BlankModel blankmodel = Globals.GetInstance()?.GetCommandContext()?.BlankModel;
             List<NestedPart> parts = new List<NestedPart>(selectedObjects.Length);
             for (int i = 0; i < selectedObjects.Length; i++)
             {
@@ -401,7 +401,7 @@ namespace dorvaVia.Controls
             {
                 if (SelectedPart != null)
                     return true;
-                if (((Globals)Globals.GetInstance()).GetCommandContext()?.ExactlyOneObjectSelected<NestedPart>() != null)
+                if (Globals.GetInstance().GetCommandContext()?.ExactlyOneObjectSelected<NestedPart>() != null)
                     return true;
                 return false;
             }
@@ -413,9 +413,9 @@ namespace dorvaVia.Controls
             {
                 if (SelectedPart != null)
                     return true;
-                if (((Globals)Globals.GetInstance()).GetCommandContext().ExactlyOneObjectSelected<NestedPart>() != null)
+                if (Globals.GetInstance().GetCommandContext().ExactlyOneObjectSelected<NestedPart>() != null)
                     return true;
-                if (((Globals)Globals.GetInstance()).GetCommandContext().ExactlyOneObjectSelected<PrepLine>() != null)
+                if (Globals.GetInstance().GetCommandContext().ExactlyOneObjectSelected<PrepLine>() != null)
                     return true;
                 return false;
             }
@@ -627,7 +627,7 @@ namespace dorvaVia.Controls
             {
                 CustomMessageBox.ShowMessageBox(exc.Message, new object[]
                 {
-                    ((Globals)Globals.GetInstance()).TranslatedAppName,
+                    Globals.GetInstance().TranslatedAppName,
                     InformationBoxButtons.OK,
                     InformationBoxIcon.Error
                 });
@@ -701,7 +701,7 @@ namespace dorvaVia.Controls
             {
                 CustomMessageBox.ShowMessageBox(exc.Message, new object[]
                 {
-                    ((Globals)Globals.GetInstance()).TranslatedAppName,
+                    Globals.GetInstance().TranslatedAppName,
                     InformationBoxButtons.OK,
                     InformationBoxIcon.Error
                 });
@@ -1276,7 +1276,7 @@ namespace dorvaVia.Controls
                             
                             if (CustomMessageBox.ShowMessageBox(warningMessage.GetString(), new object[]
                                 {
-                                    ((Globals)Globals.GetInstance()).TranslatedAppName,
+                                    Globals.GetInstance().TranslatedAppName,
                                     InformationBoxButtons.YesNo,
                                     InformationBoxIcon.Question
                                 }) != InformationBoxResult.Yes)
@@ -1305,7 +1305,7 @@ namespace dorvaVia.Controls
 
                             if (CustomMessageBox.ShowMessageBox(warningMessage.ToString(), new object[]
                                 {
-                                    ((Globals)Globals.GetInstance()).TranslatedAppName,
+                                    Globals.GetInstance().TranslatedAppName,
                                     InformationBoxButtons.YesNo,
                                     InformationBoxIcon.Question
                                 }) != InformationBoxResult.Yes)
@@ -1414,7 +1414,7 @@ namespace dorvaVia.Controls
 
         public void CompleteWizard()
         {            
-            CommandContext context = ((Globals)Globals.GetInstance())?.GetCommandContext();
+            CommandContext context = Globals.GetInstance()?.GetCommandContext();
             if (SelectedPart != null)
             {
                 NestedPartPresentation npp = context?.Scene.GetPresentation(SelectedPart) as NestedPartPresentation;

@@ -78,7 +78,7 @@ namespace dorvaVia.Controls
         {
             get
             {
-                BlankGeometry geom = (Globals.GetInstance() as Globals)?.GetCommandContext()?.GetBlankModelFromContext(true)?.GetBlank()?.Type?.Geom;
+                BlankGeometry geom = Globals.GetInstance()?.GetCommandContext()?.GetBlankModelFromContext(true)?.GetBlank()?.Type?.Geom;
                 if (geom != null)
                     return MultiLanguageUtil.FormatDecimalNumber(geom.Height, fmHyperDent.Globals.NrDecimalDigits()) + " " + MultiLanguageUtil.TranslateStringID("Math_Millimeter_Short", "mm");
                 else

@@ -72,7 +72,7 @@ namespace dorvaVia.Controls
 
         private void AttachToSelection()
         {
-            ObjectSelection selection = (Globals.GetInstance() as Globals)?.GetCommandContext()?.Selection;
+            ObjectSelection selection = Globals.GetInstance()?.GetCommandContext()?.Selection;
             if (selection != null)
             {
                 selection.Changed += new ChangedHandler(this.OnSelectionChanged);
@@ -82,7 +82,7 @@ namespace dorvaVia.Controls
 
         private void DetachFromSelection()
         {
-            ObjectSelection selection = (Globals.GetInstance() as Globals)?.GetCommandContext()?.Selection;
+            ObjectSelection selection = Globals.GetInstance()?.GetCommandContext()?.Selection;
             if (selection != null)
             {
                 selection.Changed -= new ChangedHandler(this.OnSelectionChanged);
@@ -112,7 +112,7 @@ namespace dorvaVia.Controls
         {
             get
             {
-                BlankGeometry geom = (Globals.GetInstance() as Globals)?.GetCommandContext()?.GetBlankModelFromContext(true)?.GetBlank()?.Type?.Geom;
+                BlankGeometry geom = Globals.GetInstance()?.GetCommandContext()?.GetBlankModelFromContext(true)?.GetBlank()?.Type?.Geom;
                 if (geom != null) 
                     return MultiLanguageUtil.FormatDecimalNumber(geom.Height, fmHyperDent.Globals.NrDecimalDigits()) + " " + MultiLanguageUtil.TranslateStringID("Math_Millimeter_Short", "mm");
                 else

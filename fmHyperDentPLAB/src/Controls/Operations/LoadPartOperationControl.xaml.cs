@@ -118,7 +118,7 @@ namespace dorvaVia.Controls
         {
             InitializeComponent();
 
-            this.DataContext = new LoadPartOperationViewModel() as LoadPartOperationViewModel;
+            this.DataContext = new LoadPartOperationViewModel();
 
             Loaded += OnLoadedFirst;
             Loaded += OnLoaded;
