@@ -297,7 +297,7 @@ namespace meltaNor
         /// <returns></returns>
         public override UIElement GetViewContainer()
         {
-            return this.viewsGrid as UIElement;
+            return this.viewsGrid;
         }
 
         /// <summary>
@@ -306,7 +306,7 @@ namespace meltaNor
         /// <returns></returns>
         public override UIElement GetOperationContainer()
         {
-            return this.operationBaseGrid as UIElement;
+            return this.operationBaseGrid;
         }
 
         /// <summary>
@@ -315,7 +315,7 @@ namespace meltaNor
         /// <returns></returns>
         public override UIElement GetTopControlContainer()
         {
-            return this.topWindowGrid as UIElement;
+            return this.topWindowGrid;
         }
 
         /// <summary>
@@ -324,7 +324,7 @@ namespace meltaNor
         /// <returns></returns>
         public override UIElement GetBaseControlContainer()
         {
-            return this.baseWindowGrid as UIElement;
+            return this.baseWindowGrid;
         }
 
         /// <summary>
