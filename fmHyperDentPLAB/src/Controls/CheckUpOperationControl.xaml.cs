@@ -14,7 +14,6 @@ using System.Windows.Controls;
 using System.Windows.Data;
 using System.Windows.Input;
 using System.Windows.Media.Animation;
-using fmHyperDentWPF.Operation;
 using fmHyperDentWPF.Controls;
 using fmHyperDentWPF.DataBinding;
 using dorvaViaWindow = dorvaVia.dorvaViaWindow;
