@@ -20,7 +20,6 @@ using System.ComponentModel;
 using Carousel;
 using fmHyperDent.AppLogic;
 using System.Windows.Media;
-using fmWPFApp.UserInterface;
 using System.Windows.Markup;
 
 namespace meltaNor.Controls
